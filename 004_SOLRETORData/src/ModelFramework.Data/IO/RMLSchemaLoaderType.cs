@@ -1,0 +1,9 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum ValidationLevelType
+    {
+        IsIgnored,
+        IsError,
+        IsWarning
+    }
+}

@@ -1,0 +1,10 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum ApplyMappingToAllType
+    {
+        NoMapping,
+        ByPath,
+        ByTreeItemValue,
+        ReplaceWholeTree
+    }
+}

@@ -1,0 +1,8 @@
+ namespace SOLRETOR.Data.Enums
+{
+    public enum ExpressionRulesIcon
+    {
+        AndRule,
+        OrRule
+    }
+}

@@ -1,0 +1,16 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum ProgressiveLoaderStepType
+    {
+        LoadFileHeader,
+        ValidateInputSourceFileLocked,
+        LoadMappingDO,
+        LoadDataFromInputSource,
+        ValidateInputSourceConsistency,
+        LoadRMLSchemaConfiguration,
+        LoadLayout,
+        CopyEnvironmentSettings,
+        FixPostProcessRulesConfiguration,
+        CheckLicenseFeatures
+    }
+}

@@ -1,0 +1,10 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum MappingFileFormatVersionID
+    {
+        Version1,
+        Version2,
+
+        WrongValue = -1
+    }
+}

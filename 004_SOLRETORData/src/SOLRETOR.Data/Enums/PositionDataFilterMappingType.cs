@@ -1,0 +1,10 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum PositionDataFilterMappingType
+    {
+        Column,
+        Constant,
+        Expression,
+        CalculatedField
+    }
+}

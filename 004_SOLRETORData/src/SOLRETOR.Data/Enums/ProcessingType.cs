@@ -1,0 +1,8 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum ProcessingType
+    {
+        StraightProcessing,
+        HoldingsProcessing
+    }
+}

@@ -1,0 +1,9 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum RMLSchemaLoaderType
+    {
+        HardcodeScheme,
+        CustomXMLScheme,
+        RML3Scheme
+    }
+}

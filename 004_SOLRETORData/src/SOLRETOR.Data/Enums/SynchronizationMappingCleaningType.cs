@@ -1,0 +1,12 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum SynchronizationMappingCleaningType
+    {
+        MappingTree,
+        CustomBucketValue,
+        CustomBucketDimension,
+        FilterExpression,
+        CalculatedField,
+        LookUpRule
+    }
+}

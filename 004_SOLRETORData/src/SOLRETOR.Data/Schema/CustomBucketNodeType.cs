@@ -1,0 +1,10 @@
+namespace SOLRETOR.Data.Enums
+{
+    public enum CustomBucketNodeType
+    {
+        Root,
+        Name,
+        Key,
+        Value
+    }
+}
