@@ -298,8 +298,9 @@ namespace MidaDor
 
             using (var csv = new CSV.CsvReader(reader))
             {
+                csv.Read();
                 csv.ReadHeader();
-                var fields = csv.FieldHeaders.ToList();
+                var fields = csv.Context.HeaderRecord.ToList();
                 PrepareColumnNames(fields, namePrefix, out outputMsg);
 
                 foreach(var field in fields)

@@ -765,8 +765,8 @@ namespace MidaDor
                                          InputModel = qualifier + CsvHelper.NullToString(s.Field<string>("InputModel")) + qualifier,
                                          OutputModel = qualifier + CsvHelper.NullToString(s.Field<string>("OutputModel")) + qualifier,
                                          Currency = qualifier + CsvHelper.NullToString(s.Field<string>("Currency")) + qualifier,
-                                         PresentValue1 = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValue")) + qualifier,
-                                         PresentValue2 = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValue")) + qualifier,
+                                         PresentValue = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValue")) + qualifier,
+                                         PresentValueLocal = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValueLocal")) + qualifier,
                                          InputPrice = CsvHelper.NullToString(s.Field<string>("InputPrice")),
                                          YieldCurveFamily = qualifier + CsvHelper.NullToString(s.Field<string>("YieldCurveFamily")) + qualifier,
                                          LongShortIndicator = qualifier + CsvHelper.NullToString(s.Field<string>("LongShort")) + qualifier,
@@ -822,8 +822,8 @@ namespace MidaDor
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
-                    CsvHelper.ReplaceHeadersLine(ref header, "HldCustomBucket", hHldCustomBucketColumns, headerDelimiter);
-                    CsvHelper.ReplaceHeadersLine(ref header, "SecCustomBucket", hSecCustomBucketColumns, headerDelimiter);
+                    CsvHelper.ReplaceHeadersLine(ref header, "HldCstmBck", hHldCustomBucketColumns, headerDelimiter);
+                    CsvHelper.ReplaceHeadersLine(ref header, "SecCstmBck", hSecCustomBucketColumns, headerDelimiter);
 
 
                 }
@@ -846,7 +846,7 @@ namespace MidaDor
                                          ClientMarketValueCCY = qualifier + h.Field<string>("clientMarketValueCCY") + qualifier,
                                          Quantity = h.Field<string>("Quantity"),
                                          QuantityType = qualifier + h.Field<string>("QuantityType") + qualifier,
-                                         PresentValue1 = 0, PresentValue2 = 0, InputPrice = 0,
+                                         PresentValue = 0, PresentValueLocal = 0, InputPrice = 0,
                                          YieldCurveFamily = "NA",
                                          LongShortIndicator = "NA",
                                          ProxyMessage = qualifier + h.Field<string>("ProxyMessage") + qualifier,
@@ -878,7 +878,7 @@ namespace MidaDor
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
-                    CsvHelper.ReplaceHeadersLine(ref header, "HldCustomBucket", hHldCustomBucketColumns, headerDelimiter);
+                    CsvHelper.ReplaceHeadersLine(ref header, "HldCstmBck", hHldCustomBucketColumns, headerDelimiter);
                 }
             }
             catch (Exception ex)
@@ -1541,8 +1541,8 @@ namespace MidaDor
                                          InputModel = qualifier + CsvHelper.NullToString(s.Field<string>("InputModel")) + qualifier,
                                          OutputModel = qualifier + CsvHelper.NullToString(s.Field<string>("OutputModel")) + qualifier,
                                          Currency = qualifier + CsvHelper.NullToString(s.Field<string>("Currency")) + qualifier,
-                                         PresentValue1 = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValue")) + qualifier,
-                                         PresentValue2 = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValue")) + qualifier,
+                                         PresentValue = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValue")) + qualifier,
+                                         PresentValueLocal = qualifier + CsvHelper.NullToString(s.Field<string>("PresentValueLocal")) + qualifier,
                                          InputPrice = CsvHelper.NullToString(s.Field<string>("InputPrice")),
                                          YieldCurveFamily = qualifier + CsvHelper.NullToString(s.Field<string>("YieldCurveFamily")) + qualifier,
                                          LongShortIndicator = qualifier + CsvHelper.NullToString(s.Field<string>("LongShort")) + qualifier,
@@ -1598,8 +1598,8 @@ namespace MidaDor
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
-                    CsvHelper.ReplaceHeadersLine(ref header, "HldCustomBucket", hHldCustomBucketColumns, headerDelimiter);
-                    CsvHelper.ReplaceHeadersLine(ref header, "SecCustomBucket", hSecCustomBucketColumns, headerDelimiter);
+                    CsvHelper.ReplaceHeadersLine(ref header, "HldCstmBck", hHldCustomBucketColumns, headerDelimiter);
+                    CsvHelper.ReplaceHeadersLine(ref header, "SecCstmBck", hSecCustomBucketColumns, headerDelimiter);
 
 
                 }
@@ -1651,7 +1651,7 @@ namespace MidaDor
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
-                    CsvHelper.ReplaceHeadersLine(ref header, "HldCustomBucket", hHldCustomBucketColumns, headerDelimiter);
+                    CsvHelper.ReplaceHeadersLine(ref header, "HldCstmBck", hHldCustomBucketColumns, headerDelimiter);
                 }
             }
             catch (Exception ex)

@@ -10,10 +10,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Globalization;
-using ExcelLibrary.SpreadSheet;
 using CsvHelper;
 
-using PeltaNia;
 
 namespace MidaDor
 {
