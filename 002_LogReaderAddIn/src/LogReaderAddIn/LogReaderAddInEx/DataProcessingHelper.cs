@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Office = Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
-using LogReader;
 using MidaDor;
 using System.Linq;
 using System.Xml.Linq;
@@ -110,7 +109,7 @@ namespace LogReaderAddIn
 
         public static DataTable ConvertCSVStreamToDataTable(Stream stream, string columnNameModificationPrefix, out string outputMsg)
         {
-            DataTable dataTable = new CsvHelper(CSVProcessingType.CSVProcessingType_CSVLib).CSVtoDataTableWithCSVLib(new StreamReader(stream), columnNameModificationPrefix, out outputMsg);            
+            DataTable dataTable = new MidaDor.CsvHelper(CSVProcessingType.ExternalLibraryProcessing).CSVtoDataTableWithCSVLib(new StreamReader(stream), columnNameModificationPrefix, out outputMsg);            
             return dataTable;
         }
 

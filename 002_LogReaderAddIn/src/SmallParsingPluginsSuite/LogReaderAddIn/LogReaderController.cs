@@ -40,8 +40,8 @@ namespace LogReaderAddIn
                 switch (ext)
                 {
                     case ".csv":
-                        MidaDor.Rml3Helper helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.MinimalPost);
-                        EnrichedLogTable = helper.processPositionLogToDataTable(Configuration.RawLogFilePath, ref errorMessage, issueStream);
+                        MidaDor.Rml3Helper helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.ExternalLibraryProcessing);
+                        EnrichedLogTable = helper.processPositionLogToDataTable(Configuration.RawLogFilePath, out errorMessage, issueStream);
                         break;
                     case ".xml":
                         MidaDor.Rml4Helper helper2 = new MidaDor.Rml4Helper();

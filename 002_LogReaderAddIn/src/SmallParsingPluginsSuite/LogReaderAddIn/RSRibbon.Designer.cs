@@ -7,6 +7,12 @@ namespace LogReaderAddIn
         /// </summary>
         private System.ComponentModel.IContainer components = null;
 
+        public RSRibbon()
+            : base(Globals.Factory.GetRibbonFactory())
+        {
+            InitializeComponent();
+        }
+
         /// <summary> 
         /// Clean up any resources being used.
         /// </summary>
@@ -113,6 +119,10 @@ namespace LogReaderAddIn
         internal Microsoft.Office.Tools.Ribbon.RibbonTab mainTab;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup RSRibbonGroup;
         internal Microsoft.Office.Tools.Ribbon.RibbonGroup group1;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnStart;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnConfiguration;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnIssuesMap;
+        internal Microsoft.Office.Tools.Ribbon.RibbonButton btnSaveIssuesMap;
     }
 
     [System.Diagnostics.DebuggerNonUserCode]
