@@ -251,20 +251,10 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// A cell's value, or a 1-based object[,] of the values; an array set fills the cells from the top left, anything else fills every cell
+        /// Written to the cells: an object[,] fills them from the top left cell, anything else fills every cell
         /// </summary>
         public object Value
         {
-            get
-            {
-                if (Top == Bottom && Left == Right)
-                    return sheet.GetValue(Top, Left);
-                object[,] values = (object[,])Array.CreateInstance(typeof(object), new[] { Bottom - Top + 1, Right - Left + 1 }, new[] { 1, 1 });
-                for (int row = Top; row <= Bottom; row++)
-                    for (int column = Left; column <= Right; column++)
-                        values[row - Top + 1, column - Left + 1] = sheet.GetValue(row, column);
-                return values;
-            }
             set
             {
                 object[,] values = value as object[,];
