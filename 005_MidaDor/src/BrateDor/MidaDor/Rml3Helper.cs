@@ -613,8 +613,8 @@ namespace MidaDor
             var diffin1 = from pos1elms in x1Doc.Descendants("positions").Elements()
                           select pos1elms;
             IEnumerable<XElement>
-            newPosIn1 = diffin1.Except(x2Doc.Descendants("positions").Elements());
-            foreach (XElement pstn in newPosIn1.Descendants("positions").Elements())
+            newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
+            foreach (XElement pstn in newPosIn1)
             {
                 sw.WriteLine("diffin1" + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString() + c + c);
             }
@@ -622,8 +622,8 @@ namespace MidaDor
             IEnumerable<XElement> diffin2 = from pos2elms in x2Doc.Descendants("positions").Elements()
                                                                select pos2elms;
             IEnumerable<XElement>
-            newPosIn2 = diffin2.Except(x1Doc.Descendants("positions").Elements());
-            foreach (XElement pstn in newPosIn2.Descendants("positions").Elements())
+            newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
+            foreach (XElement pstn in newPosIn2)
             {
                 sw.WriteLine("diffin2" + c + c + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString());
             }
@@ -818,16 +818,16 @@ namespace MidaDor
 
             var diffin1 = from positions1 in x1Doc.Descendants("positions").Elements()
                           select positions1;
-            IEnumerable<XElement> newPosIn1 = diffin1.Except(x2Doc.Descendants("positions").Elements());
-            foreach (XElement position in newPosIn1.Descendants("positions").Elements())
+            IEnumerable<XElement> newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
+            foreach (XElement position in newPosIn1)
             {
                 sw.WriteLine("diffin1" + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString() + c + c);
             }
 
             IEnumerable<XElement> diffin2 = from positions2 in x2Doc.Descendants("positions").Elements()
                                             select positions2;
-            IEnumerable<XElement> newPosIn2 = diffin2.Except(x1Doc.Descendants("positions").Elements());
-            foreach (XElement position in newPosIn2.Descendants("positions").Elements())
+            IEnumerable<XElement> newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
+            foreach (XElement position in newPosIn2)
             {
                 sw.WriteLine("diffin2" + c + c + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString());
             }

@@ -1,0 +1,42 @@
+using System;
+using System.Data;
+using System.IO;
+using MidaDor;
+using Xunit;
+
+namespace MidaDorTests
+{
+    public class HoldingsSecuritiesExportTests
+    {
+        private const string Log =
+            "<translationLogs><summaryInfo><processDate>2026-12-01</processDate></summaryInfo>"
+            + "<holdingGroup name=\"HG1\"><holdingSummary><holdingName>H1</holdingName><status>Success</status>"
+            + "<pricedSecurityName>SEC1</pricedSecurityName><customBucketList /><clientMarketValue>100</clientMarketValue>"
+            + "<amountInfo><amount>10</amount><amountType>Units</amountType></amountInfo></holdingSummary></holdingGroup>"
+            + "<securitySummary><pricedSecurityName>SEC1</pricedSecurityName><status>Success</status><customBucketList>"
+            + "<customBucket name=\"gicsSubIndustry\">Banks</customBucket><customBucket name=\"Rating\">AA</customBucket>"
+            + "</customBucketList></securitySummary></translationLogs>";
+
+        [Fact]
+        public void SecuritiesHeaderNamesGicsSubIndustryAndTheCustomBuckets()
+        {
+            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
+            Directory.CreateDirectory(dir);
+            try
+            {
+                File.WriteAllText(Path.Combine(dir, "log.xml"), Log);
+                new Rml4Helper().ProcessPositionLogHldSec(Path.Combine(dir, "log.xml"), Path.Combine(dir, "out.csv"));
+
+                string outputMsg;
+                DataTable securities = new MidaDor.CsvHelper(CSVProcessingType.ExternalLibraryProcessing)
+                    .CSVtoDataTable(Path.Combine(dir, "outSecurities.csv"), out outputMsg);
+                Assert.Equal("Banks", securities.Rows[0]["gicsSubIndustry"]);
+                Assert.Equal("Rating~AA", securities.Rows[0]["customBuckets"]);
+            }
+            finally
+            {
+                Directory.Delete(dir, true);
+            }
+        }
+    }
+}
