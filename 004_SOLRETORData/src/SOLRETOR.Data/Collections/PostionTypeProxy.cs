@@ -51,7 +51,7 @@ namespace SOLRETOR.Data
                 if (positionTypeDic.Values.Contains(item.PositionTypeName))
                 {
                     int id = GetPostionIDByName(item.PositionTypeName);
-                    if (positionTypeDic[id] != item.PositionTypeName)
+                    if (id != item.PositionTypeID)
                     {                        
                             throw new Exception(String.Format("Error. Name {0}({1}) is duplicated.", item.PositionTypeName, item.PositionTypeID));                        
                     }
