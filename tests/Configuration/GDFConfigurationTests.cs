@@ -12,10 +12,8 @@ namespace SmallParsingPluginsSuite.Tests.Configuration
     public class GDFConfigurationTests : IDisposable
     {
         private const string ConfigFile = @"Configuration\GDF.Config.xml";
-        private const string LoadByUri = "On Linux XmlDocument.Load(string) resolves the name as a URI, "
-            + "Configuration/GDF.Config.xml, not the file File.Exists found: awaiting a fix in GDFConfiguration.LoadConfigurations";
 
-        [Fact(Skip = LoadByUri)]
+        [Fact]
         public void ReadsSeriesTypesWithTheirMetaAndObsAttributes()
         {
             File.WriteAllText(ConfigFile, "<GDF>"
@@ -46,7 +44,7 @@ namespace SmallParsingPluginsSuite.Tests.Configuration
             Assert.Empty(configuration.SourceTypes);
         }
 
-        [Fact(Skip = LoadByUri)]
+        [Fact]
         public void BrokenConfigFileIsReported()
         {
             File.WriteAllText(ConfigFile, "<GDF><SeriesType>");

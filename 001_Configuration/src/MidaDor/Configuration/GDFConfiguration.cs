@@ -49,12 +49,12 @@ namespace MidaDor.Configuration
                 string configFile = AppDataPathHelper.AttachCommonAppDataFolderToSettings(GDF_CONFIG_FILE);
                 if (File.Exists(configFile))
                 {
-                    xmlDoc.Load(configFile);
+                    xmlDoc.LoadXml(File.ReadAllText(configFile));
                 }
                 else if (File.Exists(GDF_CONFIG_FILE)) // get from installation folder
                 {
                     configFile = GDF_CONFIG_FILE;
-                    xmlDoc.Load(configFile);
+                    xmlDoc.LoadXml(File.ReadAllText(configFile));
                 }
 
                 cfgHelper.InitFromXMLNode(xmlDoc);
