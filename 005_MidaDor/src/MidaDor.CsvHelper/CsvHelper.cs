@@ -633,7 +633,7 @@ namespace MidaDor
                             {
                                 if (row.lkp == null)
                                 {
-                                    allCols1 = allCols1 + "\"" + "\"" + delim;
+                                    if (i != IndexCol) { allCols1 = allCols1 + "\"" + "\"" + delim; }
                                 }
                                 else
                                 {
