@@ -1663,7 +1663,7 @@ namespace MidaDor
 
         public void ProcessPositionLogWS(string rmlSource, string csvDestination, bool append=false)
         {
-            ProcessPositionLogMS(rmlSource, csvDestination);
+            ProcessPositionLogMS(rmlSource, csvDestination, null, append);
         }
 
         #region Legacy methods

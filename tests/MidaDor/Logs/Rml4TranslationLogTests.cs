@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using MidaDor;
 using Xunit;
@@ -91,6 +92,23 @@ namespace MidaDorTests.Logs
             Assert.Equal("520", h3["PresentValueLocal"]);
             Assert.Equal("ISS03", h3["SOLRETOR_IssueID"]);
             Assert.Equal("Missing curve", h3["SOLRETOR_Issue"]);
+        }
+
+        [Fact]
+        public void ProcessPositionLogWS_AppendsRowsWithoutTheHeaderAndWithoutIssueMap()
+        {
+            string csv = Out("ws.csv");
+            Rml4Helper helper = new Rml4Helper();
+            using (Stream issueMap = File.OpenRead(Data("issuemap.csv")))
+            {
+                helper.ProcessPositionLogMS(Data("rml4log_ms.xml"), csv, issueMap);
+            }
+            helper.ProcessPositionLogWS(Data("rml4log_ms.xml"), csv, true);
+
+            Assert.Equal(3, File.ReadAllLines(csv).Length);
+            List<Dictionary<string, string>> rows = ParseCsv(File.ReadAllText(csv));
+            Assert.Equal(new[] { "H3", "H3" }, rows.Select(r => r["HoldingName"]));
+            Assert.Equal(new[] { "ISS03", "" }, rows.Select(r => r["SOLRETOR_IssueID"]));
         }
 
         [Fact]
