@@ -57,6 +57,17 @@ namespace MidaDorTests.Rml3
         }
 
         [Fact]
+        public void CompareRmlPositions_TagWithOneDifferingChildOrAttributeIsUnmatched()
+        {
+            // In P2 the first custom bucket and the first currency attribute differ, the last ones are the same.
+            helper.compareRMLPositions(Data("positions1.rml"), Data("positions2.rml"), Temp("diff.csv"), Temp("excpt.csv"));
+
+            string p2 = File.ReadAllLines(Temp("diff.csv")).Single(l => l.StartsWith("MatchedPositions,P2,"));
+            Assert.DoesNotContain("customBucketList matched", p2);
+            Assert.EndsWith(":currency unmatched:", p2);
+        }
+
+        [Fact]
         public void CompareRmlPositionsTake1_NotesEachTagOutsideTheBucketLists()
         {
             // Take1 writes its exception file to a fixed Windows path, which Mono takes as a file name in the current folder.

@@ -898,9 +898,9 @@ namespace MidaDor
                     {
                         if (inputTag.HasElements)
                         {
+                            nbMatched = true;
                             foreach (XElement tag in inputTag.Elements())
                             {
-                                nbMatched = true;
                                 nbNodeTagNotes = string.Empty;
                                 nbMatchedTagAttrib = false;
 
@@ -943,9 +943,9 @@ namespace MidaDor
                             {
                                 if (inputTag.HasAttributes)
                                 {
+                                    nbMatched = true;
                                     foreach (XAttribute attrb1 in inputTag.Attributes())
                                     {
-                                        nbMatched = true;
                                         nbNodeTagAttribNotes = string.Empty;
                                         nbMatchedTag = false;
 
