@@ -6,7 +6,7 @@ using Xunit;
 
 namespace MidaDorTests.Rml3
 {
-    // positions1.rml: equity P1 (all client buckets), genericBond P2 (Fund F2, Desk D2, currency type ISO), equity P3 (no buckets).
+    // positions1.rml: equity P1 (all client buckets), genericBond P2 (an isin, Fund F2, Desk D2, currency type ISO), equity P3 (no buckets).
     // positions2.rml: P1 the same, P2 with quantity 20, Fund F9 and currency type ISO4217, P3 as a genericBond.
     public class Rml3PositionsTests : Rml3TestBase
     {
@@ -68,6 +68,20 @@ namespace MidaDorTests.Rml3
         }
 
         [Fact]
+        public void CompareRmlPositions_NotesADifferingTagUnmatchedAndAnAbsentOneMissing()
+        {
+            // P2's quantity differs (and is not its last tag); its isin is only in positions1.rml.
+            helper.compareRMLPositions(Data("positions1.rml"), Data("positions2.rml"), Temp("diff.csv"), Temp("excpt.csv"));
+
+            string p2 = File.ReadAllLines(Temp("diff.csv")).Single(l => l.StartsWith("MatchedPositions,P2,"));
+            Assert.EndsWith(",genericBond,positionId matched:positionName matched:quantity unmatched:couponRate matched::"
+                + "customBucketList unmatched:currency unmatched:", p2);
+            string[] excpt = File.ReadAllLines(Temp("excpt.csv"));
+            Assert.Contains("P2,\"Bond 5%\",genericBond,isin,missing Tag", excpt);
+            Assert.DoesNotContain("P2,\"Bond 5%\",genericBond,quantity,missing Tag", excpt);
+        }
+
+        [Fact]
         public void CompareRmlPositionsTake1_NotesEachTagOutsideTheBucketLists()
         {
             // Take1 writes its exception file to a fixed Windows path, which Mono takes as a file name in the current folder.
@@ -81,12 +95,13 @@ namespace MidaDorTests.Rml3
                 Assert.Equal("MatchedPositions,P1,\"Acme, Inc\",equity,P1,\"Acme, Inc\",equity,"
                     + "positionId matched:positionName matched:quantity matched:customBucketList matched:", matched[0]);
                 Assert.StartsWith("MatchedPositions,P2,\"Bond 5%\",genericBond,P2,\"Bond 5%\",genericBond,"
-                    + "positionId matched:positionName matched:quantity unmatched:couponRate matched:currency unmatched:customBucketList ", matched[1]);
+                    + "positionId matched:positionName matched:quantity unmatched:couponRate matched:isin unmatched:currency unmatched:customBucketList ", matched[1]);
                 string[] excptLines = File.ReadAllLines(excpt);
-                Assert.Equal(3, excptLines.Length);
+                Assert.Equal(4, excptLines.Length);
                 Assert.Equal("File1.PositionId,\"File1.PositionName\",File1.PositionType,Tag,TagValue1,TagValue2", excptLines[0]);
                 Assert.StartsWith("P2,\"Bond 5%\",genericBond,quantity,10,", excptLines[1]);
-                Assert.StartsWith("P2,\"Bond 5%\",genericBond,currency,USD,", excptLines[2]);
+                Assert.Equal("P2,\"Bond 5%\",genericBond,isin,XS0000000001,XS0000000001", excptLines[2]);
+                Assert.StartsWith("P2,\"Bond 5%\",genericBond,currency,USD,", excptLines[3]);
             }
             finally
             {

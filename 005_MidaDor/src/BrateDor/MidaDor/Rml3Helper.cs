@@ -883,7 +883,6 @@ namespace MidaDor
             {
                 //Compare node name first - if matched then compare node names and value
                 nbMatched = false;
-                nbNotes = string.Empty;
 
                 if (XNode.DeepEquals(inputTag, parentTag))
                 {
