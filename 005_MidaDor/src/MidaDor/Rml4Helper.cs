@@ -2507,7 +2507,7 @@ namespace MidaDor
             
             //state positions to extract
             RMModel[] RMModels = new RMModel[1];
-            RMModels[0] = new RMModel("exchangeTraded",3);
+            RMModels[0] = new RMModel("exchangeTradedModel",3);
 
             ArrayList rmlCusip09Ext = new ArrayList();
             

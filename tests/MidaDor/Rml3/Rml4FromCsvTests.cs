@@ -36,5 +36,25 @@ namespace MidaDorTests.Rml3
             Assert.Equal(new[] { "O4", "Tech" }, fundB[1].Element("customBucketList").Elements().Select(b => b.Element("customBucketValue").Value));
             Assert.Equal(new[] { "Acme", "Beta" }, groups[0].Element("holdingList").Elements("holding").Select(h => h.Element("holdingName").Value));
         }
+
+        [Fact]
+        public void CsvToRml4PositionFile_KeepsThreeTypedAndThreeExchangeTradedSecuritiesWithTheirHoldings()
+        {
+            helper.CSVtoRML4(Data("holdings.csv"), Temp("full.rml"));
+            XDocument full = XDocument.Load(Temp("full.rml"));
+            full.Root.Element("securityList").Elements("security").Last().Add(new XElement("securityType", "Equity"));
+            full.Save(Temp("full.rml"));
+
+            helper.CSVtoRML4PositionFile(Temp("full.rml"), Temp("sample.rml"));
+
+            XElement root = XDocument.Load(Temp("sample.rml")).Root;
+            Assert.Equal(new[] { "555555555", "111111111", "222222222", "333333333" },
+                root.Element("securityList").Elements("security").Select(s => s.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value));
+            XElement group = root.Element("holdingGroupList").Element("holdingGroup");
+            Assert.Equal("Example Fund", group.Element("holdingGroupName").Value);
+            XElement[] holdings = group.Element("holdingList").Elements("holding").ToArray();
+            Assert.Equal(new[] { "Eps", "Acme", "Acme", "Beta", "Gamma" }, holdings.Select(h => h.Element("holdingName").Value));
+            Assert.Equal(new[] { "O5", "O1", "O4", "O2", "O3" }, holdings.Select(h => h.Element("customBucketList").Element("customBucket").Element("customBucketValue").Value));
+        }
     }
 }
