@@ -54,6 +54,7 @@ namespace MidaDor
             this.RmlSource = pathSourceRml;
  
             initModels();
+            initRiskSettingsPath();
         }
         public Rml3Helper(CSVProcessingType processingType, string pathSourceRml, string pathDestRml, string outputType)
         {
@@ -62,6 +63,7 @@ namespace MidaDor
             this.RmlSource = pathSourceRml;
 
             initModels();
+            initRiskSettingsPath();
         }
 
         private void initModels()
@@ -883,7 +885,6 @@ namespace MidaDor
             {
                 //Compare node name first - if matched then compare node names and value
                 nbMatched = false;
-                nbNotes = string.Empty;
 
                 if (XNode.DeepEquals(inputTag, parentTag))
                 {
@@ -898,9 +899,9 @@ namespace MidaDor
                     {
                         if (inputTag.HasElements)
                         {
+                            nbMatched = true;
                             foreach (XElement tag in inputTag.Elements())
                             {
-                                nbMatched = true;
                                 nbNodeTagNotes = string.Empty;
                                 nbMatchedTagAttrib = false;
 
@@ -943,9 +944,9 @@ namespace MidaDor
                             {
                                 if (inputTag.HasAttributes)
                                 {
+                                    nbMatched = true;
                                     foreach (XAttribute attrb1 in inputTag.Attributes())
                                     {
-                                        nbMatched = true;
                                         nbNodeTagAttribNotes = string.Empty;
                                         nbMatchedTag = false;
 
