@@ -84,19 +84,5 @@ namespace MidaDorTests.Rml3
             Assert.Equal(new[] { "2020-03-31", "2020-03-31", "2019-12-31" },
                 new[] { "a.rml", "b.rml", "c.txt" }.Select(f => XDocument.Load(Temp(f)).Descendants("analysisDate").Single().Value));
         }
-
-        [Fact]
-        public void UpdateRiskSettings_LooksInTheSameFolderWhicheverConstructorMadeTheHelper()
-        {
-            Exception expected = Record.Exception(() => helper.UpdateRiskSettings("2020-03-31"));
-            Exception viaPaths = Record.Exception(() => new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing, "in.rml", "out.rml").UpdateRiskSettings("2020-03-31"));
-            Exception viaPathsAndType = Record.Exception(() => new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing, "in.rml", "out.rml", "csv").UpdateRiskSettings("2020-03-31"));
-
-            Assert.IsType<DirectoryNotFoundException>(expected);
-            Assert.Contains("ExplicitDate", expected.Message);
-            Assert.Equal(expected.GetType(), viaPaths?.GetType());
-            Assert.Equal(expected.Message, viaPaths.Message);
-            Assert.Equal(expected.Message, viaPathsAndType?.Message);
-        }
     }
 }

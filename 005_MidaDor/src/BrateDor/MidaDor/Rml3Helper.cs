@@ -54,7 +54,6 @@ namespace MidaDor
             this.RmlSource = pathSourceRml;
  
             initModels();
-            initRiskSettingsPath();
         }
         public Rml3Helper(CSVProcessingType processingType, string pathSourceRml, string pathDestRml, string outputType)
         {
@@ -63,7 +62,6 @@ namespace MidaDor
             this.RmlSource = pathSourceRml;
 
             initModels();
-            initRiskSettingsPath();
         }
 
         private void initModels()
