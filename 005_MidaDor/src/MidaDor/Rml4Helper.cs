@@ -1663,7 +1663,7 @@ namespace MidaDor
 
         public void ProcessPositionLogWS(string rmlSource, string csvDestination, bool append=false)
         {
-            ProcessPositionLogMS(rmlSource, csvDestination);
+            ProcessPositionLogMS(rmlSource, csvDestination, null, append);
         }
 
         #region Legacy methods
@@ -1693,7 +1693,7 @@ namespace MidaDor
                 delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
                 "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
 
-            sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustrycustomBuckets");
+            sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
 
             if (doc.Elements("translationLogs").Any())
             {
@@ -2507,7 +2507,7 @@ namespace MidaDor
             
             //state positions to extract
             RMModel[] RMModels = new RMModel[1];
-            RMModels[0] = new RMModel("exchangeTraded",3);
+            RMModels[0] = new RMModel("exchangeTradedModel",3);
 
             ArrayList rmlCusip09Ext = new ArrayList();
             
