@@ -50,8 +50,8 @@ namespace MidaDorTests.Csv
             dt.Rows.Add("", "");
             dt.Rows.Add("Lee, Bob", "2");
 
-            var kept = Path.Combine(Dir, "kept.csv");
-            var dropped = Path.Combine(Dir, "dropped.csv");
+            var kept = Path.Combine(TempDir, "kept.csv");
+            var dropped = Path.Combine(TempDir, "dropped.csv");
             helper.DataTableToCSV(dt, kept);
             CsvTool.DataTableToCSV(dt, dropped, true);
 
@@ -84,7 +84,7 @@ namespace MidaDorTests.Csv
             dt.Columns.Add("Sec__Id");
             dt.Columns.Add("Qty");
             dt.Rows.Add("S1", "1,5");
-            var dest = Path.Combine(Dir, "out.csv");
+            var dest = Path.Combine(TempDir, "out.csv");
 
             CsvTool.LINQResultsToCSV(dt.AsEnumerable().AsQueryable(), dest, ".", true);
             CsvTool.LINQResultsToCSV(dt.AsEnumerable().AsQueryable(), dest, ".", true);

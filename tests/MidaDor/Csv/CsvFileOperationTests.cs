@@ -17,16 +17,16 @@ namespace MidaDorTests.Csv
         public void CopyFile_AddsTimestampBesideTheSourceOrInTheGivenFolder()
         {
             var src = Write("people.csv", People);
-            var other = Directory.CreateDirectory(Path.Combine(Dir, "bak")).FullName;
+            var other = Directory.CreateDirectory(Path.Combine(TempDir, "bak")).FullName;
 
             var beside = helper.copyFile(src);
             var inFolder = helper.copyFile(src, other);
 
-            Assert.Equal(Dir, Path.GetDirectoryName(beside));
+            Assert.Equal(TempDir, Path.GetDirectoryName(beside));
             Assert.Equal(other, Path.GetDirectoryName(inFolder));
             Assert.Matches(@"^people_\d{8}_\d{6}_\d{3}\.csv$", Path.GetFileName(inFolder));
             Assert.Equal(People, File.ReadAllText(inFolder));
-            var ex = Assert.Throws<Exception>(() => helper.copyFile(Path.Combine(Dir, "none.csv"), other));
+            var ex = Assert.Throws<Exception>(() => helper.copyFile(Path.Combine(TempDir, "none.csv"), other));
             Assert.StartsWith("Error trying to back up file", ex.Message);
         }
 
@@ -35,7 +35,7 @@ namespace MidaDorTests.Csv
         {
             var concat = Write("concat.csv", People);
             var added = Write("added.csv", People);
-            var selected = Path.Combine(Dir, "selected.csv");
+            var selected = Path.Combine(TempDir, "selected.csv");
 
             helper.concatenateCols(concat, "First,Last", "Full", " ");
             helper.addCol(added, "Desk", "NY");
@@ -43,7 +43,7 @@ namespace MidaDorTests.Csv
 
             Assert.Equal(new[] { "Id,First,Last,Team,Full", "\"1\",\"Ann\",\"Lee\",\"A\",\"Ann Lee\"",
                 "\"2\",\"Bob\",\"Ray\",\"B\",\"Bob Ray\"", "\"3\",\"Cy\",\"Fox\",\"A\",\"Cy Fox\"" }, File.ReadAllLines(concat));
-            Assert.Equal(People, File.ReadAllText(Directory.GetFiles(Dir, "concat_*.csv").Single()));
+            Assert.Equal(People, File.ReadAllText(Directory.GetFiles(TempDir, "concat_*.csv").Single()));
             Assert.Equal(new[] { "Id,First,Last,Team,Desk", "1,Ann,Lee,A,NY", "2,Bob,Ray,B,NY", "3,Cy,Fox,A,NY" }, File.ReadAllLines(added));
             Assert.Equal(new[] { "Id,Last", "1,Lee", "2,Ray", "3,Fox" }, File.ReadAllLines(selected));
         }
@@ -52,9 +52,9 @@ namespace MidaDorTests.Csv
         public void RowOperations_FilterGroupAndUnion()
         {
             var src = Write("people.csv", People);
-            var filtered = Path.Combine(Dir, "filtered.csv");
-            var grouped = Path.Combine(Dir, "grouped.csv");
-            var union = Path.Combine(Dir, "union.csv");
+            var filtered = Path.Combine(TempDir, "filtered.csv");
+            var grouped = Path.Combine(TempDir, "grouped.csv");
+            var union = Path.Combine(TempDir, "union.csv");
 
             helper.filterDataByCol(src, "Team", "A", filtered);
             helper.groupDataByCol(src, grouped, "Team");
@@ -105,12 +105,12 @@ namespace MidaDorTests.Csv
             var rm4a = Write("a.csv", "Level,Position [sampleuser@samplehost]\\Name,Security ID,Market Value [USD]\n"
                 + "0,Bond A,S1,100\n1,Bond A lot,S1,50\n0,Stock B,S2,200\n");
             var rm4b = Write("b.csv", "Level,Name,Security ID,Price\n0,Bond A,S1,99.5\n");
-            var merged = Path.Combine(Dir, "merged.csv");
+            var merged = Path.Combine(TempDir, "merged.csv");
 
             var dt = helper.CSVtoDataTableRM3(rm3);
             helper.mergeReportsRM4(rm4a, rm4b, merged, "SecurityID");
 
-            Assert.Equal(new[] { "Portfolio,Market Value,VaR", "Fund A,100,5", "Fund B,200,7" }, File.ReadAllLines(Path.Combine(Dir, "report.csv")));
+            Assert.Equal(new[] { "Portfolio,Market Value,VaR", "Fund A,100,5", "Fund B,200,7" }, File.ReadAllLines(Path.Combine(TempDir, "report.csv")));
             Assert.Equal(new object[] { "Fund B", "200", "7" }, dt.Rows[1].ItemArray);
             Assert.Equal("Level,Name,SecurityID,USD", File.ReadAllLines(rm4a)[0]);
             Assert.Equal(new[] { "source1.Level,source1.Name,source1.SecurityID,source1.USD,source2.Level,source2.Name,source2.SecurityID,source2.Price",
@@ -127,9 +127,9 @@ namespace MidaDorTests.Csv
             helper.cleanupProcessLog(ref log);
             CsvTool.ReplaceHeaders(headers, "[p]", new Hashtable { { "A", "Alpha" }, { "B", "Beta" } }, ",");
             var ht = helper.CSVtoHashtable(holidays);
-            var ex = Assert.Throws<Exception>(() => helper.CSVtoHashtable(Path.Combine(Dir, "none.csv")));
+            var ex = Assert.Throws<Exception>(() => helper.CSVtoHashtable(Path.Combine(TempDir, "none.csv")));
 
-            Assert.Equal(Path.Combine(Dir, "proc_log.csv"), log);
+            Assert.Equal(Path.Combine(TempDir, "proc_log.csv"), log);
             Assert.Equal(new[] { "x,y,z", "1,2,3,4" }, File.ReadAllLines(log));
             Assert.Equal("Alpha,Beta,C\n1,2,3\n", File.ReadAllText(headers));
             Assert.Equal(2, ht.Count);

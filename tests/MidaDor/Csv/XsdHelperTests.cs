@@ -17,7 +17,7 @@ namespace MidaDorTests.Csv
         {
             var helper = new XsdHelper();
             overrides = helper.getXsdOverridesFromCSV_Default(CopyData("xsd_overrides.csv"));
-            var output = Path.Combine(Dir, "out.xsd");
+            var output = Path.Combine(TempDir, "out.xsd");
             helper.applyXsdOverrides(CopyData("schema.xsd"), output, overrides.Skip(skip).Take(take).ToArray());
             return XDocument.Load(output).Root;
         }

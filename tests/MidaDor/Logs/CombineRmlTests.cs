@@ -11,13 +11,13 @@ namespace MidaDorTests.Logs
         [Fact]
         public void Rml4Combine_MergesHoldingGroupsOfTheSameName_ThenDeleteHoldingGroupRemovesOne()
         {
-            Directory.CreateDirectory(Out("in"));
+            Directory.CreateDirectory(Temp("in"));
             CopyData("rml4_positions.xml", Path.Combine("in", "a.xml"));
             CopyData("rml4_positions2.xml", Path.Combine("in", "b.xml"));
             CopyData("rml4_positions2.xml", Path.Combine("in", "c.bak"));
-            string combined = Out("combined.xml");
+            string combined = Temp("combined.xml");
             Rml4Helper helper = new Rml4Helper();
-            helper.combineRMLPositions(Out("in"), "*.xml", combined);
+            helper.combineRMLPositions(Temp("in"), "*.xml", combined);
 
             XElement root = XDocument.Load(combined).Root;
             Assert.Equal(new[] { "BOND1:2020-01-31", "CASH", "EQ1" },
@@ -35,12 +35,12 @@ namespace MidaDorTests.Logs
         [Fact]
         public void Rml3Combine_PutsThePositionsOfTheMatchingFilesInOneFile()
         {
-            Directory.CreateDirectory(Out("in"));
+            Directory.CreateDirectory(Temp("in"));
             CopyData("rml3_positions.xml", Path.Combine("in", "a.rml"));
             CopyData("rml3_positions.xml", Path.Combine("in", "b.rml"));
             CopyData("rml3_positions.xml", Path.Combine("in", "c.xml"));
-            string combined = Out("combined.rml");
-            new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing).combineRMLPositions(Out("in"), "*.rml", combined);
+            string combined = Temp("combined.rml");
+            new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing).combineRMLPositions(Temp("in"), "*.rml", combined);
 
             XElement root = XDocument.Load(combined).Root;
             Assert.Equal("positions", root.Name.LocalName);

@@ -5,32 +5,17 @@ using System.Linq;
 
 namespace MidaDorTests.Logs
 {
-    /// <summary>
-    /// Data files of these tests and a temp folder for their outputs, removed afterwards
-    /// </summary>
-    public abstract class LogsTestBase : IDisposable
+    public abstract class LogsTestBase : TempFolderTest
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
         protected LogsTestBase()
+            : base("Logs")
         {
-            Directory.CreateDirectory(dir);
-        }
-
-        protected static string Data(string name)
-        {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Logs", name);
-        }
-
-        protected string Out(string name)
-        {
-            return Path.Combine(dir, name);
         }
 
         protected string CopyData(string name, string copyName)
         {
-            File.Copy(Data(name), Out(copyName));
-            return Out(copyName);
+            File.Copy(Data(name), Temp(copyName));
+            return Temp(copyName);
         }
 
         /// <summary>
@@ -46,11 +31,6 @@ namespace MidaDorTests.Logs
                     .Where(c => c.name.Length > 0)
                     .ToDictionary(c => c.name, c => c.value))
                 .ToList();
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
         }
     }
 }

@@ -11,7 +11,7 @@ namespace MidaDorTests.Logs
         public void ProcessPositionLogCSV_DropsThePreambleAndMapsIssuesByMessage()
         {
             string log = CopyData("rm3_process.csv", "rm3.csv");
-            string csv = Out("rm3_enriched.csv");
+            string csv = Temp("rm3_enriched.csv");
             using (Stream issueMap = File.OpenRead(Data("issuemap.csv")))
             {
                 new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing).processPositionLogCSV(log, csv, issueMap);
@@ -36,7 +36,7 @@ namespace MidaDorTests.Logs
 
             Assert.Null(outputMsg);
             Assert.Equal(File.ReadAllText(Data("rm3_process.csv")), File.ReadAllText(log));
-            Assert.Equal(4, File.ReadAllLines(Out("ProcessLog_20200131.csv")).Length);
+            Assert.Equal(4, File.ReadAllLines(Temp("ProcessLog_20200131.csv")).Length);
             Assert.Equal(3, table.Rows.Count);
             Assert.Equal("Bond A", table.Rows[0]["Position Name"]);
             Assert.Equal("ERROR", table.Rows[0]["SOLRETOR_Status"]);

@@ -12,7 +12,7 @@ namespace MidaDorTests.Logs
         [Fact]
         public void ProcessPositionLog_JoinsHoldingsToSecuritiesAndMapsTheFirstMatchingIssue()
         {
-            string csv = Out("log.csv");
+            string csv = Temp("log.csv");
             using (Stream issueMap = File.OpenRead(Data("issuemap.csv")))
             {
                 new Rml4Helper().ProcessPositionLog(Data("rml4log_plain.xml"), csv, issueMap);
@@ -65,7 +65,7 @@ namespace MidaDorTests.Logs
         [Fact]
         public void ProcessPositionLogMS_ReadsTheNamespacedLog()
         {
-            string csv = Out("ms.csv");
+            string csv = Temp("ms.csv");
             Rml4Helper helper = new Rml4Helper();
             using (Stream issueMap = File.OpenRead(Data("issuemap.csv")))
             {
@@ -97,7 +97,7 @@ namespace MidaDorTests.Logs
         [Fact]
         public void ProcessPositionLogWS_AppendsRowsWithoutTheHeaderAndWithoutIssueMap()
         {
-            string csv = Out("ws.csv");
+            string csv = Temp("ws.csv");
             Rml4Helper helper = new Rml4Helper();
             using (Stream issueMap = File.OpenRead(Data("issuemap.csv")))
             {

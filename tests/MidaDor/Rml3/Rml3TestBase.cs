@@ -1,30 +1,10 @@
-using System;
-using System.IO;
-
 namespace MidaDorTests.Rml3
 {
-    public abstract class Rml3TestBase : IDisposable
+    public abstract class Rml3TestBase : TempFolderTest
     {
-        protected readonly string TempDir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
         protected Rml3TestBase()
+            : base("Rml3")
         {
-            Directory.CreateDirectory(TempDir);
-        }
-
-        protected static string Data(string name)
-        {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Rml3", name);
-        }
-
-        protected string Temp(string name)
-        {
-            return Path.Combine(TempDir, name);
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(TempDir, true);
         }
     }
 }

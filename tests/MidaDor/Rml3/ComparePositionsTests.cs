@@ -1,25 +1,16 @@
-using System;
 using System.IO;
 using System.Linq;
 using MidaDor;
 using Xunit;
 
-namespace MidaDorTests
+namespace MidaDorTests.Rml3
 {
-    public class ComparePositionsTests : IDisposable
+    public class ComparePositionsTests : Rml3TestBase
     {
-        private readonly string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-
         public ComparePositionsTests()
         {
-            Directory.CreateDirectory(dir);
-            File.WriteAllText(Path.Combine(dir, "1.xml"), Positions("SHARED", "ONLYIN1"));
-            File.WriteAllText(Path.Combine(dir, "2.xml"), Positions("SHARED", "ONLYIN2"));
-        }
-
-        public void Dispose()
-        {
-            Directory.Delete(dir, true);
+            File.WriteAllText(Temp("1.xml"), Positions("SHARED", "ONLYIN1"));
+            File.WriteAllText(Temp("2.xml"), Positions("SHARED", "ONLYIN2"));
         }
 
         private static string Positions(params string[] ids)
@@ -31,9 +22,9 @@ namespace MidaDorTests
         [Fact]
         public void EachFileOwnPositionGetsItsDiffRowAndTheSharedOneIsMatched()
         {
-            string diff = Path.Combine(dir, "diff.csv");
+            string diff = Temp("diff.csv");
             new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing)
-                .compareRMLPositions(Path.Combine(dir, "1.xml"), Path.Combine(dir, "2.xml"), diff, Path.Combine(dir, "excpt.csv"));
+                .compareRMLPositions(Temp("1.xml"), Temp("2.xml"), diff, Temp("excpt.csv"));
 
             string[] rows = File.ReadAllLines(diff).Skip(1).ToArray();
             Assert.Equal(3, rows.Length);
@@ -45,9 +36,9 @@ namespace MidaDorTests
         [Fact]
         public void Take1ListsTheUnmatchedPositionsToo()
         {
-            string diff = Path.Combine(dir, "diff.csv");
+            string diff = Temp("diff.csv");
             new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing)
-                .compareRMLPositionsTake1(Path.Combine(dir, "1.xml"), Path.Combine(dir, "2.xml"), diff);
+                .compareRMLPositionsTake1(Temp("1.xml"), Temp("2.xml"), diff);
             // Take1 writes its exceptions to a fixed Windows path, a plain file name here
             File.Delete(@"D:\TalsaVel\Clients\ClientB\RSTranslator2.0\user.20130304.exception.csv");
 

@@ -1,12 +1,11 @@
-using System;
 using System.Data;
 using System.IO;
 using MidaDor;
 using Xunit;
 
-namespace MidaDorTests
+namespace MidaDorTests.Logs
 {
-    public class HoldingsSecuritiesExportTests
+    public class HoldingsSecuritiesExportTests : LogsTestBase
     {
         private const string Log =
             "<translationLogs><summaryInfo><processDate>2026-12-01</processDate></summaryInfo>"
@@ -20,23 +19,14 @@ namespace MidaDorTests
         [Fact]
         public void SecuritiesHeaderNamesGicsSubIndustryAndTheCustomBuckets()
         {
-            string dir = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString());
-            Directory.CreateDirectory(dir);
-            try
-            {
-                File.WriteAllText(Path.Combine(dir, "log.xml"), Log);
-                new Rml4Helper().ProcessPositionLogHldSec(Path.Combine(dir, "log.xml"), Path.Combine(dir, "out.csv"));
+            File.WriteAllText(Temp("log.xml"), Log);
+            new Rml4Helper().ProcessPositionLogHldSec(Temp("log.xml"), Temp("out.csv"));
 
-                string outputMsg;
-                DataTable securities = new MidaDor.CsvHelper(CSVProcessingType.ExternalLibraryProcessing)
-                    .CSVtoDataTable(Path.Combine(dir, "outSecurities.csv"), out outputMsg);
-                Assert.Equal("Banks", securities.Rows[0]["gicsSubIndustry"]);
-                Assert.Equal("Rating~AA", securities.Rows[0]["customBuckets"]);
-            }
-            finally
-            {
-                Directory.Delete(dir, true);
-            }
+            string outputMsg;
+            DataTable securities = new MidaDor.CsvHelper(CSVProcessingType.ExternalLibraryProcessing)
+                .CSVtoDataTable(Temp("outSecurities.csv"), out outputMsg);
+            Assert.Equal("Banks", securities.Rows[0]["gicsSubIndustry"]);
+            Assert.Equal("Rating~AA", securities.Rows[0]["customBuckets"]);
         }
     }
 }
