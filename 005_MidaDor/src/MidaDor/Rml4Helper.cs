@@ -1924,7 +1924,7 @@ namespace MidaDor
                         {
                             yieldCurveFamily = et.Value;
                         }
-                        else if (et.Attribute("name").Value.Equals("longShohs"))
+                        else if (et.Attribute("name").Value.Equals("longShort"))
                         {
                             longShortIndicator = et.Value;
                         }

@@ -14,10 +14,11 @@ namespace MidaDorTests.Logs
             + "<amountInfo><amount>10</amount><amountType>Units</amountType></amountInfo></holdingSummary></holdingGroup>"
             + "<securitySummary><pricedSecurityName>SEC1</pricedSecurityName><status>Success</status><customBucketList>"
             + "<customBucket name=\"gicsSubIndustry\">Banks</customBucket><customBucket name=\"Rating\">AA</customBucket>"
-            + "</customBucketList></securitySummary></translationLogs>";
+            + "</customBucketList><engineTagList><customBucket name=\"longShort\">Long</customBucket></engineTagList>"
+            + "</securitySummary></translationLogs>";
 
         [Fact]
-        public void SecuritiesHeaderNamesGicsSubIndustryAndTheCustomBuckets()
+        public void SecuritiesHeaderNamesGicsSubIndustryAndTheCustomBuckets_AndLongShohsIsReadFromLongShort()
         {
             File.WriteAllText(Temp("log.xml"), Log);
             new Rml4Helper().ProcessPositionLogHldSec(Temp("log.xml"), Temp("out.csv"));
@@ -27,6 +28,7 @@ namespace MidaDorTests.Logs
                 .CSVtoDataTable(Temp("outSecurities.csv"), out outputMsg);
             Assert.Equal("Banks", securities.Rows[0]["gicsSubIndustry"]);
             Assert.Equal("Rating~AA", securities.Rows[0]["customBuckets"]);
+            Assert.Equal("Long", securities.Rows[0]["LongShohs"]);
         }
     }
 }
