@@ -31,7 +31,7 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORData
         }
 
         [Fact]
-        public void UnknownOrMissingPositionTypeGivesEmptyNames()
+        public void UnknownOrMissingPositionTypeOrAnotherIdGivesEmptyNames()
         {
             var unknown = new PositionType("Future", 9);
 
@@ -40,6 +40,7 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORData
             Assert.Equal(string.Empty, configuration.GetPositionDisplayName(unknown));
             Assert.Equal(string.Empty, configuration.GetInternalOutputPositionName(null));
             Assert.Equal(string.Empty, configuration.GetTechnicalNotesLink(unknown));
+            Assert.Equal(string.Empty, configuration.GetPositionName(new PositionType("Equity", 99)));
         }
 
         private void Add(string schemaName, string typeName, int typeId, string displayed, bool enabled)

@@ -222,7 +222,7 @@ namespace SOLRETOR.Data
                 return new List<RMLPositionNameMappingItem>();
             }
             var itemList = from RMLPositionNameMappingItem position in NameMappingItemList
-                           where position.PositionTypeName == positionType.TypeName && position.PositionTypeID == position.PositionTypeID
+                           where position.PositionTypeName == positionType.TypeName && position.PositionTypeID == positionType.TypeID
                            select position;
             return itemList;
         }
