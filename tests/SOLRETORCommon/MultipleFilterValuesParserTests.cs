@@ -15,6 +15,9 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
             Assert.True(MultipleFilterValuesParser.IsMultipleValue(built));
             Assert.Equal(new[] { "EUR", "\"USD\"", "GBP" }, MultipleFilterValuesParser.ParseMultipleValue(built));
             Assert.Equal("\"EUR\",\"USD\",\"GBP\"", MultipleFilterValuesParser.MultipleValueToString(built));
+
+            var repeated = MultipleFilterValuesParser.BuildMultipleValue(new List<string> { "USD", "EUR", "USD" });
+            Assert.Equal(new[] { "USD", "EUR", "USD" }, MultipleFilterValuesParser.ParseMultipleValue(repeated));
         }
 
         [Fact]

@@ -81,10 +81,10 @@ namespace SOLRETOR.Common.Helpers
 
             var result = new StringBuilder();
             result.Append(MULTIPLE_VALUES_HEADER);
-            foreach (var val in valuesList)
+            for (int i = 0; i < valuesList.Count; i++)
             {
-                result.Append(val);
-                if (val != valuesList.Last())
+                result.Append(valuesList[i]);
+                if (i != valuesList.Count - 1)
                 {
                     result.Append(MULTIPLE_VALUES_SEPARATOR);
                 }
