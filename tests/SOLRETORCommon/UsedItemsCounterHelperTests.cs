@@ -135,7 +135,7 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
         }
 
         [Fact]
-        public void CountsCustomBucketsOfEachMappingType()
+        public void CountsCustomBucketsOfEachMappingType_AlsoThoseSharingAFieldOrARule()
         {
             var byColumns = Bucket(Column, Column);
             byColumns.CustomBucketValueColumnID = 1;
@@ -146,6 +146,9 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
             var byFieldAndExpression = Bucket(CalculatedField, Expression);
             byFieldAndExpression.CustomBucketValueCalculatedFieldID = 11;
             byFieldAndExpression.CustomDimensionValue = "Currency";
+            var sharingFieldAndRule = Bucket(CalculatedField, LookUpRule);
+            sharingFieldAndRule.CustomBucketValueCalculatedFieldID = 11;
+            sharingFieldAndRule.CustomDimensionLookUpRuleID = 20;
             var deleted = Bucket(Column, Column);
             deleted.CustomBucketValueColumnID = 3;
             deleted.AcceptChanges();
@@ -154,10 +157,10 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
             UsedItemsCounterHelper.RecalculateInputDataSetColumnUsageToCustomBucketsItems(
                 columns, bucketsTable.Rows.Cast<GlobalCustomBucketsRow>().ToList(), fields, rules, references);
 
-            Assert.Equal(new[] { 3, 2, 2 }, columns.Select(c => c.CustomBucketsCounter));
-            Assert.Equal(new DataRow[] { byColumns, byColumns, byFieldAndExpression }, references[price]);
-            Assert.Equal(new DataRow[] { byExpressionAndRule, byFieldAndExpression }, references[quantity]);
-            Assert.Equal(new DataRow[] { byFieldAndExpression, byExpressionAndRule }, references[currency]);
+            Assert.Equal(new[] { 4, 3, 3 }, columns.Select(c => c.CustomBucketsCounter));
+            Assert.Equal(new DataRow[] { byColumns, byColumns, byFieldAndExpression, sharingFieldAndRule }, references[price]);
+            Assert.Equal(new DataRow[] { byExpressionAndRule, byFieldAndExpression, sharingFieldAndRule }, references[quantity]);
+            Assert.Equal(new DataRow[] { byFieldAndExpression, byExpressionAndRule, sharingFieldAndRule }, references[currency]);
         }
 
         private HashSet<InputDatasetColumnsRow> RecalculateTree()

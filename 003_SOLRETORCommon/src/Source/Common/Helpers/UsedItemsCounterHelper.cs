@@ -437,16 +437,14 @@ namespace SOLRETOR.Common.Helpers
             var customBucketsDimensionCalcFieldLogics = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == 4 && !item.IsCustomDimensionCalculatedFieldIDNull())
                                                                            .ToList();
 
-            var dicCalcFieldToCustomBucketValues = new Dictionary<CalculatedFieldsRow, GlobalCustomBucketsRow>();
-            customBucketsValueCalcFieldLogics.ForEach(item => { dicCalcFieldToCustomBucketValues[GetCalculatedFieldByID(item.CustomBucketValueCalculatedFieldID, calculatedFields)] = item; });
+            var dicCalcFieldToCustomBucketValues = customBucketsValueCalcFieldLogics.ToLookup(item => GetCalculatedFieldByID(item.CustomBucketValueCalculatedFieldID, calculatedFields));
 
-            var dicCalcFieldToCustomBucketDimensions = new Dictionary<CalculatedFieldsRow, GlobalCustomBucketsRow>();
-            customBucketsDimensionCalcFieldLogics.ForEach(item => { dicCalcFieldToCustomBucketDimensions[GetCalculatedFieldByID(item.CustomDimensionCalculatedFieldID, calculatedFields)] = item; });
+            var dicCalcFieldToCustomBucketDimensions = customBucketsDimensionCalcFieldLogics.ToLookup(item => GetCalculatedFieldByID(item.CustomDimensionCalculatedFieldID, calculatedFields));
 
             foreach (InputDatasetColumnsRow inputColumn in inputDatasetColumns)
             {
-                var countValueCustomBucketsMatch = dicCalcFieldToCustomBucketValues.Where(pair => ExpressionContainsWord(inputColumn.ColumnName, pair.Key.Expression)).Select(pair => pair.Value);
-                var countDimensionCustomBucketsMatch = dicCalcFieldToCustomBucketDimensions.Where(pair => ExpressionContainsWord(inputColumn.ColumnName, pair.Key.Expression)).Select(pair => pair.Value);
+                var countValueCustomBucketsMatch = dicCalcFieldToCustomBucketValues.Where(group => ExpressionContainsWord(inputColumn.ColumnName, group.Key.Expression)).SelectMany(group => group);
+                var countDimensionCustomBucketsMatch = dicCalcFieldToCustomBucketDimensions.Where(group => ExpressionContainsWord(inputColumn.ColumnName, group.Key.Expression)).SelectMany(group => group);
 
                 inputColumn.CustomBucketsCounter += countValueCustomBucketsMatch.Count();
                 ProcessInputColumnAndReferenceDictionary(inputColumn, referenceDictionary, countValueCustomBucketsMatch);
@@ -479,16 +477,14 @@ namespace SOLRETOR.Common.Helpers
             var customBucketsDimensionLookUpRules = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == 5 && !item.IsCustomDimensionLookUpRuleIDNull())
                                                                      .ToList();
 
-            var dicLookUpRuleToCustomBucketValues = new Dictionary<LookUpRulesRow, GlobalCustomBucketsRow>();
-            customBucketsValueLookUpRules.ForEach(item => { dicLookUpRuleToCustomBucketValues[GetLookUpRuleByID(item.CustomBucketValueLookUpRuleID, lookUpRules)] = item; });
+            var dicLookUpRuleToCustomBucketValues = customBucketsValueLookUpRules.ToLookup(item => GetLookUpRuleByID(item.CustomBucketValueLookUpRuleID, lookUpRules));
 
-            var dicLookUpRuleToCustomBucketDimensions = new Dictionary<LookUpRulesRow, GlobalCustomBucketsRow>();
-            customBucketsDimensionLookUpRules.ForEach(item => { dicLookUpRuleToCustomBucketDimensions[GetLookUpRuleByID(item.CustomDimensionLookUpRuleID, lookUpRules)] = item; });
+            var dicLookUpRuleToCustomBucketDimensions = customBucketsDimensionLookUpRules.ToLookup(item => GetLookUpRuleByID(item.CustomDimensionLookUpRuleID, lookUpRules));
 
             foreach (InputDatasetColumnsRow inputColumn in inputDatasetColumns)
             {
-                var countValueCustomBucketsMatch = dicLookUpRuleToCustomBucketValues.Where(pair => inputColumn.ColumnName == pair.Key.DataSourceBindingColumnName).Select(pair => pair.Value);
-                var countDimensionCustomBucketsMatch = dicLookUpRuleToCustomBucketDimensions.Where(pair => inputColumn.ColumnName == pair.Key.DataSourceBindingColumnName).Select(pair => pair.Value);
+                var countValueCustomBucketsMatch = dicLookUpRuleToCustomBucketValues.Where(group => inputColumn.ColumnName == group.Key.DataSourceBindingColumnName).SelectMany(group => group);
+                var countDimensionCustomBucketsMatch = dicLookUpRuleToCustomBucketDimensions.Where(group => inputColumn.ColumnName == group.Key.DataSourceBindingColumnName).SelectMany(group => group);
 
                 inputColumn.CustomBucketsCounter += countValueCustomBucketsMatch.Count();
                 ProcessInputColumnAndReferenceDictionary(inputColumn, referenceDictionary, countValueCustomBucketsMatch);
