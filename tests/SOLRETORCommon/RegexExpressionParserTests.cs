@@ -28,6 +28,15 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
         }
 
         [Fact]
+        public void BracketedNameIsRemovedWhereItIsBracketed()
+        {
+            var values = parser.Parse("NetPrice - [Price]").Select(t => t.Value).ToList();
+
+            Assert.Equal(new[] { "Price", "NetPrice" }, values);
+            Assert.True(parser.IsNameInExpression("NetPrice - [Price]", "NetPrice"));
+        }
+
+        [Fact]
         public void NameWithSpaceIsOnlyFoundInBrackets()
         {
             Assert.False(parser.IsNameInExpression("Trade Date + 1", "Trade Date"));

@@ -13,8 +13,8 @@ public class RegexExpressionParser : IExpressionParser
         {
             var sub = match.Value;
             result.Add(new TokenData(TokenData.TokenType.ColumnName, sub.Trim()));
-            int index = expression.IndexOf(sub);
-            int length = sub.Length;
+            int index = expression.IndexOf("[" + sub + "]");
+            int length = sub.Length + 2;
             if (index != -1 && length > 0)
             {
                 expression = expression.Remove(index, length);
