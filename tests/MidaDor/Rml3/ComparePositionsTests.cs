@@ -5,6 +5,7 @@ using Xunit;
 
 namespace MidaDorTests.Rml3
 {
+    [Collection("Take1ExceptionFile")]
     public class ComparePositionsTests : Rml3TestBase
     {
         public ComparePositionsTests()

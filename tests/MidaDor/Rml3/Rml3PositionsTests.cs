@@ -8,6 +8,7 @@ namespace MidaDorTests.Rml3
 {
     // positions1.rml: equity P1 (all client buckets), genericBond P2 (an isin, Fund F2, Desk D2, currency type ISO), equity P3 (no buckets).
     // positions2.rml: P1 the same, P2 with quantity 20, Fund F9 and currency type ISO4217, P3 as a genericBond.
+    [Collection("Take1ExceptionFile")]
     public class Rml3PositionsTests : Rml3TestBase
     {
         private readonly Rml3Helper helper = new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing);
