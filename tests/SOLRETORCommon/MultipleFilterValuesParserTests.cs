@@ -37,11 +37,11 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
         }
 
         [Fact]
-        public void EmptyValueInsideIsKeptAndTrailingEmptyDropped()
+        public void EmptyValuesInsideAndAtTheEndAreKept()
         {
             var parsed = MultipleFilterValuesParser.ParseMultipleValue("@#$^@EUR||||||USD|||@&#%@");
 
-            Assert.Equal(new[] { "EUR", "", "USD" }, parsed);
+            Assert.Equal(new[] { "EUR", "", "USD", "" }, parsed);
         }
     }
 }

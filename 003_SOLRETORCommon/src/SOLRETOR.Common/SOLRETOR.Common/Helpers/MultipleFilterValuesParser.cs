@@ -41,7 +41,7 @@ namespace SOLRETOR.Common.Helpers
                 separatorIndex = parseValue.IndexOf(MULTIPLE_VALUES_SEPARATOR);
             }
 
-            if (!string.IsNullOrEmpty(parseValue))
+            if (!string.IsNullOrEmpty(parseValue) || result.Count > 0)
             {
                 result.Add(parseValue);
             }

@@ -21,7 +21,7 @@ public class RegexExpressionParser : IExpressionParser
             }
         }
 
-        var other = @"[$-\x27\2A-_0-9A-Za-z]+";
+        var other = @"[$-\x27\x2A-_0-9A-Za-z]+";
         matches = Regex.Matches(expression, other);
         foreach (Match match in matches)
         {

@@ -14,13 +14,13 @@ namespace SOLRETOR.Common.Helpers
             // Pad the key so it is a minimum of 16 characters.
             uint[] KeyBytes = FormatKey(Key);
 
-            // Verify that the data parameter passed in has an even length.
+            // Verify that the data parameter passed in has an even length in bytes.
             // If needed, pad the data parameter with a NULL character.
-            if (Data.Length % 2 != 0)
+            if (Encoding.UTF8.GetByteCount(Data) % 2 != 0)
                 Data = Data + '\0';
 
             // Set the source and build the destination.
-            byte[] Source = Encoding.ASCII.GetBytes(Data);
+            byte[] Source = Encoding.UTF8.GetBytes(Data);
             string Return = string.Empty;
             uint[] Dest = new uint[2];
 
@@ -55,7 +55,7 @@ namespace SOLRETOR.Common.Helpers
                 Return[Pos++] = (byte)Dest[0];
                 Return[Pos++] = (byte)Dest[1];
             }
-            string ret = Encoding.ASCII.GetString(Return, 0, Return.Length);
+            string ret = Encoding.UTF8.GetString(Return, 0, Return.Length);
             if (ret[ret.Length - 1] == '\0')
                 ret = ret.Substring(0, ret.Length - 1);
             return ret;
