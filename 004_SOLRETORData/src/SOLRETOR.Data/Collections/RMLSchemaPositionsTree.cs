@@ -47,6 +47,10 @@ namespace SOLRETOR.Data
         {
             
             RMLPositionTreeRoot nodeRoot = Positions.Keys.Where(o => o.PositionName == positionName).FirstOrDefault();
+            if (nodeRoot == null)
+            {
+                return null;
+            }
             RMLPositionTreeNode node = Positions[nodeRoot].Where(o => o.NodeType == nodeName).FirstOrDefault();
             return node;
         }
