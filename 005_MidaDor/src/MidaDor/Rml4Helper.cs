@@ -2075,13 +2075,13 @@ namespace MidaDor
                             msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Error|" + err.Value);
                         }
                     }
-                    else if (s.Elements("riskServerNotices").Elements("warningList").Any())
+                }
+                if (s.Elements("riskServerNotices").Elements("warningList").Any())
+                {
+                    foreach (XElement warn in s.Element("riskServerNotices").Element("warningList").Descendants())
                     {
-                        foreach (XElement warn in s.Element("riskServerNotices").Element("warningList").Descendants())
-                        {
-                            warnings = warnings + warn.Value + ":";
-                            msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Warning|" + warn.Value);
-                        }
+                        warnings = warnings + warn.Value + ":";
+                        msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Warning|" + warn.Value);
                     }
                 }
 

@@ -1,4 +1,6 @@
 using System.IO;
+using System.Linq;
+using System.Xml.Linq;
 using MidaDor;
 using Xunit;
 
@@ -37,6 +39,24 @@ namespace MidaDorTests.Logs
                 "2020-01-31|SEC1:2020-01-31|Warning|Stale price",
                 "2020-01-31|SEC2:2020-01-31|Error|Unmapped type"
             }, File.ReadAllLines(Temp("detSecuritiesMessage.csv")));
+        }
+
+        [Fact]
+        public void SecurityDetails_KeepRiskServerWarningsWithoutMappingNoticesAndBesideMappingErrors()
+        {
+            XDocument log = XDocument.Load(Data("rml4log_plain.xml"));
+            XElement[] securities = log.Descendants("securitySummary").ToArray();
+            securities[0].Element("mappingNotices").Remove();
+            securities[1].Element("riskServerNotices").Add(new XElement("warningList", new XElement("warning", "Old curve")));
+            log.Save(Temp("log.xml"));
+            new Rml4Helper().ProcessLogSecurityDetails(Temp("log.xml"), Temp("det.csv"));
+
+            Assert.Equal(new[]
+            {
+                "2020-01-31|Warning|SEC1:2020-01-31|equityModel|equityModel||Stale price:",
+                "2020-01-31|Error|SEC2:2020-01-31|bondModel|bondModel|Unmapped type:|Old curve:"
+            }, File.ReadAllLines(Temp("detSecurities.csv")).Skip(1));
+            Assert.Equal(4, File.ReadAllLines(Temp("detSecuritiesMessage.csv")).Length);
         }
 
         [Fact]
