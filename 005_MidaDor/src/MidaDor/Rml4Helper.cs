@@ -2043,7 +2043,7 @@ namespace MidaDor
                 warnings = string.Empty;
 
                 statusLevel = s.Element("status").Value;
-                processDate = s.Element("pricedSecurityName").Value.Split(':')[1];
+                processDate = s.Element("pricedSecurityName").Value.Contains(":") ? s.Element("pricedSecurityName").Value.Split(':')[1] : string.Empty;
 
                 if (s.Element("securityModelInfo").Elements("input").Any())
                 {
