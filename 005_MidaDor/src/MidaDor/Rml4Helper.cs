@@ -2837,7 +2837,7 @@ namespace MidaDor
 
             xPath = "/positionInformation/holdingGroupList/*";
             XDocument rmlDoc = XDocument.Load(sourceFile);
-            IEnumerable<XElement> objectNodes = rmlDoc.XPathSelectElements(xPath);
+            IEnumerable<XElement> objectNodes = rmlDoc.XPathSelectElements(xPath).ToList();
 
             foreach (XElement obj in objectNodes)
             {
