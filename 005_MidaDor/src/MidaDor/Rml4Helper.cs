@@ -1685,330 +1685,332 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter writer = new StreamWriter(holdingsFile);
-            TextWriter sec_writer = new StreamWriter(securitiesFile);
-
-            writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "StatusLevel" + delimeter +
-                "IssueMessage" + delimeter + "HoldingName" + delimeter + "HoldingGroupName" + delimeter + "clientMarketValue" +
-                delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
-                "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
-
-            sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
-
-            if (doc.Elements("translationLogs").Any())
+            using (TextWriter writer = new StreamWriter(holdingsFile))
+            using (TextWriter sec_writer = new StreamWriter(securitiesFile))
             {
-                dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value.ToString();
-            }
-            else
-            {
-                dateKey = string.Empty;
-            }
 
-            IEnumerable<XElement> holdingElements =
-                from hg in doc.Descendants("holdingGroup")
-                select hg;
+                writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "StatusLevel" + delimeter +
+                    "IssueMessage" + delimeter + "HoldingName" + delimeter + "HoldingGroupName" + delimeter + "clientMarketValue" +
+                    delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
+                    "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
 
-            foreach (XElement hg in holdingElements)
-            {
-                holdingGroupName = hg.Attribute("name").Value;
-                IEnumerable<XElement> _holdingElements =
-                from h in hg.Elements("holdingSummary")
-                select h;
+                sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
 
-                foreach (XElement h in _holdingElements)
+                if (doc.Elements("translationLogs").Any())
                 {
-                    issueMessage = string.Empty;
-                    holdingName = h.Element("holdingName").Value;
-                    statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
-                    clientMarketValueCSCY = string.Empty;
-                    hldCustomBucketList = string.Empty;
-                    positionIsProxied = string.Empty;
-                    positionStatus = string.Empty;
-                    securityDesc = string.Empty;
+                    dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value.ToString();
+                }
+                else
+                {
+                    dateKey = string.Empty;
+                }
 
-                    securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                IEnumerable<XElement> holdingElements =
+                    from hg in doc.Descendants("holdingGroup")
+                    select hg;
 
-                    if (h.Element("customBucketList").Elements("customBucket").Any())
+                foreach (XElement hg in holdingElements)
+                {
+                    holdingGroupName = hg.Attribute("name").Value;
+                    IEnumerable<XElement> _holdingElements =
+                    from h in hg.Elements("holdingSummary")
+                    select h;
+
+                    foreach (XElement h in _holdingElements)
                     {
-                        foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
+                        issueMessage = string.Empty;
+                        holdingName = h.Element("holdingName").Value;
+                        statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
+                        clientMarketValueCSCY = string.Empty;
+                        hldCustomBucketList = string.Empty;
+                        positionIsProxied = string.Empty;
+                        positionStatus = string.Empty;
+                        securityDesc = string.Empty;
+
+                        securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+
+                        if (h.Element("customBucketList").Elements("customBucket").Any())
                         {
-                            if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                            foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
                             {
-                                if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
+                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
                                 {
-                                    clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
-                                {
-                                    securityDesc = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else if (hb.Attribute("name").Value.Equals("RMG_PositionIsProxied"))
-                                {
-                                    positionIsProxied = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else if (hb.Attribute("name").Value.Equals("RMG_PositionStatus"))
-                                {
-                                    positionStatus = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else
-                                {
-                                    customBucket = hldCustomBucketList;
-                                    hldCustomBucketList = customBucket + qualifier + hb.Value + qualifier + delimeter;
+                                    if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
+                                    {
+                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
+                                    {
+                                        securityDesc = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else if (hb.Attribute("name").Value.Equals("RMG_PositionIsProxied"))
+                                    {
+                                        positionIsProxied = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else if (hb.Attribute("name").Value.Equals("RMG_PositionStatus"))
+                                    {
+                                        positionStatus = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else
+                                    {
+                                        customBucket = hldCustomBucketList;
+                                        hldCustomBucketList = customBucket + qualifier + hb.Value + qualifier + delimeter;
+                                    }
                                 }
                             }
+                            if (hldCustomBucketList.Length > 0)
+                                hldCustomBucketList = hldCustomBucketList.Substring(0, hldCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
                         }
-                        if (hldCustomBucketList.Length > 0)
-                            hldCustomBucketList = hldCustomBucketList.Substring(0, hldCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
-                    }
 
-                    if (h.Elements("securityResolutionMessageList").Any())
-                    {
-                        foreach (XElement sr in h.Element("securityResolutionMessageList").Elements("securityResolutionMessage"))
+                        if (h.Elements("securityResolutionMessageList").Any())
                         {
-                            issueMessage = issueMessage + sr.Element("code").Value + "~" + sr.Element("description").Value + "|";
+                            foreach (XElement sr in h.Element("securityResolutionMessageList").Elements("securityResolutionMessage"))
+                            {
+                                issueMessage = issueMessage + sr.Element("code").Value + "~" + sr.Element("description").Value + "|";
+                            }
                         }
-                    }
 
-                    if (issueMessage.Length > 0)
-                    {
-                        issueMessage = issueMessage.Substring(0, issueMessage.Length - 1);
-                        issueMessage = issueMessage.Replace('\r', '0').Replace('\n', '\0');
-                    }
+                        if (issueMessage.Length > 0)
+                        {
+                            issueMessage = issueMessage.Substring(0, issueMessage.Length - 1);
+                            issueMessage = issueMessage.Replace('\r', '0').Replace('\n', '\0');
+                        }
 
-                    writer.WriteLine(dateKey + delimeter + securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter + qualifier + issueMessage + qualifier +
-                        delimeter + qualifier + holdingName.Replace('\r', '0').Replace('\n', '\0') + qualifier + delimeter +
-                        holdingGroupName + delimeter +
-                        h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        clientMarketValueCSCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        h.Element("amountInfo").Element("amount").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        h.Element("amountInfo").Element("amountType").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        qualifier + securityDesc + qualifier + delimeter + positionIsProxied + delimeter +
-                        positionStatus + delimeter + hldCustomBucketList);
+                        writer.WriteLine(dateKey + delimeter + securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter + qualifier + issueMessage + qualifier +
+                            delimeter + qualifier + holdingName.Replace('\r', '0').Replace('\n', '\0') + qualifier + delimeter +
+                            holdingGroupName + delimeter +
+                            h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            clientMarketValueCSCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            h.Element("amountInfo").Element("amount").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            h.Element("amountInfo").Element("amountType").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            qualifier + securityDesc + qualifier + delimeter + positionIsProxied + delimeter +
+                            positionStatus + delimeter + hldCustomBucketList);
+
+                    }
 
                 }
+                writer.Close();
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securitySummary")
+                    select s;
 
-            }
-            writer.Close();
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securitySummary")
-                select s;
-
-            foreach (XElement s in securityElements)
-            {
-                securityMessages = string.Empty;
-                warningMessage = string.Empty;
-                mappingMessage = string.Empty;
-
-                securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
-                solretorMappingRule = string.Empty;
-                solretorMapVersion = string.Empty;
-                secCustomBucketList = string.Empty;
-                inputModel = string.Empty;
-
-                statusLevel = s.Element("status").Value;
-                outputModel = string.Empty;
-                inputPrice = string.Empty;
-                inputPriceDate = string.Empty;
-                yieldCurveFamily = string.Empty;
-                longShortIndicator = string.Empty;
-                maturityDate = string.Empty;
-                securityType = string.Empty;
-                currency = string.Empty;
-                region = string.Empty;
-                gicsSector = string.Empty;
-                gicsIndustryGrp = string.Empty;
-                gicsIndustry = string.Empty;
-                gicsSubIndustry = string.Empty;
-
-                if (s.Elements("status").Any())
+                foreach (XElement s in securityElements)
                 {
+                    securityMessages = string.Empty;
+                    warningMessage = string.Empty;
+                    mappingMessage = string.Empty;
+
+                    securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    solretorMappingRule = string.Empty;
+                    solretorMapVersion = string.Empty;
+                    secCustomBucketList = string.Empty;
+                    inputModel = string.Empty;
+
                     statusLevel = s.Element("status").Value;
-                }
+                    outputModel = string.Empty;
+                    inputPrice = string.Empty;
+                    inputPriceDate = string.Empty;
+                    yieldCurveFamily = string.Empty;
+                    longShortIndicator = string.Empty;
+                    maturityDate = string.Empty;
+                    securityType = string.Empty;
+                    currency = string.Empty;
+                    region = string.Empty;
+                    gicsSector = string.Empty;
+                    gicsIndustryGrp = string.Empty;
+                    gicsIndustry = string.Empty;
+                    gicsSubIndustry = string.Empty;
 
-                if (s.Elements("securityModelInfo").Any())
-                {
-
-
-                    if (s.Element("securityModelInfo").Elements("input").Any())
+                    if (s.Elements("status").Any())
                     {
-                        inputModel = s.Element("securityModelInfo")
-                            .Element("input")
-                            .Element("modelList")
-                            .Element("calibratedModel")
-                            .Element("name").Value;
-                    }
-                    if (s.Element("securityModelInfo").Elements("output").Any())
-                    {
-                        outputModel = s.Element("securityModelInfo")
-                            .Element("output")
-                            .Element("modelList")
-                            .Element("calibratedModel")
-                            .Element("name").Value;
-                    }
-                    else
-                        outputModel = inputModel;
-                }
-
-                if (s.Elements("valuation").Any())
-                {
-                    if (s.Element("valuation").Elements("inputPrice").Any())
-                    {
-                        inputPrice = s.Element("valuation").Element("inputPrice").Value;
+                        statusLevel = s.Element("status").Value;
                     }
 
-                    if (s.Element("valuation").Elements("inputPriceDate").Any())
-                    {
-                        inputPriceDate = s.Element("valuation").Element("inputPriceDate").Value;
-                    }
-
-                }
-
-                if (s.Elements("validationMessageList").Any())
-                {
-                    foreach (XElement sm in s.Element("validationMessageList").Elements("validationMessage"))
-                    {
-                        securityMessages = securityMessages + sm.Element("Code").Value + "~" + sm.Element("Description").Value + "|";
-                    }
-                    if (securityMessages.Length > 0)
-                    {
-                        securityMessages = securityMessages.Substring(0, securityMessages.Length - 1);
-                        securityMessages = securityMessages.Replace('\r', '0').Replace('\n', '\0');
-                    }
-                }
-
-                if (s.Elements("riskServerNotices").Any())
-                {
-                    if (s.Element("riskServerNotices").Elements("warningList").Any())
+                    if (s.Elements("securityModelInfo").Any())
                     {
 
-                        foreach (XElement rsn in s.Element("riskServerNotices").Element("warningList").Elements("warning"))
-                        {
-                            warningMessage = warningMessage + rsn.Value.Replace('\r', '0').Replace('\n', '\0').Replace("\"", "") + "|";
-                        }
-                    }
-                    if (warningMessage.Length > 0)
-                    {
-                        warningMessage = warningMessage.Substring(0, warningMessage.Length - 1);
-                    }
-                }
 
-                if (s.Elements("mappingNotices").Any())
-                {
-                    if (s.Element("mappingNotices").Elements("messageList").Any())
-                    {
-                        foreach (XElement mn in s.Element("mappingNotices").Element("messageList").Elements("message"))
+                        if (s.Element("securityModelInfo").Elements("input").Any())
                         {
-                            mappingMessage = mappingMessage + mn.Value.Replace('\r', '0').Replace('\n', '\0') + "|";
+                            inputModel = s.Element("securityModelInfo")
+                                .Element("input")
+                                .Element("modelList")
+                                .Element("calibratedModel")
+                                .Element("name").Value;
                         }
-                    }
-                    if (mappingMessage.Length > 0)
-                    {
-                        mappingMessage = mappingMessage.Substring(0, mappingMessage.Length - 1);
-                    }
-                }
-
-                if (s.Elements("engineTagList").Any())
-                {
-                    foreach (XElement et in s.Element("engineTagList").Elements("customBucket"))
-                    {
-                        if (et.Attribute("name").Value.Equals("positionType"))
+                        if (s.Element("securityModelInfo").Elements("output").Any())
                         {
-                            positionType = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("currency"))
-                        {
-                            currency = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("yieldCurveFamily"))
-                        {
-                            yieldCurveFamily = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("longShort"))
-                        {
-                            longShortIndicator = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("maturityDate"))
-                        {
-                            maturityDate = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("securityType"))
-                        {
-                            securityType = et.Value;
-                        }
-                    }
-                }
-
-                if (s.Elements("customBucketList").Any())
-                {
-                    foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
-                    {
-                        if (sb.Attribute("name").Value.Equals("SOLRETOR_SecMappingRule"))
-                        {
-                            solretorMappingRule = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("SOLRETOR_Map_Version"))
-                        {
-                            solretorMapVersion = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("MaturityDate"))
-                        {
-                            maturityDate = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("Region"))
-                        {
-                            region = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsSector"))
-                        {
-                            gicsSector = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsIndustryGroup"))
-                        {
-                            gicsIndustryGrp = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsIndustry"))
-                        {
-                            gicsIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsSubIndustry"))
-                        {
-                            gicsSubIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            outputModel = s.Element("securityModelInfo")
+                                .Element("output")
+                                .Element("modelList")
+                                .Element("calibratedModel")
+                                .Element("name").Value;
                         }
                         else
+                            outputModel = inputModel;
+                    }
+
+                    if (s.Elements("valuation").Any())
+                    {
+                        if (s.Element("valuation").Elements("inputPrice").Any())
                         {
-                            customBucket = secCustomBucketList;
-                            secCustomBucketList = customBucket + sb.Attribute("name").Value + "~" + sb.Value + "|";
+                            inputPrice = s.Element("valuation").Element("inputPrice").Value;
+                        }
+
+                        if (s.Element("valuation").Elements("inputPriceDate").Any())
+                        {
+                            inputPriceDate = s.Element("valuation").Element("inputPriceDate").Value;
+                        }
+
+                    }
+
+                    if (s.Elements("validationMessageList").Any())
+                    {
+                        foreach (XElement sm in s.Element("validationMessageList").Elements("validationMessage"))
+                        {
+                            securityMessages = securityMessages + sm.Element("Code").Value + "~" + sm.Element("Description").Value + "|";
+                        }
+                        if (securityMessages.Length > 0)
+                        {
+                            securityMessages = securityMessages.Substring(0, securityMessages.Length - 1);
+                            securityMessages = securityMessages.Replace('\r', '0').Replace('\n', '\0');
                         }
                     }
 
-                    if (secCustomBucketList.Length > 0)
-                        secCustomBucketList = secCustomBucketList.Substring(0, secCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
+                    if (s.Elements("riskServerNotices").Any())
+                    {
+                        if (s.Element("riskServerNotices").Elements("warningList").Any())
+                        {
+
+                            foreach (XElement rsn in s.Element("riskServerNotices").Element("warningList").Elements("warning"))
+                            {
+                                warningMessage = warningMessage + rsn.Value.Replace('\r', '0').Replace('\n', '\0').Replace("\"", "") + "|";
+                            }
+                        }
+                        if (warningMessage.Length > 0)
+                        {
+                            warningMessage = warningMessage.Substring(0, warningMessage.Length - 1);
+                        }
+                    }
+
+                    if (s.Elements("mappingNotices").Any())
+                    {
+                        if (s.Element("mappingNotices").Elements("messageList").Any())
+                        {
+                            foreach (XElement mn in s.Element("mappingNotices").Element("messageList").Elements("message"))
+                            {
+                                mappingMessage = mappingMessage + mn.Value.Replace('\r', '0').Replace('\n', '\0') + "|";
+                            }
+                        }
+                        if (mappingMessage.Length > 0)
+                        {
+                            mappingMessage = mappingMessage.Substring(0, mappingMessage.Length - 1);
+                        }
+                    }
+
+                    if (s.Elements("engineTagList").Any())
+                    {
+                        foreach (XElement et in s.Element("engineTagList").Elements("customBucket"))
+                        {
+                            if (et.Attribute("name").Value.Equals("positionType"))
+                            {
+                                positionType = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("currency"))
+                            {
+                                currency = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("yieldCurveFamily"))
+                            {
+                                yieldCurveFamily = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("longShort"))
+                            {
+                                longShortIndicator = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("maturityDate"))
+                            {
+                                maturityDate = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("securityType"))
+                            {
+                                securityType = et.Value;
+                            }
+                        }
+                    }
+
+                    if (s.Elements("customBucketList").Any())
+                    {
+                        foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
+                        {
+                            if (sb.Attribute("name").Value.Equals("SOLRETOR_SecMappingRule"))
+                            {
+                                solretorMappingRule = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("SOLRETOR_Map_Version"))
+                            {
+                                solretorMapVersion = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("MaturityDate"))
+                            {
+                                maturityDate = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("Region"))
+                            {
+                                region = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsSector"))
+                            {
+                                gicsSector = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsIndustryGroup"))
+                            {
+                                gicsIndustryGrp = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsIndustry"))
+                            {
+                                gicsIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsSubIndustry"))
+                            {
+                                gicsSubIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else
+                            {
+                                customBucket = secCustomBucketList;
+                                secCustomBucketList = customBucket + sb.Attribute("name").Value + "~" + sb.Value + "|";
+                            }
+                        }
+
+                        if (secCustomBucketList.Length > 0)
+                            secCustomBucketList = secCustomBucketList.Substring(0, secCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
+                    }
+
+                    sec_writer.WriteLine(inputPriceDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         qualifier + securityMessages + qualifier + delimeter +
+                         qualifier + warningMessage + qualifier + delimeter +
+                         qualifier + mappingMessage + qualifier + delimeter + inputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         outputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter + solretorMappingRule.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         solretorMapVersion.Replace('\r', '0').Replace('\n', '\0') + delimeter + currency.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         inputPrice.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         yieldCurveFamily.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         longShortIndicator.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         maturityDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         securityType.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         region.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsSector.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsIndustryGrp.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsSubIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         qualifier + secCustomBucketList + qualifier + delimeter);
+
                 }
 
-                sec_writer.WriteLine(inputPriceDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     qualifier + securityMessages + qualifier + delimeter +
-                     qualifier + warningMessage + qualifier + delimeter +
-                     qualifier + mappingMessage + qualifier + delimeter + inputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     outputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter + solretorMappingRule.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     solretorMapVersion.Replace('\r', '0').Replace('\n', '\0') + delimeter + currency.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     inputPrice.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     yieldCurveFamily.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     longShortIndicator.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     maturityDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     securityType.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     region.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsSector.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsIndustryGrp.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsSubIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     qualifier + secCustomBucketList + qualifier + delimeter);
-
+                sec_writer.Close();
             }
-
-            sec_writer.Close();
         }
 
         public void ProcessLogSecurityDetails(string rmlSource, string csvDestination)
