@@ -2020,77 +2020,79 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter sec_writer = new StreamWriter(securitiesFile);
-            TextWriter msg_writer = new StreamWriter(securitiesMessageFile);
-
-            sec_writer.WriteLine("processDate|status|pricedSecurityName|inputModel|outputModel|Errors|Warnings");
-            msg_writer.WriteLine("processDate|pricedSecurityName|MessageType|Message");
-
-            string inputModel,
-                    outputModel,
-                    statusLevel,
-                    errors,
-                    warnings,
-                    processDate;
-
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securityList").Elements("securitySummary")
-                select s;
-
-            foreach (XElement s in securityElements)
+            using (TextWriter sec_writer = new StreamWriter(securitiesFile))
+            using (TextWriter msg_writer = new StreamWriter(securitiesMessageFile))
             {
-                inputModel = string.Empty;
-                outputModel = string.Empty;
-                errors = string.Empty;
-                warnings = string.Empty;
 
-                statusLevel = s.Element("status").Value;
-                processDate = s.Element("pricedSecurityName").Value.Contains(":") ? s.Element("pricedSecurityName").Value.Split(':')[1] : string.Empty;
+                sec_writer.WriteLine("processDate|status|pricedSecurityName|inputModel|outputModel|Errors|Warnings");
+                msg_writer.WriteLine("processDate|pricedSecurityName|MessageType|Message");
 
-                if (s.Element("securityModelInfo").Elements("input").Any())
+                string inputModel,
+                        outputModel,
+                        statusLevel,
+                        errors,
+                        warnings,
+                        processDate;
+
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securityList").Elements("securitySummary")
+                    select s;
+
+                foreach (XElement s in securityElements)
                 {
-                    foreach (XElement m in s.Element("securityModelInfo").Element("input").Element("modelList").Elements("calibratedModel"))
+                    inputModel = string.Empty;
+                    outputModel = string.Empty;
+                    errors = string.Empty;
+                    warnings = string.Empty;
+
+                    statusLevel = s.Element("status").Value;
+                    processDate = s.Element("pricedSecurityName").Value.Contains(":") ? s.Element("pricedSecurityName").Value.Split(':')[1] : string.Empty;
+
+                    if (s.Element("securityModelInfo").Elements("input").Any())
                     {
-                        inputModel = m.Element("name").Value;
-                    }
-                }
-
-                if (s.Element("securityModelInfo").Elements("output").Any())
-                {
-                    foreach (XElement m in s.Element("securityModelInfo").Element("output").Element("modelList").Elements("calibratedModel"))
-                    {
-                        outputModel = m.Element("name").Value;
-                    }
-                }
-                else
-                {
-                    outputModel = inputModel;
-                }
-
-                if (s.Elements("mappingNotices").Any())
-                {
-                    if (s.Elements("mappingNotices").Elements("errorList").Any())
-                    {
-                        foreach (XElement err in s.Element("mappingNotices").Element("errorList").Descendants())
+                        foreach (XElement m in s.Element("securityModelInfo").Element("input").Element("modelList").Elements("calibratedModel"))
                         {
-                            errors = errors + err.Value + ":";
-                            msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Error|" + err.Value);
+                            inputModel = m.Element("name").Value;
                         }
                     }
-                }
-                if (s.Elements("riskServerNotices").Elements("warningList").Any())
-                {
-                    foreach (XElement warn in s.Element("riskServerNotices").Element("warningList").Descendants())
-                    {
-                        warnings = warnings + warn.Value + ":";
-                        msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Warning|" + warn.Value);
-                    }
-                }
 
-                sec_writer.WriteLine(processDate + "|" + statusLevel + "|" + s.Element("pricedSecurityName").Value + "|" + inputModel + "|" + outputModel + "|" + errors + "|" + warnings);
+                    if (s.Element("securityModelInfo").Elements("output").Any())
+                    {
+                        foreach (XElement m in s.Element("securityModelInfo").Element("output").Element("modelList").Elements("calibratedModel"))
+                        {
+                            outputModel = m.Element("name").Value;
+                        }
+                    }
+                    else
+                    {
+                        outputModel = inputModel;
+                    }
+
+                    if (s.Elements("mappingNotices").Any())
+                    {
+                        if (s.Elements("mappingNotices").Elements("errorList").Any())
+                        {
+                            foreach (XElement err in s.Element("mappingNotices").Element("errorList").Descendants())
+                            {
+                                errors = errors + err.Value + ":";
+                                msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Error|" + err.Value);
+                            }
+                        }
+                    }
+                    if (s.Elements("riskServerNotices").Elements("warningList").Any())
+                    {
+                        foreach (XElement warn in s.Element("riskServerNotices").Element("warningList").Descendants())
+                        {
+                            warnings = warnings + warn.Value + ":";
+                            msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Warning|" + warn.Value);
+                        }
+                    }
+
+                    sec_writer.WriteLine(processDate + "|" + statusLevel + "|" + s.Element("pricedSecurityName").Value + "|" + inputModel + "|" + outputModel + "|" + errors + "|" + warnings);
+                }
+                sec_writer.Close();
+                msg_writer.Close();
             }
-            sec_writer.Close();
-            msg_writer.Close();
         }
 
         public void ProcessOutputSecurityDetails(string rmlSource, string csvDestination)
