@@ -2102,76 +2102,78 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter sec_writer = new StreamWriter(securitiesFile);
-            TextWriter msg_writer = new StreamWriter(securitiesMessageFile);
-
-            sec_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "outputModel" + delimeter + "custom.InvestmentType" + delimeter + "custom.AssetType" + delimeter + "custom.RMSecurityModel");
-            msg_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "MessageType" + delimeter + "Message");
-
-            string outputModel,
-                    securityMessage,
-                    securityDesc,
-                    investmentType,
-                    assetType,
-                    rmSecurityModel ;
-
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securityList").Elements("security")
-                select s;
-
-            foreach (XElement s in securityElements)
+            using (TextWriter sec_writer = new StreamWriter(securitiesFile))
+            using (TextWriter msg_writer = new StreamWriter(securitiesMessageFile))
             {
-                outputModel = string.Empty;
-                investmentType = string.Empty;
-                assetType = string.Empty;
-                rmSecurityModel = string.Empty;
 
-                securityMessage = s.Element("pricingDataList")
-                    .Element("pricingData")
-                    .Element("pricedSecurityName").Value;
+                sec_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "outputModel" + delimeter + "custom.InvestmentType" + delimeter + "custom.AssetType" + delimeter + "custom.RMSecurityModel");
+                msg_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "MessageType" + delimeter + "Message");
 
-                if (securityMessage.Contains(":"))
-                {
-                    securityDesc = securityMessage.Split(':')[1];
-                }
-                else
-                {
-                    securityDesc = "";
-                }
+                string outputModel,
+                        securityMessage,
+                        securityDesc,
+                        investmentType,
+                        assetType,
+                        rmSecurityModel ;
 
-                if (s.Elements("calibratedModel").Any())
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securityList").Elements("security")
+                    select s;
+
+                foreach (XElement s in securityElements)
                 {
-                    foreach (XElement m in s.Elements("calibratedModel"))
+                    outputModel = string.Empty;
+                    investmentType = string.Empty;
+                    assetType = string.Empty;
+                    rmSecurityModel = string.Empty;
+
+                    securityMessage = s.Element("pricingDataList")
+                        .Element("pricingData")
+                        .Element("pricedSecurityName").Value;
+
+                    if (securityMessage.Contains(":"))
                     {
-                        outputModel = ((XElement)m.FirstNode).Name.ToString();
+                        securityDesc = securityMessage.Split(':')[1];
                     }
-                }
-
-                if (s.Elements("customBucketList").Any())
-                {
-                    foreach (XElement cb in s.Element("customBucketList").Elements("customBucket"))
+                    else
                     {
-                        if (cb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
-                        {
-                            investmentType = cb.Element("customBucketValue").Value;
-                        }
-                        else if (cb.Element("customDimensionName").Value.Equals("custom.AssetType"))
-                        {
-                            assetType = cb.Element("customBucketValue").Value;
-                        }
-                        else if (cb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
-                        {
-                            rmSecurityModel = cb.Element("customBucketValue").Value;
-                        }
-
+                        securityDesc = "";
                     }
-                }
 
-                sec_writer.WriteLine(securityDesc + delimeter + securityMessage + delimeter + outputModel + delimeter
-                                        + investmentType + delimeter + assetType + delimeter + rmSecurityModel);
+                    if (s.Elements("calibratedModel").Any())
+                    {
+                        foreach (XElement m in s.Elements("calibratedModel"))
+                        {
+                            outputModel = ((XElement)m.FirstNode).Name.ToString();
+                        }
+                    }
+
+                    if (s.Elements("customBucketList").Any())
+                    {
+                        foreach (XElement cb in s.Element("customBucketList").Elements("customBucket"))
+                        {
+                            if (cb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
+                            {
+                                investmentType = cb.Element("customBucketValue").Value;
+                            }
+                            else if (cb.Element("customDimensionName").Value.Equals("custom.AssetType"))
+                            {
+                                assetType = cb.Element("customBucketValue").Value;
+                            }
+                            else if (cb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
+                            {
+                                rmSecurityModel = cb.Element("customBucketValue").Value;
+                            }
+
+                        }
+                    }
+
+                    sec_writer.WriteLine(securityDesc + delimeter + securityMessage + delimeter + outputModel + delimeter
+                                            + investmentType + delimeter + assetType + delimeter + rmSecurityModel);
+                }
+                sec_writer.Close();
+                msg_writer.Close();
             }
-            sec_writer.Close();
-            msg_writer.Close();
         }
 
 
