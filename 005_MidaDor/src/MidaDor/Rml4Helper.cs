@@ -2180,190 +2180,196 @@ namespace MidaDor
         public void RML4toCSVHoldings1(string sourceRML, string outputCSV)
         {
             XDocument doc = XDocument.Load(sourceRML);
-            TextWriter writer = new StreamWriter(outputCSV);
-            writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "RepohsingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
-
-            string customBucket,
-                    Fund,
-                    StrategyGroup,
-                    StrategyType,
-                    PositionStrategy,
-                    RepohsingFundGroup,
-                    SecurityCode,
-                    SecurityId,
-                    clientMarketValue,
-                    clientMarketValueCCY;
-
-            IEnumerable<XElement> holdingElements =
-                from h in doc.Descendants("holdingList").Elements("holding")
-                select h;
-
-            foreach (XElement h in holdingElements)
+            using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                customBucket = string.Empty;
-                Fund = string.Empty;
-                StrategyGroup = string.Empty;
-                StrategyType = string.Empty;
-                PositionStrategy = string.Empty;
-                RepohsingFundGroup = string.Empty;
-                SecurityCode = string.Empty;
-                SecurityId = string.Empty;
-                clientMarketValue = string.Empty;
-                clientMarketValueCCY = string.Empty;
+                writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "RepohsingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
 
-                foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
+                string customBucket,
+                        Fund,
+                        StrategyGroup,
+                        StrategyType,
+                        PositionStrategy,
+                        RepohsingFundGroup,
+                        SecurityCode,
+                        SecurityId,
+                        clientMarketValue,
+                        clientMarketValueCCY;
+
+                IEnumerable<XElement> holdingElements =
+                    from h in doc.Descendants("holdingList").Elements("holding")
+                    select h;
+
+                foreach (XElement h in holdingElements)
                 {
-                    if (hb.Element("customDimensionName").Value.Equals("custom.Fund"))
-                    { Fund = hb.Element("customBucketValue").Value; }
+                    customBucket = string.Empty;
+                    Fund = string.Empty;
+                    StrategyGroup = string.Empty;
+                    StrategyType = string.Empty;
+                    PositionStrategy = string.Empty;
+                    RepohsingFundGroup = string.Empty;
+                    SecurityCode = string.Empty;
+                    SecurityId = string.Empty;
+                    clientMarketValue = string.Empty;
+                    clientMarketValueCCY = string.Empty;
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.StrategyGroup"))
-                    { StrategyGroup = hb.Element("customBucketValue").Value; }
+                    foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
+                    {
+                        if (hb.Element("customDimensionName").Value.Equals("custom.Fund"))
+                        { Fund = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.StrategyType"))
-                    { StrategyType = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.StrategyGroup"))
+                        { StrategyGroup = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.PositionStrategy"))
-                    { PositionStrategy = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.StrategyType"))
+                        { StrategyType = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.RepohsingFundGroup"))
-                    { RepohsingFundGroup = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.PositionStrategy"))
+                        { PositionStrategy = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.SecurityCode"))
-                    { SecurityCode = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.RepohsingFundGroup"))
+                        { RepohsingFundGroup = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.SecurityId"))
-                    { SecurityId = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.SecurityCode"))
+                        { SecurityCode = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("clientMarketValue"))
-                    { clientMarketValue = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.SecurityId"))
+                        { SecurityId = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("clientMarketValueCCY"))
-                    { clientMarketValueCCY = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("clientMarketValue"))
+                        { clientMarketValue = hb.Element("customBucketValue").Value; }
+
+                        if (hb.Element("customDimensionName").Value.Equals("clientMarketValueCCY"))
+                        { clientMarketValueCCY = hb.Element("customBucketValue").Value; }
+                    }
+
+                    customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + RepohsingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
+
+                    writer.WriteLine(h.Element("holdingId").Value + delimeter + h.Element("holdingName").Value + delimeter + h.Element("pricedSecurityName").Value + delimeter + h.Element("amount").Value + delimeter + customBucket);
+
+
                 }
 
-                customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + RepohsingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
-
-                writer.WriteLine(h.Element("holdingId").Value + delimeter + h.Element("holdingName").Value + delimeter + h.Element("pricedSecurityName").Value + delimeter + h.Element("amount").Value + delimeter + customBucket);
-
-
+                writer.Close();
             }
-
-            writer.Close();
         }
 
         public void RML4toCSVSecurities(string sourceRML, string outputCSV)
         {
             XDocument doc = XDocument.Load(sourceRML);
-            TextWriter writer = new StreamWriter(outputCSV);
-            writer.WriteLine("pricedSecurityName" + delimeter + "calibratedModel" + delimeter + "price" + delimeter + "currency" + delimeter + "SecurityDesc" + delimeter + "InvestmentType" + delimeter + "AssetType" + delimeter + "RMSecurityModel" + delimeter + "rmlFieldList");
-
-            string pricedSecurityName,
-                    model,
-                    modelAmount,
-                    currency,
-                    SecurityDesc,
-                    InvestmentType,
-                    AssetType,
-                    RMSecurityModel,
-                    rmlFieldList;
-
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securityList").Elements("security")
-                select s;
-
-            foreach (XElement s in securityElements)
+            using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                rmlFieldList = string.Empty;
-                modelAmount = string.Empty;
-                model = string.Empty;
-                currency = string.Empty;
-                SecurityDesc = string.Empty;
-                InvestmentType = string.Empty;
-                AssetType = string.Empty;
-                RMSecurityModel = string.Empty;
+                writer.WriteLine("pricedSecurityName" + delimeter + "calibratedModel" + delimeter + "price" + delimeter + "currency" + delimeter + "SecurityDesc" + delimeter + "InvestmentType" + delimeter + "AssetType" + delimeter + "RMSecurityModel" + delimeter + "rmlFieldList");
 
-                pricedSecurityName = s.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value;
+                string pricedSecurityName,
+                        model,
+                        modelAmount,
+                        currency,
+                        SecurityDesc,
+                        InvestmentType,
+                        AssetType,
+                        RMSecurityModel,
+                        rmlFieldList;
 
-                if (s.Element("pricingDataList").Element("pricingData").Elements("priceList").Any())
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securityList").Elements("security")
+                    select s;
+
+                foreach (XElement s in securityElements)
                 {
-                    XElement prices = s.Element("pricingDataList").Element("pricingData").Element("priceList");
+                    rmlFieldList = string.Empty;
+                    modelAmount = string.Empty;
+                    model = string.Empty;
+                    currency = string.Empty;
+                    SecurityDesc = string.Empty;
+                    InvestmentType = string.Empty;
+                    AssetType = string.Empty;
+                    RMSecurityModel = string.Empty;
 
-                    if (prices.Element("price").Elements("amount").Any())
+                    pricedSecurityName = s.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value;
+
+                    if (s.Element("pricingDataList").Element("pricingData").Elements("priceList").Any())
                     {
-                        modelAmount = prices.Element("price").Element("amount").Value;
+                        XElement prices = s.Element("pricingDataList").Element("pricingData").Element("priceList");
+
+                        if (prices.Element("price").Elements("amount").Any())
+                        {
+                            modelAmount = prices.Element("price").Element("amount").Value;
+                        }
+
+                        if (prices.Element("price").Elements("currency").Any())
+                        {
+                            currency = prices.Element("price").Element("currency").Value;
+                        }
+                    }
+                    model = ((XElement)s.Element("calibratedModel").FirstNode).Name.ToString();
+                    if (s.Elements("customBucketList").Any())
+                    {
+                        foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
+                        {
+                            if (sb.Element("customDimensionName").Value.Equals("custom.SecurityDesc"))
+                            {
+                                SecurityDesc = sb.Element("customBucketValue").Value;
+                            }
+                            if (sb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
+                            {
+                                InvestmentType = sb.Element("customBucketValue").Value;
+                            }
+                            if (sb.Element("customDimensionName").Value.Equals("custom.AssetType"))
+                            {
+                                AssetType = sb.Element("customBucketValue").Value;
+                            }
+                            if (sb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
+                            {
+                                RMSecurityModel = sb.Element("customBucketValue").Value;
+                            }
+
+                        }
                     }
 
-                    if (prices.Element("price").Elements("currency").Any())
+                    SecurityDesc = qualifier + SecurityDesc + qualifier + delimeter + InvestmentType + delimeter + AssetType + delimeter + RMSecurityModel;
+                    if (s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Any())
                     {
-                        currency = prices.Element("price").Element("currency").Value;
+                        foreach (XElement sb in s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Elements("rmlField"))
+                        {
+                            rmlFieldList = rmlFieldList + "|" + sb.Element("rmlFieldName").Value;
+                        }
                     }
+
+                    writer.WriteLine(pricedSecurityName + delimeter + model + delimeter + modelAmount + delimeter + currency + delimeter + SecurityDesc + delimeter + rmlFieldList);
+
                 }
-                model = ((XElement)s.Element("calibratedModel").FirstNode).Name.ToString();
-                if (s.Elements("customBucketList").Any())
-                {
-                    foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
-                    {
-                        if (sb.Element("customDimensionName").Value.Equals("custom.SecurityDesc"))
-                        {
-                            SecurityDesc = sb.Element("customBucketValue").Value;
-                        }
-                        if (sb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
-                        {
-                            InvestmentType = sb.Element("customBucketValue").Value;
-                        }
-                        if (sb.Element("customDimensionName").Value.Equals("custom.AssetType"))
-                        {
-                            AssetType = sb.Element("customBucketValue").Value;
-                        }
-                        if (sb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
-                        {
-                            RMSecurityModel = sb.Element("customBucketValue").Value;
-                        }
 
-                    }
-                }
-
-                SecurityDesc = qualifier + SecurityDesc + qualifier + delimeter + InvestmentType + delimeter + AssetType + delimeter + RMSecurityModel;
-                if (s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Any())
-                {
-                    foreach (XElement sb in s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Elements("rmlField"))
-                    {
-                        rmlFieldList = rmlFieldList + "|" + sb.Element("rmlFieldName").Value;
-                    }
-                }
-
-                writer.WriteLine(pricedSecurityName + delimeter + model + delimeter + modelAmount + delimeter + currency + delimeter + SecurityDesc + delimeter + rmlFieldList);
-
+                writer.Close();
             }
-
-            writer.Close();
         }
 
         public void RML4toCSVHoldings(string sourceRML, string outputCSV)
         {
             XDocument doc = XDocument.Load(sourceRML);
-            TextWriter writer = new StreamWriter(outputCSV);
-            writer.WriteLine("holdingGroupName|holdingName|amount|pricedSecurityName");
-
-            string holdingGroupName = string.Empty;
-
-            IEnumerable<XElement> holdingGroupElements =
-                    from hg in doc.Descendants("holdingGroup")
-                    select hg;
-
-            foreach (XElement hg in holdingGroupElements)
+            using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                holdingGroupName = hg.Element("holdingGroupName").Value;
-                IEnumerable<XElement> holdingElements =
-                from h in hg.Descendants("holdingList").Elements()
-                select h;
+                writer.WriteLine("holdingGroupName|holdingName|amount|pricedSecurityName");
 
-                foreach (XElement h in holdingElements)
+                string holdingGroupName = string.Empty;
+
+                IEnumerable<XElement> holdingGroupElements =
+                        from hg in doc.Descendants("holdingGroup")
+                        select hg;
+
+                foreach (XElement hg in holdingGroupElements)
                 {
-                    writer.WriteLine(holdingGroupName + "|" + h.Element("holdingName").Value + "|" + h.Element("amount").Value + "|" + h.Element("pricedSecurityName").Value);
+                    holdingGroupName = hg.Element("holdingGroupName").Value;
+                    IEnumerable<XElement> holdingElements =
+                    from h in hg.Descendants("holdingList").Elements()
+                    select h;
+
+                    foreach (XElement h in holdingElements)
+                    {
+                        writer.WriteLine(holdingGroupName + "|" + h.Element("holdingName").Value + "|" + h.Element("amount").Value + "|" + h.Element("pricedSecurityName").Value);
+                    }
                 }
+                writer.Close();
             }
-            writer.Close();
         }
 
         public void CSVtoRML4(string csvIn, string rmlOut)
