@@ -1685,330 +1685,332 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter writer = new StreamWriter(holdingsFile);
-            TextWriter sec_writer = new StreamWriter(securitiesFile);
-
-            writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "StatusLevel" + delimeter +
-                "IssueMessage" + delimeter + "HoldingName" + delimeter + "HoldingGroupName" + delimeter + "clientMarketValue" +
-                delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
-                "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
-
-            sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
-
-            if (doc.Elements("translationLogs").Any())
+            using (TextWriter writer = new StreamWriter(holdingsFile))
+            using (TextWriter sec_writer = new StreamWriter(securitiesFile))
             {
-                dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value.ToString();
-            }
-            else
-            {
-                dateKey = string.Empty;
-            }
 
-            IEnumerable<XElement> holdingElements =
-                from hg in doc.Descendants("holdingGroup")
-                select hg;
+                writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "StatusLevel" + delimeter +
+                    "IssueMessage" + delimeter + "HoldingName" + delimeter + "HoldingGroupName" + delimeter + "clientMarketValue" +
+                    delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
+                    "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
 
-            foreach (XElement hg in holdingElements)
-            {
-                holdingGroupName = hg.Attribute("name").Value;
-                IEnumerable<XElement> _holdingElements =
-                from h in hg.Elements("holdingSummary")
-                select h;
+                sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
 
-                foreach (XElement h in _holdingElements)
+                if (doc.Elements("translationLogs").Any())
                 {
-                    issueMessage = string.Empty;
-                    holdingName = h.Element("holdingName").Value;
-                    statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
-                    clientMarketValueCSCY = string.Empty;
-                    hldCustomBucketList = string.Empty;
-                    positionIsProxied = string.Empty;
-                    positionStatus = string.Empty;
-                    securityDesc = string.Empty;
+                    dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value.ToString();
+                }
+                else
+                {
+                    dateKey = string.Empty;
+                }
 
-                    securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                IEnumerable<XElement> holdingElements =
+                    from hg in doc.Descendants("holdingGroup")
+                    select hg;
 
-                    if (h.Element("customBucketList").Elements("customBucket").Any())
+                foreach (XElement hg in holdingElements)
+                {
+                    holdingGroupName = hg.Attribute("name").Value;
+                    IEnumerable<XElement> _holdingElements =
+                    from h in hg.Elements("holdingSummary")
+                    select h;
+
+                    foreach (XElement h in _holdingElements)
                     {
-                        foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
+                        issueMessage = string.Empty;
+                        holdingName = h.Element("holdingName").Value;
+                        statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
+                        clientMarketValueCSCY = string.Empty;
+                        hldCustomBucketList = string.Empty;
+                        positionIsProxied = string.Empty;
+                        positionStatus = string.Empty;
+                        securityDesc = string.Empty;
+
+                        securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+
+                        if (h.Element("customBucketList").Elements("customBucket").Any())
                         {
-                            if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                            foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
                             {
-                                if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
+                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
                                 {
-                                    clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
-                                {
-                                    securityDesc = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else if (hb.Attribute("name").Value.Equals("RMG_PositionIsProxied"))
-                                {
-                                    positionIsProxied = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else if (hb.Attribute("name").Value.Equals("RMG_PositionStatus"))
-                                {
-                                    positionStatus = hb.Value.Replace('\r', '0').Replace('\n', '\0');
-                                }
-                                else
-                                {
-                                    customBucket = hldCustomBucketList;
-                                    hldCustomBucketList = customBucket + qualifier + hb.Value + qualifier + delimeter;
+                                    if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
+                                    {
+                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
+                                    {
+                                        securityDesc = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else if (hb.Attribute("name").Value.Equals("RMG_PositionIsProxied"))
+                                    {
+                                        positionIsProxied = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else if (hb.Attribute("name").Value.Equals("RMG_PositionStatus"))
+                                    {
+                                        positionStatus = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                    }
+                                    else
+                                    {
+                                        customBucket = hldCustomBucketList;
+                                        hldCustomBucketList = customBucket + qualifier + hb.Value + qualifier + delimeter;
+                                    }
                                 }
                             }
+                            if (hldCustomBucketList.Length > 0)
+                                hldCustomBucketList = hldCustomBucketList.Substring(0, hldCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
                         }
-                        if (hldCustomBucketList.Length > 0)
-                            hldCustomBucketList = hldCustomBucketList.Substring(0, hldCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
-                    }
 
-                    if (h.Elements("securityResolutionMessageList").Any())
-                    {
-                        foreach (XElement sr in h.Element("securityResolutionMessageList").Elements("securityResolutionMessage"))
+                        if (h.Elements("securityResolutionMessageList").Any())
                         {
-                            issueMessage = issueMessage + sr.Element("code").Value + "~" + sr.Element("description").Value + "|";
+                            foreach (XElement sr in h.Element("securityResolutionMessageList").Elements("securityResolutionMessage"))
+                            {
+                                issueMessage = issueMessage + sr.Element("code").Value + "~" + sr.Element("description").Value + "|";
+                            }
                         }
-                    }
 
-                    if (issueMessage.Length > 0)
-                    {
-                        issueMessage = issueMessage.Substring(0, issueMessage.Length - 1);
-                        issueMessage = issueMessage.Replace('\r', '0').Replace('\n', '\0');
-                    }
+                        if (issueMessage.Length > 0)
+                        {
+                            issueMessage = issueMessage.Substring(0, issueMessage.Length - 1);
+                            issueMessage = issueMessage.Replace('\r', '0').Replace('\n', '\0');
+                        }
 
-                    writer.WriteLine(dateKey + delimeter + securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter + qualifier + issueMessage + qualifier +
-                        delimeter + qualifier + holdingName.Replace('\r', '0').Replace('\n', '\0') + qualifier + delimeter +
-                        holdingGroupName + delimeter +
-                        h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        clientMarketValueCSCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        h.Element("amountInfo").Element("amount").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        h.Element("amountInfo").Element("amountType").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                        qualifier + securityDesc + qualifier + delimeter + positionIsProxied + delimeter +
-                        positionStatus + delimeter + hldCustomBucketList);
+                        writer.WriteLine(dateKey + delimeter + securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter + qualifier + issueMessage + qualifier +
+                            delimeter + qualifier + holdingName.Replace('\r', '0').Replace('\n', '\0') + qualifier + delimeter +
+                            holdingGroupName + delimeter +
+                            h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            clientMarketValueCSCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            h.Element("amountInfo").Element("amount").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            h.Element("amountInfo").Element("amountType").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            qualifier + securityDesc + qualifier + delimeter + positionIsProxied + delimeter +
+                            positionStatus + delimeter + hldCustomBucketList);
+
+                    }
 
                 }
+                writer.Close();
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securitySummary")
+                    select s;
 
-            }
-            writer.Close();
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securitySummary")
-                select s;
-
-            foreach (XElement s in securityElements)
-            {
-                securityMessages = string.Empty;
-                warningMessage = string.Empty;
-                mappingMessage = string.Empty;
-
-                securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
-                solretorMappingRule = string.Empty;
-                solretorMapVersion = string.Empty;
-                secCustomBucketList = string.Empty;
-                inputModel = string.Empty;
-
-                statusLevel = s.Element("status").Value;
-                outputModel = string.Empty;
-                inputPrice = string.Empty;
-                inputPriceDate = string.Empty;
-                yieldCurveFamily = string.Empty;
-                longShortIndicator = string.Empty;
-                maturityDate = string.Empty;
-                securityType = string.Empty;
-                currency = string.Empty;
-                region = string.Empty;
-                gicsSector = string.Empty;
-                gicsIndustryGrp = string.Empty;
-                gicsIndustry = string.Empty;
-                gicsSubIndustry = string.Empty;
-
-                if (s.Elements("status").Any())
+                foreach (XElement s in securityElements)
                 {
+                    securityMessages = string.Empty;
+                    warningMessage = string.Empty;
+                    mappingMessage = string.Empty;
+
+                    securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    solretorMappingRule = string.Empty;
+                    solretorMapVersion = string.Empty;
+                    secCustomBucketList = string.Empty;
+                    inputModel = string.Empty;
+
                     statusLevel = s.Element("status").Value;
-                }
+                    outputModel = string.Empty;
+                    inputPrice = string.Empty;
+                    inputPriceDate = string.Empty;
+                    yieldCurveFamily = string.Empty;
+                    longShortIndicator = string.Empty;
+                    maturityDate = string.Empty;
+                    securityType = string.Empty;
+                    currency = string.Empty;
+                    region = string.Empty;
+                    gicsSector = string.Empty;
+                    gicsIndustryGrp = string.Empty;
+                    gicsIndustry = string.Empty;
+                    gicsSubIndustry = string.Empty;
 
-                if (s.Elements("securityModelInfo").Any())
-                {
-
-
-                    if (s.Element("securityModelInfo").Elements("input").Any())
+                    if (s.Elements("status").Any())
                     {
-                        inputModel = s.Element("securityModelInfo")
-                            .Element("input")
-                            .Element("modelList")
-                            .Element("calibratedModel")
-                            .Element("name").Value;
-                    }
-                    if (s.Element("securityModelInfo").Elements("output").Any())
-                    {
-                        outputModel = s.Element("securityModelInfo")
-                            .Element("output")
-                            .Element("modelList")
-                            .Element("calibratedModel")
-                            .Element("name").Value;
-                    }
-                    else
-                        outputModel = inputModel;
-                }
-
-                if (s.Elements("valuation").Any())
-                {
-                    if (s.Element("valuation").Elements("inputPrice").Any())
-                    {
-                        inputPrice = s.Element("valuation").Element("inputPrice").Value;
+                        statusLevel = s.Element("status").Value;
                     }
 
-                    if (s.Element("valuation").Elements("inputPriceDate").Any())
-                    {
-                        inputPriceDate = s.Element("valuation").Element("inputPriceDate").Value;
-                    }
-
-                }
-
-                if (s.Elements("validationMessageList").Any())
-                {
-                    foreach (XElement sm in s.Element("validationMessageList").Elements("validationMessage"))
-                    {
-                        securityMessages = securityMessages + sm.Element("Code").Value + "~" + sm.Element("Description").Value + "|";
-                    }
-                    if (securityMessages.Length > 0)
-                    {
-                        securityMessages = securityMessages.Substring(0, securityMessages.Length - 1);
-                        securityMessages = securityMessages.Replace('\r', '0').Replace('\n', '\0');
-                    }
-                }
-
-                if (s.Elements("riskServerNotices").Any())
-                {
-                    if (s.Element("riskServerNotices").Elements("warningList").Any())
+                    if (s.Elements("securityModelInfo").Any())
                     {
 
-                        foreach (XElement rsn in s.Element("riskServerNotices").Element("warningList").Elements("warning"))
-                        {
-                            warningMessage = warningMessage + rsn.Value.Replace('\r', '0').Replace('\n', '\0').Replace("\"", "") + "|";
-                        }
-                    }
-                    if (warningMessage.Length > 0)
-                    {
-                        warningMessage = warningMessage.Substring(0, warningMessage.Length - 1);
-                    }
-                }
 
-                if (s.Elements("mappingNotices").Any())
-                {
-                    if (s.Element("mappingNotices").Elements("messageList").Any())
-                    {
-                        foreach (XElement mn in s.Element("mappingNotices").Element("messageList").Elements("message"))
+                        if (s.Element("securityModelInfo").Elements("input").Any())
                         {
-                            mappingMessage = mappingMessage + mn.Value.Replace('\r', '0').Replace('\n', '\0') + "|";
+                            inputModel = s.Element("securityModelInfo")
+                                .Element("input")
+                                .Element("modelList")
+                                .Element("calibratedModel")
+                                .Element("name").Value;
                         }
-                    }
-                    if (mappingMessage.Length > 0)
-                    {
-                        mappingMessage = mappingMessage.Substring(0, mappingMessage.Length - 1);
-                    }
-                }
-
-                if (s.Elements("engineTagList").Any())
-                {
-                    foreach (XElement et in s.Element("engineTagList").Elements("customBucket"))
-                    {
-                        if (et.Attribute("name").Value.Equals("positionType"))
+                        if (s.Element("securityModelInfo").Elements("output").Any())
                         {
-                            positionType = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("currency"))
-                        {
-                            currency = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("yieldCurveFamily"))
-                        {
-                            yieldCurveFamily = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("longShort"))
-                        {
-                            longShortIndicator = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("maturityDate"))
-                        {
-                            maturityDate = et.Value;
-                        }
-                        else if (et.Attribute("name").Value.Equals("securityType"))
-                        {
-                            securityType = et.Value;
-                        }
-                    }
-                }
-
-                if (s.Elements("customBucketList").Any())
-                {
-                    foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
-                    {
-                        if (sb.Attribute("name").Value.Equals("SOLRETOR_SecMappingRule"))
-                        {
-                            solretorMappingRule = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("SOLRETOR_Map_Version"))
-                        {
-                            solretorMapVersion = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("MaturityDate"))
-                        {
-                            maturityDate = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("Region"))
-                        {
-                            region = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsSector"))
-                        {
-                            gicsSector = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsIndustryGroup"))
-                        {
-                            gicsIndustryGrp = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsIndustry"))
-                        {
-                            gicsIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
-                        }
-                        else if (sb.Attribute("name").Value.Equals("gicsSubIndustry"))
-                        {
-                            gicsSubIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            outputModel = s.Element("securityModelInfo")
+                                .Element("output")
+                                .Element("modelList")
+                                .Element("calibratedModel")
+                                .Element("name").Value;
                         }
                         else
+                            outputModel = inputModel;
+                    }
+
+                    if (s.Elements("valuation").Any())
+                    {
+                        if (s.Element("valuation").Elements("inputPrice").Any())
                         {
-                            customBucket = secCustomBucketList;
-                            secCustomBucketList = customBucket + sb.Attribute("name").Value + "~" + sb.Value + "|";
+                            inputPrice = s.Element("valuation").Element("inputPrice").Value;
+                        }
+
+                        if (s.Element("valuation").Elements("inputPriceDate").Any())
+                        {
+                            inputPriceDate = s.Element("valuation").Element("inputPriceDate").Value;
+                        }
+
+                    }
+
+                    if (s.Elements("validationMessageList").Any())
+                    {
+                        foreach (XElement sm in s.Element("validationMessageList").Elements("validationMessage"))
+                        {
+                            securityMessages = securityMessages + sm.Element("Code").Value + "~" + sm.Element("Description").Value + "|";
+                        }
+                        if (securityMessages.Length > 0)
+                        {
+                            securityMessages = securityMessages.Substring(0, securityMessages.Length - 1);
+                            securityMessages = securityMessages.Replace('\r', '0').Replace('\n', '\0');
                         }
                     }
 
-                    if (secCustomBucketList.Length > 0)
-                        secCustomBucketList = secCustomBucketList.Substring(0, secCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
+                    if (s.Elements("riskServerNotices").Any())
+                    {
+                        if (s.Element("riskServerNotices").Elements("warningList").Any())
+                        {
+
+                            foreach (XElement rsn in s.Element("riskServerNotices").Element("warningList").Elements("warning"))
+                            {
+                                warningMessage = warningMessage + rsn.Value.Replace('\r', '0').Replace('\n', '\0').Replace("\"", "") + "|";
+                            }
+                        }
+                        if (warningMessage.Length > 0)
+                        {
+                            warningMessage = warningMessage.Substring(0, warningMessage.Length - 1);
+                        }
+                    }
+
+                    if (s.Elements("mappingNotices").Any())
+                    {
+                        if (s.Element("mappingNotices").Elements("messageList").Any())
+                        {
+                            foreach (XElement mn in s.Element("mappingNotices").Element("messageList").Elements("message"))
+                            {
+                                mappingMessage = mappingMessage + mn.Value.Replace('\r', '0').Replace('\n', '\0') + "|";
+                            }
+                        }
+                        if (mappingMessage.Length > 0)
+                        {
+                            mappingMessage = mappingMessage.Substring(0, mappingMessage.Length - 1);
+                        }
+                    }
+
+                    if (s.Elements("engineTagList").Any())
+                    {
+                        foreach (XElement et in s.Element("engineTagList").Elements("customBucket"))
+                        {
+                            if (et.Attribute("name").Value.Equals("positionType"))
+                            {
+                                positionType = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("currency"))
+                            {
+                                currency = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("yieldCurveFamily"))
+                            {
+                                yieldCurveFamily = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("longShort"))
+                            {
+                                longShortIndicator = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("maturityDate"))
+                            {
+                                maturityDate = et.Value;
+                            }
+                            else if (et.Attribute("name").Value.Equals("securityType"))
+                            {
+                                securityType = et.Value;
+                            }
+                        }
+                    }
+
+                    if (s.Elements("customBucketList").Any())
+                    {
+                        foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
+                        {
+                            if (sb.Attribute("name").Value.Equals("SOLRETOR_SecMappingRule"))
+                            {
+                                solretorMappingRule = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("SOLRETOR_Map_Version"))
+                            {
+                                solretorMapVersion = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("MaturityDate"))
+                            {
+                                maturityDate = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("Region"))
+                            {
+                                region = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsSector"))
+                            {
+                                gicsSector = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsIndustryGroup"))
+                            {
+                                gicsIndustryGrp = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsIndustry"))
+                            {
+                                gicsIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else if (sb.Attribute("name").Value.Equals("gicsSubIndustry"))
+                            {
+                                gicsSubIndustry = sb.Value.Replace('\r', '0').Replace('\n', '\0');
+                            }
+                            else
+                            {
+                                customBucket = secCustomBucketList;
+                                secCustomBucketList = customBucket + sb.Attribute("name").Value + "~" + sb.Value + "|";
+                            }
+                        }
+
+                        if (secCustomBucketList.Length > 0)
+                            secCustomBucketList = secCustomBucketList.Substring(0, secCustomBucketList.Length - 1).Replace('\r', '0').Replace('\n', '\0');
+                    }
+
+                    sec_writer.WriteLine(inputPriceDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         qualifier + securityMessages + qualifier + delimeter +
+                         qualifier + warningMessage + qualifier + delimeter +
+                         qualifier + mappingMessage + qualifier + delimeter + inputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         outputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter + solretorMappingRule.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         solretorMapVersion.Replace('\r', '0').Replace('\n', '\0') + delimeter + currency.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         inputPrice.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         yieldCurveFamily.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         longShortIndicator.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         maturityDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         securityType.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         region.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsSector.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsIndustryGrp.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         gicsSubIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         qualifier + secCustomBucketList + qualifier + delimeter);
+
                 }
 
-                sec_writer.WriteLine(inputPriceDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     qualifier + securityMessages + qualifier + delimeter +
-                     qualifier + warningMessage + qualifier + delimeter +
-                     qualifier + mappingMessage + qualifier + delimeter + inputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     outputModel.Replace('\r', '0').Replace('\n', '\0') + delimeter + solretorMappingRule.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     solretorMapVersion.Replace('\r', '0').Replace('\n', '\0') + delimeter + currency.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     inputPrice.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     yieldCurveFamily.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     longShortIndicator.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     maturityDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     securityType.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     region.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsSector.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsIndustryGrp.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     gicsSubIndustry.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                     qualifier + secCustomBucketList + qualifier + delimeter);
-
+                sec_writer.Close();
             }
-
-            sec_writer.Close();
         }
 
         public void ProcessLogSecurityDetails(string rmlSource, string csvDestination)
@@ -2018,64 +2020,66 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter sec_writer = new StreamWriter(securitiesFile);
-            TextWriter msg_writer = new StreamWriter(securitiesMessageFile);
-
-            sec_writer.WriteLine("processDate|status|pricedSecurityName|inputModel|outputModel|Errors|Warnings");
-            msg_writer.WriteLine("processDate|pricedSecurityName|MessageType|Message");
-
-            string inputModel,
-                    outputModel,
-                    statusLevel,
-                    errors,
-                    warnings,
-                    processDate;
-
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securityList").Elements("securitySummary")
-                select s;
-
-            foreach (XElement s in securityElements)
+            using (TextWriter sec_writer = new StreamWriter(securitiesFile))
+            using (TextWriter msg_writer = new StreamWriter(securitiesMessageFile))
             {
-                inputModel = string.Empty;
-                outputModel = string.Empty;
-                errors = string.Empty;
-                warnings = string.Empty;
 
-                statusLevel = s.Element("status").Value;
-                processDate = s.Element("pricedSecurityName").Value.Split(':')[1];
+                sec_writer.WriteLine("processDate|status|pricedSecurityName|inputModel|outputModel|Errors|Warnings");
+                msg_writer.WriteLine("processDate|pricedSecurityName|MessageType|Message");
 
-                if (s.Element("securityModelInfo").Elements("input").Any())
+                string inputModel,
+                        outputModel,
+                        statusLevel,
+                        errors,
+                        warnings,
+                        processDate;
+
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securityList").Elements("securitySummary")
+                    select s;
+
+                foreach (XElement s in securityElements)
                 {
-                    foreach (XElement m in s.Element("securityModelInfo").Element("input").Element("modelList").Elements("calibratedModel"))
+                    inputModel = string.Empty;
+                    outputModel = string.Empty;
+                    errors = string.Empty;
+                    warnings = string.Empty;
+
+                    statusLevel = s.Element("status").Value;
+                    processDate = s.Element("pricedSecurityName").Value.Contains(":") ? s.Element("pricedSecurityName").Value.Split(':')[1] : string.Empty;
+
+                    if (s.Element("securityModelInfo").Elements("input").Any())
                     {
-                        inputModel = m.Element("name").Value;
-                    }
-                }
-
-                if (s.Element("securityModelInfo").Elements("output").Any())
-                {
-                    foreach (XElement m in s.Element("securityModelInfo").Element("output").Element("modelList").Elements("calibratedModel"))
-                    {
-                        outputModel = m.Element("name").Value;
-                    }
-                }
-                else
-                {
-                    outputModel = inputModel;
-                }
-
-                if (s.Elements("mappingNotices").Any())
-                {
-                    if (s.Elements("mappingNotices").Elements("errorList").Any())
-                    {
-                        foreach (XElement err in s.Element("mappingNotices").Element("errorList").Descendants())
+                        foreach (XElement m in s.Element("securityModelInfo").Element("input").Element("modelList").Elements("calibratedModel"))
                         {
-                            errors = errors + err.Value + ":";
-                            msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Error|" + err.Value);
+                            inputModel = m.Element("name").Value;
                         }
                     }
-                    else if (s.Elements("riskServerNotices").Elements("warningList").Any())
+
+                    if (s.Element("securityModelInfo").Elements("output").Any())
+                    {
+                        foreach (XElement m in s.Element("securityModelInfo").Element("output").Element("modelList").Elements("calibratedModel"))
+                        {
+                            outputModel = m.Element("name").Value;
+                        }
+                    }
+                    else
+                    {
+                        outputModel = inputModel;
+                    }
+
+                    if (s.Elements("mappingNotices").Any())
+                    {
+                        if (s.Elements("mappingNotices").Elements("errorList").Any())
+                        {
+                            foreach (XElement err in s.Element("mappingNotices").Element("errorList").Descendants())
+                            {
+                                errors = errors + err.Value + ":";
+                                msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Error|" + err.Value);
+                            }
+                        }
+                    }
+                    if (s.Elements("riskServerNotices").Elements("warningList").Any())
                     {
                         foreach (XElement warn in s.Element("riskServerNotices").Element("warningList").Descendants())
                         {
@@ -2083,12 +2087,12 @@ namespace MidaDor
                             msg_writer.WriteLine(processDate + "|" + s.Element("pricedSecurityName").Value + "|Warning|" + warn.Value);
                         }
                     }
-                }
 
-                sec_writer.WriteLine(processDate + "|" + statusLevel + "|" + s.Element("pricedSecurityName").Value + "|" + inputModel + "|" + outputModel + "|" + errors + "|" + warnings);
+                    sec_writer.WriteLine(processDate + "|" + statusLevel + "|" + s.Element("pricedSecurityName").Value + "|" + inputModel + "|" + outputModel + "|" + errors + "|" + warnings);
+                }
+                sec_writer.Close();
+                msg_writer.Close();
             }
-            sec_writer.Close();
-            msg_writer.Close();
         }
 
         public void ProcessOutputSecurityDetails(string rmlSource, string csvDestination)
@@ -2098,266 +2102,274 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter sec_writer = new StreamWriter(securitiesFile);
-            TextWriter msg_writer = new StreamWriter(securitiesMessageFile);
-
-            sec_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "outputModel" + delimeter + "custom.InvestmentType" + delimeter + "custom.AssetType" + delimeter + "custom.RMSecurityModel");
-            msg_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "MessageType" + delimeter + "Message");
-
-            string outputModel,
-                    securityMessage,
-                    securityDesc,
-                    investmentType,
-                    assetType,
-                    rmSecurityModel ;
-
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securityList").Elements("security")
-                select s;
-
-            foreach (XElement s in securityElements)
+            using (TextWriter sec_writer = new StreamWriter(securitiesFile))
+            using (TextWriter msg_writer = new StreamWriter(securitiesMessageFile))
             {
-                outputModel = string.Empty;
-                investmentType = string.Empty;
-                assetType = string.Empty;
-                rmSecurityModel = string.Empty;
 
-                securityMessage = s.Element("pricingDataList")
-                    .Element("pricingData")
-                    .Element("pricedSecurityName").Value;
+                sec_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "outputModel" + delimeter + "custom.InvestmentType" + delimeter + "custom.AssetType" + delimeter + "custom.RMSecurityModel");
+                msg_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "MessageType" + delimeter + "Message");
 
-                if (securityMessage.Contains(":"))
-                {
-                    securityDesc = securityMessage.Split(':')[1];
-                }
-                else
-                {
-                    securityDesc = "";
-                }
+                string outputModel,
+                        securityMessage,
+                        securityDesc,
+                        investmentType,
+                        assetType,
+                        rmSecurityModel ;
 
-                if (s.Elements("calibratedModel").Any())
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securityList").Elements("security")
+                    select s;
+
+                foreach (XElement s in securityElements)
                 {
-                    foreach (XElement m in s.Elements("calibratedModel"))
+                    outputModel = string.Empty;
+                    investmentType = string.Empty;
+                    assetType = string.Empty;
+                    rmSecurityModel = string.Empty;
+
+                    securityMessage = s.Element("pricingDataList")
+                        .Element("pricingData")
+                        .Element("pricedSecurityName").Value;
+
+                    if (securityMessage.Contains(":"))
                     {
-                        outputModel = ((XElement)m.FirstNode).Name.ToString();
+                        securityDesc = securityMessage.Split(':')[1];
                     }
-                }
-
-                if (s.Elements("customBucketList").Any())
-                {
-                    foreach (XElement cb in s.Element("customBucketList").Elements("customBucket"))
+                    else
                     {
-                        if (cb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
-                        {
-                            investmentType = cb.Element("customBucketValue").Value;
-                        }
-                        else if (cb.Element("customDimensionName").Value.Equals("custom.AssetType"))
-                        {
-                            assetType = cb.Element("customBucketValue").Value;
-                        }
-                        else if (cb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
-                        {
-                            rmSecurityModel = cb.Element("customBucketValue").Value;
-                        }
-
+                        securityDesc = "";
                     }
-                }
 
-                sec_writer.WriteLine(securityDesc + delimeter + securityMessage + delimeter + outputModel + delimeter
-                                        + investmentType + delimeter + assetType + delimeter + rmSecurityModel);
+                    if (s.Elements("calibratedModel").Any())
+                    {
+                        foreach (XElement m in s.Elements("calibratedModel"))
+                        {
+                            outputModel = ((XElement)m.FirstNode).Name.ToString();
+                        }
+                    }
+
+                    if (s.Elements("customBucketList").Any())
+                    {
+                        foreach (XElement cb in s.Element("customBucketList").Elements("customBucket"))
+                        {
+                            if (cb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
+                            {
+                                investmentType = cb.Element("customBucketValue").Value;
+                            }
+                            else if (cb.Element("customDimensionName").Value.Equals("custom.AssetType"))
+                            {
+                                assetType = cb.Element("customBucketValue").Value;
+                            }
+                            else if (cb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
+                            {
+                                rmSecurityModel = cb.Element("customBucketValue").Value;
+                            }
+
+                        }
+                    }
+
+                    sec_writer.WriteLine(securityDesc + delimeter + securityMessage + delimeter + outputModel + delimeter
+                                            + investmentType + delimeter + assetType + delimeter + rmSecurityModel);
+                }
+                sec_writer.Close();
+                msg_writer.Close();
             }
-            sec_writer.Close();
-            msg_writer.Close();
         }
 
 
         public void RML4toCSVHoldings1(string sourceRML, string outputCSV)
         {
             XDocument doc = XDocument.Load(sourceRML);
-            TextWriter writer = new StreamWriter(outputCSV);
-            writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "RepohsingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
-
-            string customBucket,
-                    Fund,
-                    StrategyGroup,
-                    StrategyType,
-                    PositionStrategy,
-                    RepohsingFundGroup,
-                    SecurityCode,
-                    SecurityId,
-                    clientMarketValue,
-                    clientMarketValueCCY;
-
-            IEnumerable<XElement> holdingElements =
-                from h in doc.Descendants("holdingList").Elements("holding")
-                select h;
-
-            foreach (XElement h in holdingElements)
+            using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                customBucket = string.Empty;
-                Fund = string.Empty;
-                StrategyGroup = string.Empty;
-                StrategyType = string.Empty;
-                PositionStrategy = string.Empty;
-                RepohsingFundGroup = string.Empty;
-                SecurityCode = string.Empty;
-                SecurityId = string.Empty;
-                clientMarketValue = string.Empty;
-                clientMarketValueCCY = string.Empty;
+                writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "RepohsingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
 
-                foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
+                string customBucket,
+                        Fund,
+                        StrategyGroup,
+                        StrategyType,
+                        PositionStrategy,
+                        RepohsingFundGroup,
+                        SecurityCode,
+                        SecurityId,
+                        clientMarketValue,
+                        clientMarketValueCCY;
+
+                IEnumerable<XElement> holdingElements =
+                    from h in doc.Descendants("holdingList").Elements("holding")
+                    select h;
+
+                foreach (XElement h in holdingElements)
                 {
-                    if (hb.Element("customDimensionName").Value.Equals("custom.Fund"))
-                    { Fund = hb.Element("customBucketValue").Value; }
+                    customBucket = string.Empty;
+                    Fund = string.Empty;
+                    StrategyGroup = string.Empty;
+                    StrategyType = string.Empty;
+                    PositionStrategy = string.Empty;
+                    RepohsingFundGroup = string.Empty;
+                    SecurityCode = string.Empty;
+                    SecurityId = string.Empty;
+                    clientMarketValue = string.Empty;
+                    clientMarketValueCCY = string.Empty;
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.StrategyGroup"))
-                    { StrategyGroup = hb.Element("customBucketValue").Value; }
+                    foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
+                    {
+                        if (hb.Element("customDimensionName").Value.Equals("custom.Fund"))
+                        { Fund = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.StrategyType"))
-                    { StrategyType = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.StrategyGroup"))
+                        { StrategyGroup = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.PositionStrategy"))
-                    { PositionStrategy = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.StrategyType"))
+                        { StrategyType = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.RepohsingFundGroup"))
-                    { RepohsingFundGroup = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.PositionStrategy"))
+                        { PositionStrategy = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.SecurityCode"))
-                    { SecurityCode = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.RepohsingFundGroup"))
+                        { RepohsingFundGroup = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("custom.SecurityId"))
-                    { SecurityId = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.SecurityCode"))
+                        { SecurityCode = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("clientMarketValue"))
-                    { clientMarketValue = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.SecurityId"))
+                        { SecurityId = hb.Element("customBucketValue").Value; }
 
-                    if (hb.Element("customDimensionName").Value.Equals("clientMarketValueCCY"))
-                    { clientMarketValueCCY = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("clientMarketValue"))
+                        { clientMarketValue = hb.Element("customBucketValue").Value; }
+
+                        if (hb.Element("customDimensionName").Value.Equals("clientMarketValueCCY"))
+                        { clientMarketValueCCY = hb.Element("customBucketValue").Value; }
+                    }
+
+                    customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + RepohsingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
+
+                    writer.WriteLine(h.Element("holdingId").Value + delimeter + h.Element("holdingName").Value + delimeter + h.Element("pricedSecurityName").Value + delimeter + h.Element("amount").Value + delimeter + customBucket);
+
+
                 }
 
-                customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + RepohsingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
-
-                writer.WriteLine(h.Element("holdingId").Value + delimeter + h.Element("holdingName").Value + delimeter + h.Element("pricedSecurityName").Value + delimeter + h.Element("amount").Value + delimeter + customBucket);
-
-
+                writer.Close();
             }
-
-            writer.Close();
         }
 
         public void RML4toCSVSecurities(string sourceRML, string outputCSV)
         {
             XDocument doc = XDocument.Load(sourceRML);
-            TextWriter writer = new StreamWriter(outputCSV);
-            writer.WriteLine("pricedSecurityName" + delimeter + "calibratedModel" + delimeter + "price" + delimeter + "currency" + delimeter + "SecurityDesc" + delimeter + "InvestmentType" + delimeter + "AssetType" + delimeter + "RMSecurityModel" + delimeter + "rmlFieldList");
-
-            string pricedSecurityName,
-                    model,
-                    modelAmount,
-                    currency,
-                    SecurityDesc,
-                    InvestmentType,
-                    AssetType,
-                    RMSecurityModel,
-                    rmlFieldList;
-
-            IEnumerable<XElement> securityElements =
-                from s in doc.Descendants("securityList").Elements("security")
-                select s;
-
-            foreach (XElement s in securityElements)
+            using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                rmlFieldList = string.Empty;
-                modelAmount = string.Empty;
-                model = string.Empty;
-                currency = string.Empty;
-                SecurityDesc = string.Empty;
-                InvestmentType = string.Empty;
-                AssetType = string.Empty;
-                RMSecurityModel = string.Empty;
+                writer.WriteLine("pricedSecurityName" + delimeter + "calibratedModel" + delimeter + "price" + delimeter + "currency" + delimeter + "SecurityDesc" + delimeter + "InvestmentType" + delimeter + "AssetType" + delimeter + "RMSecurityModel" + delimeter + "rmlFieldList");
 
-                pricedSecurityName = s.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value;
+                string pricedSecurityName,
+                        model,
+                        modelAmount,
+                        currency,
+                        SecurityDesc,
+                        InvestmentType,
+                        AssetType,
+                        RMSecurityModel,
+                        rmlFieldList;
 
-                if (s.Element("pricingDataList").Element("pricingData").Elements("priceList").Any())
+                IEnumerable<XElement> securityElements =
+                    from s in doc.Descendants("securityList").Elements("security")
+                    select s;
+
+                foreach (XElement s in securityElements)
                 {
-                    XElement prices = s.Element("pricingDataList").Element("pricingData").Element("priceList");
+                    rmlFieldList = string.Empty;
+                    modelAmount = string.Empty;
+                    model = string.Empty;
+                    currency = string.Empty;
+                    SecurityDesc = string.Empty;
+                    InvestmentType = string.Empty;
+                    AssetType = string.Empty;
+                    RMSecurityModel = string.Empty;
 
-                    if (prices.Element("price").Elements("amount").Any())
+                    pricedSecurityName = s.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value;
+
+                    if (s.Element("pricingDataList").Element("pricingData").Elements("priceList").Any())
                     {
-                        modelAmount = prices.Element("price").Element("amount").Value;
+                        XElement prices = s.Element("pricingDataList").Element("pricingData").Element("priceList");
+
+                        if (prices.Element("price").Elements("amount").Any())
+                        {
+                            modelAmount = prices.Element("price").Element("amount").Value;
+                        }
+
+                        if (prices.Element("price").Elements("currency").Any())
+                        {
+                            currency = prices.Element("price").Element("currency").Value;
+                        }
+                    }
+                    model = ((XElement)s.Element("calibratedModel").FirstNode).Name.ToString();
+                    if (s.Elements("customBucketList").Any())
+                    {
+                        foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
+                        {
+                            if (sb.Element("customDimensionName").Value.Equals("custom.SecurityDesc"))
+                            {
+                                SecurityDesc = sb.Element("customBucketValue").Value;
+                            }
+                            if (sb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
+                            {
+                                InvestmentType = sb.Element("customBucketValue").Value;
+                            }
+                            if (sb.Element("customDimensionName").Value.Equals("custom.AssetType"))
+                            {
+                                AssetType = sb.Element("customBucketValue").Value;
+                            }
+                            if (sb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
+                            {
+                                RMSecurityModel = sb.Element("customBucketValue").Value;
+                            }
+
+                        }
                     }
 
-                    if (prices.Element("price").Elements("currency").Any())
+                    SecurityDesc = qualifier + SecurityDesc + qualifier + delimeter + InvestmentType + delimeter + AssetType + delimeter + RMSecurityModel;
+                    if (s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Any())
                     {
-                        currency = prices.Element("price").Element("currency").Value;
+                        foreach (XElement sb in s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Elements("rmlField"))
+                        {
+                            rmlFieldList = rmlFieldList + "|" + sb.Element("rmlFieldName").Value;
+                        }
                     }
+
+                    writer.WriteLine(pricedSecurityName + delimeter + model + delimeter + modelAmount + delimeter + currency + delimeter + SecurityDesc + delimeter + rmlFieldList);
+
                 }
-                model = ((XElement)s.Element("calibratedModel").FirstNode).Name.ToString();
-                if (s.Elements("customBucketList").Any())
-                {
-                    foreach (XElement sb in s.Element("customBucketList").Elements("customBucket"))
-                    {
-                        if (sb.Element("customDimensionName").Value.Equals("custom.SecurityDesc"))
-                        {
-                            SecurityDesc = sb.Element("customBucketValue").Value;
-                        }
-                        if (sb.Element("customDimensionName").Value.Equals("custom.InvestmentType"))
-                        {
-                            InvestmentType = sb.Element("customBucketValue").Value;
-                        }
-                        if (sb.Element("customDimensionName").Value.Equals("custom.AssetType"))
-                        {
-                            AssetType = sb.Element("customBucketValue").Value;
-                        }
-                        if (sb.Element("customDimensionName").Value.Equals("custom.RMSecurityModel"))
-                        {
-                            RMSecurityModel = sb.Element("customBucketValue").Value;
-                        }
 
-                    }
-                }
-
-                SecurityDesc = qualifier + SecurityDesc + qualifier + delimeter + InvestmentType + delimeter + AssetType + delimeter + RMSecurityModel;
-                if (s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Any())
-                {
-                    foreach (XElement sb in s.Element("calibratedModel").Descendants().Elements("rmlFieldList").Elements("rmlField"))
-                    {
-                        rmlFieldList = rmlFieldList + "|" + sb.Element("rmlFieldName").Value;
-                    }
-                }
-
-                writer.WriteLine(pricedSecurityName + delimeter + model + delimeter + modelAmount + delimeter + currency + delimeter + SecurityDesc + delimeter + rmlFieldList);
-
+                writer.Close();
             }
-
-            writer.Close();
         }
 
         public void RML4toCSVHoldings(string sourceRML, string outputCSV)
         {
             XDocument doc = XDocument.Load(sourceRML);
-            TextWriter writer = new StreamWriter(outputCSV);
-            writer.WriteLine("holdingGroupName|holdingName|amount|pricedSecurityName");
-
-            string holdingGroupName = string.Empty;
-
-            IEnumerable<XElement> holdingGroupElements =
-                    from hg in doc.Descendants("holdingGroup")
-                    select hg;
-
-            foreach (XElement hg in holdingGroupElements)
+            using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                holdingGroupName = hg.Element("holdingGroupName").Value;
-                IEnumerable<XElement> holdingElements =
-                from h in hg.Descendants("holdingList").Elements()
-                select h;
+                writer.WriteLine("holdingGroupName|holdingName|amount|pricedSecurityName");
 
-                foreach (XElement h in holdingElements)
+                string holdingGroupName = string.Empty;
+
+                IEnumerable<XElement> holdingGroupElements =
+                        from hg in doc.Descendants("holdingGroup")
+                        select hg;
+
+                foreach (XElement hg in holdingGroupElements)
                 {
-                    writer.WriteLine(holdingGroupName + "|" + h.Element("holdingName").Value + "|" + h.Element("amount").Value + "|" + h.Element("pricedSecurityName").Value);
+                    holdingGroupName = hg.Element("holdingGroupName").Value;
+                    IEnumerable<XElement> holdingElements =
+                    from h in hg.Descendants("holdingList").Elements()
+                    select h;
+
+                    foreach (XElement h in holdingElements)
+                    {
+                        writer.WriteLine(holdingGroupName + "|" + h.Element("holdingName").Value + "|" + h.Element("amount").Value + "|" + h.Element("pricedSecurityName").Value);
+                    }
                 }
+                writer.Close();
             }
-            writer.Close();
         }
 
         public void CSVtoRML4(string csvIn, string rmlOut)
@@ -2837,7 +2849,7 @@ namespace MidaDor
 
             xPath = "/positionInformation/holdingGroupList/*";
             XDocument rmlDoc = XDocument.Load(sourceFile);
-            IEnumerable<XElement> objectNodes = rmlDoc.XPathSelectElements(xPath);
+            IEnumerable<XElement> objectNodes = rmlDoc.XPathSelectElements(xPath).ToList();
 
             foreach (XElement obj in objectNodes)
             {
