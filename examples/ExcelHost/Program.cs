@@ -46,7 +46,7 @@ namespace ExcelHost
                 {
                     string[] texts = new string[usedRange.Columns.Count];
                     for (int column = 1; column <= texts.Length; column++)
-                        texts[column - 1] = sheet.Cells[row, column].Text.ToString();
+                        texts[column - 1] = usedRange[row, column].Text.ToString();
                     Console.WriteLine(string.Join(" | ", texts));
                 }
             }

@@ -143,15 +143,17 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>
-        /// The rectangle from A1 to the last filled row and column (A1 alone on an empty sheet)
+        /// The rectangle from the first to the last filled row and column (A1 alone on an empty sheet)
         /// </summary>
         public Range UsedRange
         {
             get
             {
+                int top = cells.Count == 0 ? 1 : cells.Keys.Min(k => k.Item1);
+                int left = cells.Count == 0 ? 1 : cells.Keys.Min(k => k.Item2);
                 int bottom = cells.Count == 0 ? 1 : cells.Keys.Max(k => k.Item1);
                 int right = cells.Count == 0 ? 1 : cells.Keys.Max(k => k.Item2);
-                return new Range(this, 1, 1, bottom, right);
+                return new Range(this, top, left, bottom, right);
             }
         }
 

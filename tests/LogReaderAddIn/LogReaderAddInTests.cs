@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
+using System.IO;
 using System.Linq;
 using LogReaderAddIn;
 using Microsoft.Office.Interop.Excel;
@@ -29,6 +31,17 @@ namespace SmallParsingPluginsSuite.Tests.LogReaderAddIn
             return configuration;
         }
 
+        /// <summary>
+        /// A copy of the RM3 process log under another name, in a new temp folder
+        /// </summary>
+        private static string CopyOfRm3Log(string name)
+        {
+            string path = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString(), name);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            File.Copy(DataFile("rm3_process_log.csv"), path);
+            return path;
+        }
+
         [Fact]
         public void ImportLogFile_FillsANewSheetWithTheMainTableOfTheRm3ProcessLog()
         {
@@ -45,6 +58,55 @@ namespace SmallParsingPluginsSuite.Tests.LogReaderAddIn
             Assert.Equal("Short", Cell(sheet, 3, "LongShort"));
             Assert.Equal("500", Cell(sheet, 3, "Abs MV Diff Local"));
             Assert.Contains("Security Type", DataProcessingHelper.ReadConfigurationFromWorkbook().EnrichedLogColumnNames);
+        }
+
+        [Fact]
+        public void ImportLogFile_TwiceOfALongName_GivesTwoSheetsOfFreeNamesCutTo31Characters()
+        {
+            LogReaderConfiguration configuration = Rm3Configuration();
+            configuration.RawLogFilePath = CopyOfRm3Log("rm3_process_log_of_the_whole_month.csv");
+            Workbook workbook = NewWorkbook();
+            DataProcessingHelper.SaveConfigurationToWorkBook(configuration);
+
+            Press("Import Log File");
+            Press("Import Log File");
+
+            Assert.Equal(new[] { "Sheet1", "rm3_process_log_of_the_whole_mo", "rm3_process_log_of_the_whol (2)" }, workbook.Worksheets.Select(s => s.Name));
+        }
+
+        [Fact]
+        public void ImportRawLog_TakesTheExtensionInAnyCaseAndRefusesAnyOther()
+        {
+            LogReaderConfiguration configuration = Rm3Configuration();
+            configuration.RawLogFilePath = CopyOfRm3Log("RM3.CSV");
+            LogReaderController controller = new LogReaderController(configuration);
+
+            controller.ImportRawLog();
+
+            Assert.Equal(3, controller.EnrichedLogTable.Rows.Count);
+            configuration.RawLogFilePath = CopyOfRm3Log("rm3.txt");
+            Assert.Throws<ArgumentException>(() => controller.ImportRawLog());
+        }
+
+        [Fact]
+        public void BuildLogDataMainTable_ReadsDotDecimalsUnderACommaCulture()
+        {
+            LogReaderConfiguration configuration = Rm3Configuration();
+            configuration.RawLogFilePath = CopyOfRm3Log("rm3.csv");
+            File.WriteAllText(configuration.RawLogFilePath, File.ReadAllText(configuration.RawLogFilePath).Replace(",500,", ",500.5,"));
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            try
+            {
+                CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+                LogReaderController controller = new LogReaderController(configuration);
+                controller.ImportRawLog();
+
+                Assert.Equal(500.5, controller.BuildLogDataMainTable().Rows[1]["Client Market Value"]);
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -108,6 +170,32 @@ namespace SmallParsingPluginsSuite.Tests.LogReaderAddIn
                 LogReaderController controller = new LogReaderController(Rm3Configuration());
                 controller.ImportRawLog();
                 Assert.Equal("ISS01", controller.EnrichedLogTable.Rows[1]["SOLRETOR_IssueID"]);
+            }
+            finally
+            {
+                settings.IssuesMap = saved;
+                settings.Save();
+            }
+        }
+
+        [Fact]
+        public void SaveIssuesMap_ReadsTheSheetFromItsUsedRangeAndQuotesAValueWithAComma()
+        {
+            global::LogReaderAddIn.Properties.Settings settings = global::LogReaderAddIn.Properties.Settings.Default;
+            string saved = settings.IssuesMap;
+            try
+            {
+                Worksheet sheet = NewWorkbook().Worksheets.Add();
+                sheet.Name = "IssuesMap";
+                string[][] rows = { ISSUES_MAP_HEADER.Split(','), new[] { "Proxy to cash", "ISS01", "Priced by proxy, stale", "Medium" } };
+                for (int row = 0; row < rows.Length; row++)
+                    for (int column = 0; column < rows[row].Length; column++)
+                        sheet.Cells[row + 2, column + 2].Value = rows[row][column];
+
+                Press("Save IssuesMap");
+
+                Assert.Equal(new[] { ISSUES_MAP_HEADER, "Proxy to cash,ISS01,\"Priced by proxy, stale\",Medium" },
+                    settings.IssuesMap.Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries));
             }
             finally
             {

@@ -91,7 +91,7 @@ namespace LogReaderAddIn
                     for (int col = 1; col <= nColumnCount; col++)
                     {
                         string columnName = tableColumnNames[col];
-                        Range r = (Range)oSheet.Cells[row, col];
+                        Range r = (Range)oSheet.UsedRange[row, col];
                         if ( !string.IsNullOrEmpty(columnName) )
                         {
                             drow[columnName] = r.Text.ToString();
@@ -117,16 +117,25 @@ namespace LogReaderAddIn
         {
            var result = new StringBuilder();
 
-            var columnNames = dt.Columns.Cast<DataColumn>().Select(column => column.ColumnName);
+            var columnNames = dt.Columns.Cast<DataColumn>().Select(column => EscapeCSVValue(column.ColumnName));
             result.AppendLine(string.Join(",", columnNames));
 
             foreach (DataRow row in dt.Rows)
             {
-                var instanceFields = row.ItemArray.Select(field => field.ToString());
+                var instanceFields = row.ItemArray.Select(field => EscapeCSVValue(field.ToString()));
                 result.AppendLine(string.Join(",", instanceFields));
             }
 
             return result.ToString();
+        }
+
+        // a value holding a comma, a quote or a line break goes in quotes, its quotes doubled
+        private static string EscapeCSVValue(string value)
+        {
+            if (value.IndexOfAny(new[] { ',', '"', '\r', '\n' }) < 0)
+                return value;
+
+            return "\"" + value.Replace("\"", "\"\"") + "\"";
         }
 
         public static Microsoft.Office.Interop.Excel.Worksheet GetWorksheetByName(string name)

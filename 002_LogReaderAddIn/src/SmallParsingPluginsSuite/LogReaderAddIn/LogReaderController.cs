@@ -37,7 +37,7 @@ namespace LogReaderAddIn
             using (MemoryStream issueStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(Properties.Settings.Default["IssuesMap"].ToString())))
             {
                 string ext = System.IO.Path.GetExtension(Configuration.RawLogFilePath);
-                switch (ext)
+                switch (ext.ToLowerInvariant())
                 {
                     case ".csv":
                         MidaDor.Rml3Helper helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.ExternalLibraryProcessing);
@@ -54,6 +54,8 @@ namespace LogReaderAddIn
                             }
                         }
                         break;
+                    default:
+                        throw new ArgumentException("The raw log must be a .csv or an .xml file: " + Configuration.RawLogFilePath);
                 }
             }
 
@@ -225,7 +227,7 @@ namespace LogReaderAddIn
             if (converter != null)
             {
                 //Cast ConvertFromString(string text) : object to (T)
-                return (T)converter.ConvertFromString(input.Replace("\"", ""));
+                return (T)converter.ConvertFromInvariantString(input.Replace("\"", ""));
             }
             return default(T);
         }
@@ -373,7 +375,7 @@ namespace LogReaderAddIn
 
         internal string ImportEnrichedLog()
         {
-            if (System.IO.Path.GetExtension(Configuration.EnrichedLogFilePath) != ".csv")
+            if (!string.Equals(System.IO.Path.GetExtension(Configuration.EnrichedLogFilePath), ".csv", StringComparison.OrdinalIgnoreCase))
                 throw new ArgumentException();
 
             string errorMessage = null;

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using Microsoft.Office.Interop.Excel;
@@ -36,8 +37,9 @@ namespace LogReaderAddIn
                 DataProcessingHelper.SaveConfigurationToWorkBook(configuration);
 
                 System.Data.DataTable logTable = controller.BuildLogDataMainTable();
+                string sheetName = GetFreeSheetName(Path.GetFileName(controller.LoadedLogFilePath));
                 Worksheet sheet = (Worksheet)Application.ActiveWorkbook.Worksheets.Add();
-                sheet.Name = Path.GetFileName(controller.LoadedLogFilePath);
+                sheet.Name = sheetName;
                 DataProcessingHelper.FillWorksheetWithData(logTable, sheet, Path.GetFileNameWithoutExtension(controller.LoadedLogFilePath));
 
                 if (!string.IsNullOrEmpty(message))
@@ -47,6 +49,20 @@ namespace LogReaderAddIn
             {
                 MessageBox.Show(ex.Message, MESSAGE_CAPTION);
             }
+        }
+
+        /// <summary>
+        /// The name cut to the 31 characters of a sheet name, ending in " (2)", " (3)"... while a sheet of the workbook has it
+        /// </summary>
+        private string GetFreeSheetName(string name)
+        {
+            string freeName = name.Length > 31 ? name.Substring(0, 31) : name;
+            for (int i = 2; Application.ActiveWorkbook.Worksheets.Cast<Worksheet>().Any(s => string.Equals(s.Name, freeName, StringComparison.OrdinalIgnoreCase)); i++)
+            {
+                string suffix = " (" + i + ")";
+                freeName = (name.Length > 31 - suffix.Length ? name.Substring(0, 31 - suffix.Length) : name) + suffix;
+            }
+            return freeName;
         }
 
         /// <summary>
