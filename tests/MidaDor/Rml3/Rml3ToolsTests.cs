@@ -84,5 +84,15 @@ namespace MidaDorTests.Rml3
             Assert.Equal(new[] { "2020-03-31", "2020-03-31", "2019-12-31" },
                 new[] { "a.rml", "b.rml", "c.txt" }.Select(f => XDocument.Load(Temp(f)).Descendants("analysisDate").Single().Value));
         }
+
+        [Fact]
+        public void UpdateRiskSettings_LooksInTheExplicitDateFolderWhicheverConstructorMadeTheHelper()
+        {
+            // The share cannot be reached here: each helper is to fail alike on its ExplicitDate folder.
+            Rml3Helper[] helpers = { helper, new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing, "in.rml", "out.rml"),
+                new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing, "in.rml", "out.rml", "csv") };
+            foreach (Rml3Helper h in helpers)
+                Assert.Contains("ExplicitDate", Assert.Throws<DirectoryNotFoundException>(() => h.UpdateRiskSettings("2020-03-31")).Message);
+        }
     }
 }

@@ -54,6 +54,7 @@ namespace MidaDor
             this.RmlSource = pathSourceRml;
  
             initModels();
+            initRiskSettingsPath();
         }
         public Rml3Helper(CSVProcessingType processingType, string pathSourceRml, string pathDestRml, string outputType)
         {
@@ -62,6 +63,7 @@ namespace MidaDor
             this.RmlSource = pathSourceRml;
 
             initModels();
+            initRiskSettingsPath();
         }
 
         private void initModels()
