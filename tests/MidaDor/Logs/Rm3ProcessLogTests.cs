@@ -44,5 +44,27 @@ namespace MidaDorTests.Logs
             Assert.Equal("", table.Rows[0]["SOLRETOR_IssueID"].ToString());
             Assert.Equal("WARNING", table.Rows[1]["SOLRETOR_Status"]);
         }
+
+        [Fact]
+        public void ProcessPositionLog_WritesARowPerModelOfEachSecurity()
+        {
+            // Its fixed Windows paths are file names in the current folder under Mono.
+            string rml = Path.GetFullPath(@"C:\TalsaVel\ClientA\CDS\error logn Portfolio - YY - 80 CDS sprd.rml");
+            string csv = Path.ChangeExtension(rml, "csv");
+            File.WriteAllText(rml, "<log><securitySummary><security><status>OK</status><pricedSecurityName>S1</pricedSecurityName><securityModelInfo><input>"
+                + "<modelList><equityModel><calibratedModel><Name>M1</Name></calibratedModel></equityModel></modelList></input></securityModelInfo></security></securitySummary></log>");
+            try
+            {
+                new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing).ProcessPositionLog();
+                string[] lines = File.ReadAllLines(csv);
+                Assert.Equal(2, lines.Length);
+                Assert.EndsWith("|M1", lines[1]);
+            }
+            finally
+            {
+                File.Delete(rml);
+                File.Delete(csv);
+            }
+        }
     }
 }

@@ -122,7 +122,7 @@ namespace MidaDor
                                          select s;
             foreach (XElement sec in secs)
             {
-                foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Descendants())
+                foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Elements())
                 {
                     sw.WriteLine(sec.Element("status").Value+"|"+sec.Element("pricedSecurityName").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
                 }
