@@ -48,5 +48,19 @@ namespace MidaDorTests.Rml3
             Assert.Contains("diffin2,,,ONLYIN2,\"ONLYIN2 name\",bond", rows);
             Assert.Single(rows, r => r.StartsWith("MatchedPositions,SHARED,"));
         }
+
+        [Fact]
+        public void Take1NotesABucketOrFieldListUnmatchedThoughItsLastItemMatches()
+        {
+            string position = "<positions><bond><positionId>B</positionId><positionName>B</positionName><customBucketList><customBucket>{0}</customBucket>"
+                + "<customBucket>same</customBucket></customBucketList><rmlFieldList><rmlField>{0}</rmlField><rmlField>same</rmlField></rmlFieldList></bond></positions>";
+            File.WriteAllText(Temp("1.xml"), string.Format(position, 1));
+            File.WriteAllText(Temp("2.xml"), string.Format(position, 2));
+            new Rml3Helper(CSVProcessingType.ExternalLibraryProcessing)
+                .compareRMLPositionsTake1(Temp("1.xml"), Temp("2.xml"), Temp("diff.csv"));
+            File.Delete(@"D:\TalsaVel\Clients\ClientB\RSTranslator2.0\user.20130304.exception.csv");
+
+            Assert.EndsWith(":customBucketList unmatched:rmlFieldList unmatched:", File.ReadAllLines(Temp("diff.csv"))[1]);
+        }
     }
 }

@@ -702,6 +702,10 @@ namespace MidaDor
                             nbMatched = false;
                         }
                     }
+                    if (!nbMatched)
+                    {
+                        break;
+                    }
                 }
                 if (nbMatched)
                 {
@@ -747,6 +751,10 @@ namespace MidaDor
                             else
                             {
                                 nbMatched2 = false;
+                            }
+                            if (!nbMatched2)
+                            {
+                                break;
                             }
                         }
                     }
