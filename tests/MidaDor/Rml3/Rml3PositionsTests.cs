@@ -83,6 +83,16 @@ namespace MidaDorTests.Rml3
         }
 
         [Fact]
+        public void CompareRmlPositions_LogsOnlyTheDifferingAttributesOfATag()
+        {
+            // P2's currency differs in its first attribute (type), its second one (source) is the same.
+            helper.compareRMLPositions(Data("positions1.rml"), Data("positions2.rml"), Temp("diff.csv"), Temp("excpt.csv"));
+
+            Assert.Equal(new[] { "P2,\"Bond 5%\",genericBond,currency,type mismatched|ISO|ISO4217" },
+                File.ReadAllLines(Temp("excpt.csv")).Where(l => l.Contains(",currency,")));
+        }
+
+        [Fact]
         public void CompareRmlPositionsTake1_NotesEachTagOutsideTheBucketLists()
         {
             // Take1 writes its exception file to a fixed Windows path, which Mono takes as a file name in the current folder.

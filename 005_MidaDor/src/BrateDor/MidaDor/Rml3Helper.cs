@@ -983,12 +983,12 @@ namespace MidaDor
                                                 nbMatchedTag = false;
                                                 nbNodeTagAttribNotes = attrb1.Name + " unmatched";
                                             }
+                                        }
 
-                                            if (!nbMatchedTag)
-                                            {
-                                                swExcpt.WriteLine(parent.Element("positionId").Value + delim + qualifier + parent.Element("positionName").Value + qualifier + delim
-                                                    + parent.Name.ToString() + delim + inputTag.Name + delim + nbNodeTagAttribNotes);
-                                            }
+                                        if (!nbMatchedTag)
+                                        {
+                                            swExcpt.WriteLine(parent.Element("positionId").Value + delim + qualifier + parent.Element("positionName").Value + qualifier + delim
+                                                + parent.Name.ToString() + delim + inputTag.Name + delim + nbNodeTagAttribNotes);
                                         }
 
                                         nbMatched = (nbMatched) ? nbMatchedTag : false;
