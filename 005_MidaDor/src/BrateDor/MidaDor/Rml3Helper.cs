@@ -124,7 +124,7 @@ namespace MidaDor
             {
                 foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Elements())
                 {
-                    sw.WriteLine(sec.Element("status").Value+"|"+sec.Element("pricedSecurityName").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
+                    sw.WriteLine(sec.Element("pricedSecurityName").Value+"|"+sec.Element("status").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
                 }
             }
                 sw.Close();
