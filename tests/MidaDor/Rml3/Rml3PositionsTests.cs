@@ -111,7 +111,7 @@ namespace MidaDorTests.Rml3
                 Assert.Equal(4, excptLines.Length);
                 Assert.Equal("File1.PositionId,\"File1.PositionName\",File1.PositionType,Tag,TagValue1,TagValue2", excptLines[0]);
                 Assert.StartsWith("P2,\"Bond 5%\",genericBond,quantity,10,", excptLines[1]);
-                Assert.Equal("P2,\"Bond 5%\",genericBond,isin,XS0000000001,XS0000000001", excptLines[2]);
+                Assert.Equal("P2,\"Bond 5%\",genericBond,isin,XS0000000001,", excptLines[2]);
                 Assert.StartsWith("P2,\"Bond 5%\",genericBond,currency,USD,", excptLines[3]);
             }
             finally

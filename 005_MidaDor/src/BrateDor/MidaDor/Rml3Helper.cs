@@ -680,7 +680,7 @@ namespace MidaDor
                     {
                         //Record the positionId, positionName, positionTag
                         swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
-                            + x.position1.Name.ToString() + c + node.Name + c + node.Value + c + node.Value);
+                            + x.position1.Name.ToString() + c + node.Name + c + node.Value + c + (string)x.position2.Element(node.Name));
                     }
                 }
 
