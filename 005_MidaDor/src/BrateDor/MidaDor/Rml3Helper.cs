@@ -52,6 +52,7 @@ namespace MidaDor
 
             ProcessingType = processingType;
             this.RmlSource = pathSourceRml;
+            this.RmlDestination = pathDestRml;
  
             initModels();
             initRiskSettingsPath();
@@ -61,6 +62,7 @@ namespace MidaDor
 
             ProcessingType = processingType;
             this.RmlSource = pathSourceRml;
+            this.RmlDestination = pathDestRml;
 
             initModels();
             initRiskSettingsPath();
