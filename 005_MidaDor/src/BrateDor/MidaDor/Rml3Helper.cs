@@ -143,87 +143,88 @@ namespace MidaDor
             XDocument positionDoc = XDocument.Load(rmlSource);
 
             ///create output file and define headers.
-            TextWriter outfile = new StreamWriter(csvDest);
-            outfile.WriteLine(
-            "positionID"+delim
-            +"positionName"+delim
-            +"positionType"+delim
-            + "clientPositionID" + delim
-            + "clientPortfolioID" + delim
-            +"clientMarketValue"+delim
-            + "clientMarketValueCurrency" + delim
-            + "clientSecurityType"+delim
-            +"RSMappingRule");
-
-            IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
-                                              select pos;
-            ///Parse paths of rml file to csv file
-            foreach (XElement position in positions)
+            using (TextWriter outfile = new StreamWriter(csvDest))
             {
-                positionID = string.Empty;
-                positionName = string.Empty;
-                positionType = string.Empty;
-                clientPositionID = string.Empty;
-                clientPortfolioID = string.Empty;
-                clientMarketValue = string.Empty;
-                clientMarketValueCurrency = string.Empty;
-                clientSecurityType = string.Empty;
-                RSMappingRule = string.Empty;
-
-                if (position.Elements("positionId").Any())
-                {
-                    positionID = position.Element("positionId").Value;
-                }
-                if (position.Elements("positionName").Any())
-                {
-                    positionName = position.Element("positionName").Value;
-                }
-                positionType = position.Name.ToString();
-
-                foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
-                {
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
-                    {
-                        clientPositionID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
-                    {
-                        clientPortfolioID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
-                    {
-                        clientMarketValue = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
-                    {
-                        clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
-                    {
-                        clientSecurityType = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
-                    {
-                        RSMappingRule = customBucket.Element("customBucketValue").Value;
-                    }
-                }
-
-                count++;
-
-               ///output processed pos paths to csv.
                 outfile.WriteLine(
-                         qualifier + positionID + qualifier + delim
-                        + qualifier + positionName + qualifier + delim
-                        + qualifier + positionType + qualifier + delim
-                        + qualifier + clientPositionID + qualifier + delim
-                        + qualifier + clientPortfolioID + qualifier + delim
-                        + qualifier + clientMarketValue + qualifier + delim
-                        + qualifier + clientMarketValueCurrency + qualifier + delim
-                        + qualifier + clientSecurityType + qualifier + delim 
-                        + qualifier + RSMappingRule + qualifier);
-            }
+                "positionID"+delim
+                +"positionName"+delim
+                +"positionType"+delim
+                + "clientPositionID" + delim
+                + "clientPortfolioID" + delim
+                +"clientMarketValue"+delim
+                + "clientMarketValueCurrency" + delim
+                + "clientSecurityType"+delim
+                +"RSMappingRule");
 
-            outfile.Close();
+                IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
+                                                  select pos;
+                ///Parse paths of rml file to csv file
+                foreach (XElement position in positions)
+                {
+                    positionID = string.Empty;
+                    positionName = string.Empty;
+                    positionType = string.Empty;
+                    clientPositionID = string.Empty;
+                    clientPortfolioID = string.Empty;
+                    clientMarketValue = string.Empty;
+                    clientMarketValueCurrency = string.Empty;
+                    clientSecurityType = string.Empty;
+                    RSMappingRule = string.Empty;
+
+                    if (position.Elements("positionId").Any())
+                    {
+                        positionID = position.Element("positionId").Value;
+                    }
+                    if (position.Elements("positionName").Any())
+                    {
+                        positionName = position.Element("positionName").Value;
+                    }
+                    positionType = position.Name.ToString();
+
+                    foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
+                    {
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
+                        {
+                            clientPositionID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
+                        {
+                            clientPortfolioID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
+                        {
+                            clientMarketValue = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
+                        {
+                            clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
+                        {
+                            clientSecurityType = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
+                        {
+                            RSMappingRule = customBucket.Element("customBucketValue").Value;
+                        }
+                    }
+
+                    count++;
+
+                   ///output processed pos paths to csv.
+                    outfile.WriteLine(
+                             qualifier + positionID + qualifier + delim
+                            + qualifier + positionName + qualifier + delim
+                            + qualifier + positionType + qualifier + delim
+                            + qualifier + clientPositionID + qualifier + delim
+                            + qualifier + clientPortfolioID + qualifier + delim
+                            + qualifier + clientMarketValue + qualifier + delim
+                            + qualifier + clientMarketValueCurrency + qualifier + delim
+                            + qualifier + clientSecurityType + qualifier + delim 
+                            + qualifier + RSMappingRule + qualifier);
+                }
+
+            }
 
         } ///End:RMLtoCSV()
 
@@ -236,101 +237,102 @@ namespace MidaDor
            
             XDocument positionDoc = XDocument.Load(rmlSource);
 
-            TextWriter outfile = new StreamWriter(csvDest);
-            outfile.WriteLine(
-            "positionID" + delim
-            + "positionName" + delim
-            + "positionType" + delim
-            + "clientPositionID" + delim
-            + "clientPortfolioID" + delim
-            + "clientMarketValue" + delim
-            + "clientMarketValueCurrency" + delim
-            + "clientSecurityType" + delim
-            + "Fund" + delim
-            + "Strategy" + delim
-            + "RSMappingRule");
-
-            IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
-                                              select pos;
-            foreach (XElement position in positions)
+            using (TextWriter outfile = new StreamWriter(csvDest))
             {
-                positionID = string.Empty;
-                positionName = string.Empty;
-                positionType = string.Empty;
-                clientPositionID = string.Empty;
-                clientPortfolioID = string.Empty;
-                clientMarketValue = string.Empty;
-                clientMarketValueCurrency = string.Empty;
-                clientSecurityType = string.Empty;
-                fund = string.Empty;
-                strategy = string.Empty;
-                RSMappingRule = string.Empty;
-
-                if (position.Elements("positionId").Any())
-                {
-                    positionID = position.Element("positionId").Value;
-                }
-                if (position.Elements("positionName").Any())
-                {
-                    positionName = position.Element("positionName").Value;
-                }
-                positionType = position.Name.ToString();
-
-                foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
-                {
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
-                    {
-                        clientPositionID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
-                    {
-                        clientPortfolioID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
-                    {
-                        clientMarketValue = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
-                    {
-                        clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
-                    {
-                        clientSecurityType = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Fund"))
-                    {
-                        fund = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Strategy"))
-                    {
-                        strategy = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
-                    {
-                        RSMappingRule = customBucket.Element("customBucketValue").Value;
-                    }
-                }
-
-                count++;
-
-                ///output processed pos paths to csv.
                 outfile.WriteLine(
-                            qualifier + positionID + qualifier + delim
-                            + qualifier + positionName + qualifier + delim
-                            + qualifier + positionType + qualifier + delim
-                            + qualifier + clientPositionID + qualifier + delim
-                            + qualifier + clientPortfolioID + qualifier + delim
-                            + qualifier + clientMarketValue + qualifier + delim
-                            + qualifier + clientMarketValueCurrency + qualifier + delim
-                            + qualifier + clientSecurityType + qualifier + delim
-                            + qualifier + fund + qualifier + delim
-                            + qualifier + strategy + qualifier + delim
-                            + qualifier + RSMappingRule + qualifier);
-                            
-            };
+                "positionID" + delim
+                + "positionName" + delim
+                + "positionType" + delim
+                + "clientPositionID" + delim
+                + "clientPortfolioID" + delim
+                + "clientMarketValue" + delim
+                + "clientMarketValueCurrency" + delim
+                + "clientSecurityType" + delim
+                + "Fund" + delim
+                + "Strategy" + delim
+                + "RSMappingRule");
 
-            outfile.Close();
+                IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
+                                                  select pos;
+                foreach (XElement position in positions)
+                {
+                    positionID = string.Empty;
+                    positionName = string.Empty;
+                    positionType = string.Empty;
+                    clientPositionID = string.Empty;
+                    clientPortfolioID = string.Empty;
+                    clientMarketValue = string.Empty;
+                    clientMarketValueCurrency = string.Empty;
+                    clientSecurityType = string.Empty;
+                    fund = string.Empty;
+                    strategy = string.Empty;
+                    RSMappingRule = string.Empty;
+
+                    if (position.Elements("positionId").Any())
+                    {
+                        positionID = position.Element("positionId").Value;
+                    }
+                    if (position.Elements("positionName").Any())
+                    {
+                        positionName = position.Element("positionName").Value;
+                    }
+                    positionType = position.Name.ToString();
+
+                    foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
+                    {
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
+                        {
+                            clientPositionID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
+                        {
+                            clientPortfolioID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
+                        {
+                            clientMarketValue = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
+                        {
+                            clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
+                        {
+                            clientSecurityType = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Fund"))
+                        {
+                            fund = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Strategy"))
+                        {
+                            strategy = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
+                        {
+                            RSMappingRule = customBucket.Element("customBucketValue").Value;
+                        }
+                    }
+
+                    count++;
+
+                    ///output processed pos paths to csv.
+                    outfile.WriteLine(
+                                qualifier + positionID + qualifier + delim
+                                + qualifier + positionName + qualifier + delim
+                                + qualifier + positionType + qualifier + delim
+                                + qualifier + clientPositionID + qualifier + delim
+                                + qualifier + clientPortfolioID + qualifier + delim
+                                + qualifier + clientMarketValue + qualifier + delim
+                                + qualifier + clientMarketValueCurrency + qualifier + delim
+                                + qualifier + clientSecurityType + qualifier + delim
+                                + qualifier + fund + qualifier + delim
+                                + qualifier + strategy + qualifier + delim
+                                + qualifier + RSMappingRule + qualifier);
+                            
+                };
+
+            }
 
         } ///End: transformRMLtoCSVinput()
 
