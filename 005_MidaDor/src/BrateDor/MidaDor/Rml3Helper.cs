@@ -607,177 +607,177 @@ namespace MidaDor
             XDocument x1Doc = XDocument.Load(file1);
             XDocument x2Doc = XDocument.Load(file2);
 
-            TextWriter sw = new StreamWriter(fileDiff);
-            TextWriter swExcpt = new StreamWriter(fileExcpt);
-
-            string c = ",";
-            string q = "\"";
-            sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
-                + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
-            swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagValue1" + c + "TagValue2");
-
-            var diffin1 = from pos1elms in x1Doc.Descendants("positions").Elements()
-                          select pos1elms;
-            IEnumerable<XElement>
-            newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
-            foreach (XElement pstn in newPosIn1)
+            using (TextWriter sw = new StreamWriter(fileDiff))
+            using (TextWriter swExcpt = new StreamWriter(fileExcpt))
             {
-                sw.WriteLine("diffin1" + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString() + c + c);
-            }
 
-            IEnumerable<XElement> diffin2 = from pos2elms in x2Doc.Descendants("positions").Elements()
-                                                               select pos2elms;
-            IEnumerable<XElement>
-            newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
-            foreach (XElement pstn in newPosIn2)
-            {
-                sw.WriteLine("diffin2" + c + c + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString());
-            }
+                string c = ",";
+                string q = "\"";
+                sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
+                    + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
+                swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagValue1" + c + "TagValue2");
 
-            IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
-                                                select positions1;
-            IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
-                                                select positions2;
-            var fullIdPosMatch =
-                    from positions1 in matchedPos1
-                    join positions2 in matchedPos2
-                    on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
-                    new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
-                    select new { position1 = positions1, position2 = positions2 };
-
-            bool nbMatched;
-            string nbMatchNote;
-            string nbNotes;
-            XElement cbl1;
-            XElement cbl2;
-            bool nbMatched2;
-            XElement rfl1;
-            XElement rfl2;
-            foreach (var x in fullIdPosMatch)
-            {
-                nbMatched = false;
-                nbMatchNote = string.Empty;
-                nbNotes = string.Empty;
-
-                XElement[] subelements = { x.position1.Element("customBucketList"), x.position1.Element("rmlFieldList") };
-                //Each Position Subelement
-                foreach (XElement node in (x.position1.Elements().Except(subelements)))
+                var diffin1 = from pos1elms in x1Doc.Descendants("positions").Elements()
+                              select pos1elms;
+                IEnumerable<XElement>
+                newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
+                foreach (XElement pstn in newPosIn1)
                 {
+                    sw.WriteLine("diffin1" + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString() + c + c);
+                }
+
+                IEnumerable<XElement> diffin2 = from pos2elms in x2Doc.Descendants("positions").Elements()
+                                                                   select pos2elms;
+                IEnumerable<XElement>
+                newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
+                foreach (XElement pstn in newPosIn2)
+                {
+                    sw.WriteLine("diffin2" + c + c + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString());
+                }
+
+                IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
+                                                    select positions1;
+                IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
+                                                    select positions2;
+                var fullIdPosMatch =
+                        from positions1 in matchedPos1
+                        join positions2 in matchedPos2
+                        on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
+                        new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
+                        select new { position1 = positions1, position2 = positions2 };
+
+                bool nbMatched;
+                string nbMatchNote;
+                string nbNotes;
+                XElement cbl1;
+                XElement cbl2;
+                bool nbMatched2;
+                XElement rfl1;
+                XElement rfl2;
+                foreach (var x in fullIdPosMatch)
+                {
+                    nbMatched = false;
+                    nbMatchNote = string.Empty;
                     nbNotes = string.Empty;
-                    foreach (XElement node2 in x.position2.Elements())
+
+                    XElement[] subelements = { x.position1.Element("customBucketList"), x.position1.Element("rmlFieldList") };
+                    //Each Position Subelement
+                    foreach (XElement node in (x.position1.Elements().Except(subelements)))
                     {
-                        if (XNode.DeepEquals(node, node2))
+                        nbNotes = string.Empty;
+                        foreach (XElement node2 in x.position2.Elements())
                         {
-                            nbMatched = true;
-                            nbNotes = node.Name + " matched:";
-                            break;
-                        }
-                        else
-                        {
-                            nbMatched = false;
-                            nbNotes = node.Name + " unmatched:";
-                        }
-                    }
-                    nbMatchNote = nbMatchNote + nbNotes;
-
-                    if (!nbMatched)
-                    {
-                        //Record the positionId, positionName, positionTag
-                        swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
-                            + x.position1.Name.ToString() + c + node.Name + c + node.Value + c + (string)x.position2.Element(node.Name));
-                    }
-                }
-
-                cbl1 = x.position1.Element("customBucketList");
-                cbl2 = x.position2.Element("customBucketList");
-                nbMatched = false;
-                foreach (XElement customBucket1 in cbl1.Elements("customBucket"))
-                {
-                    foreach (XElement customBucket2 in cbl2.Elements("customBucket"))
-                    {
-                        if (XNode.DeepEquals(customBucket1, customBucket2))
-                        {
-
-                            nbMatched = true;
-                            break;
-                        }
-                        else
-                        {
-                            nbMatched = false;
-                        }
-                    }
-                    if (!nbMatched)
-                    {
-                        break;
-                    }
-                }
-                if (nbMatched)
-                {
-                    nbNotes = "customBucketList matched:";
-                }
-                else
-                {
-                    nbNotes = "customBucketList unmatched:";
-                }
-                nbMatchNote = nbMatchNote + nbNotes;
-
-
-                if (x.position1.Elements("rmlFieldList").Any() || x.position2.Elements("rmlFieldList").Any())
-                {
-                    rfl1 = x.position1.Element("rmlFieldList");
-                    rfl2 = x.position2.Element("rmlFieldList");
-
-                    nbMatched2 = false;
-                    if (rfl1 == null)
-                    {
-                        nbMatched2 = false;
-                    }
-                    else
-                    {
-                        foreach (XElement rmlField1 in rfl1.Elements("rmlField"))
-                        {
-                            if (rfl2 != null)
+                            if (XNode.DeepEquals(node, node2))
                             {
-                                foreach (XElement rmlField2 in rfl2.Elements("rmlField"))
-                                {
-                                    if (XNode.DeepEquals(rmlField1, rmlField2))
-                                    {
-
-                                        nbMatched2 = true;
-                                        break;
-                                    }
-                                    else
-                                    {
-                                        nbMatched2 = false;
-                                    }
-                                }
+                                nbMatched = true;
+                                nbNotes = node.Name + " matched:";
+                                break;
                             }
                             else
                             {
-                                nbMatched2 = false;
-                            }
-                            if (!nbMatched2)
-                            {
-                                break;
+                                nbMatched = false;
+                                nbNotes = node.Name + " unmatched:";
                             }
                         }
+                        nbMatchNote = nbMatchNote + nbNotes;
+
+                        if (!nbMatched)
+                        {
+                            //Record the positionId, positionName, positionTag
+                            swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
+                                + x.position1.Name.ToString() + c + node.Name + c + node.Value + c + (string)x.position2.Element(node.Name));
+                        }
                     }
-                    if (nbMatched2)
+
+                    cbl1 = x.position1.Element("customBucketList");
+                    cbl2 = x.position2.Element("customBucketList");
+                    nbMatched = false;
+                    foreach (XElement customBucket1 in cbl1.Elements("customBucket"))
                     {
-                        nbNotes = "rmlFieldList matched:";
+                        foreach (XElement customBucket2 in cbl2.Elements("customBucket"))
+                        {
+                            if (XNode.DeepEquals(customBucket1, customBucket2))
+                            {
+
+                                nbMatched = true;
+                                break;
+                            }
+                            else
+                            {
+                                nbMatched = false;
+                            }
+                        }
+                        if (!nbMatched)
+                        {
+                            break;
+                        }
+                    }
+                    if (nbMatched)
+                    {
+                        nbNotes = "customBucketList matched:";
                     }
                     else
                     {
-                        nbNotes = "rmlFieldList unmatched:";
+                        nbNotes = "customBucketList unmatched:";
                     }
                     nbMatchNote = nbMatchNote + nbNotes;
+
+
+                    if (x.position1.Elements("rmlFieldList").Any() || x.position2.Elements("rmlFieldList").Any())
+                    {
+                        rfl1 = x.position1.Element("rmlFieldList");
+                        rfl2 = x.position2.Element("rmlFieldList");
+
+                        nbMatched2 = false;
+                        if (rfl1 == null)
+                        {
+                            nbMatched2 = false;
+                        }
+                        else
+                        {
+                            foreach (XElement rmlField1 in rfl1.Elements("rmlField"))
+                            {
+                                if (rfl2 != null)
+                                {
+                                    foreach (XElement rmlField2 in rfl2.Elements("rmlField"))
+                                    {
+                                        if (XNode.DeepEquals(rmlField1, rmlField2))
+                                        {
+
+                                            nbMatched2 = true;
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            nbMatched2 = false;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    nbMatched2 = false;
+                                }
+                                if (!nbMatched2)
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        if (nbMatched2)
+                        {
+                            nbNotes = "rmlFieldList matched:";
+                        }
+                        else
+                        {
+                            nbNotes = "rmlFieldList unmatched:";
+                        }
+                        nbMatchNote = nbMatchNote + nbNotes;
+                    }
+                    sw.WriteLine("MatchedPositions"
+                    + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
+                    + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
                 }
-                sw.WriteLine("MatchedPositions"
-                + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
-                + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
             }
-            sw.Close();
-            swExcpt.Close();
         }
 
         public void combineRMLPositions(string dir, string pattern, string xmlDest)
@@ -821,65 +821,65 @@ namespace MidaDor
             XDocument x1Doc = XDocument.Load(file1);
             XDocument x2Doc = XDocument.Load(file2);
 
-            TextWriter sw = new StreamWriter(fileDiff);
-            TextWriter swExcpt = new StreamWriter(fileExcpt);
-
-            string c = ",";
-            string q = "\"";
-            sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
-                + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
-            swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagComment");
-
-            var diffin1 = from positions1 in x1Doc.Descendants("positions").Elements()
-                          select positions1;
-            IEnumerable<XElement> newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
-            foreach (XElement position in newPosIn1)
+            using (TextWriter sw = new StreamWriter(fileDiff))
+            using (TextWriter swExcpt = new StreamWriter(fileExcpt))
             {
-                sw.WriteLine("diffin1" + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString() + c + c);
-            }
 
-            IEnumerable<XElement> diffin2 = from positions2 in x2Doc.Descendants("positions").Elements()
-                                            select positions2;
-            IEnumerable<XElement> newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
-            foreach (XElement position in newPosIn2)
-            {
-                sw.WriteLine("diffin2" + c + c + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString());
-            }
+                string c = ",";
+                string q = "\"";
+                sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
+                    + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
+                swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagComment");
 
-            IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
-                                                select positions1;
-            IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
-                                                select positions2;
-            var fullIdPosMatch =
-                    from positions1 in matchedPos1
-                    join positions2 in matchedPos2
-                    on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
-                    new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
-                    select new { position1 = positions1, position2 = positions2 };
-
-            foreach (var x in fullIdPosMatch)
-            {
-                string nbMatchNote = string.Empty;
-                string nbMatchTagNote = string.Empty;
-                //Each Position Subelement
-                foreach (XElement position1Tag in x.position1.Elements())
+                var diffin1 = from positions1 in x1Doc.Descendants("positions").Elements()
+                              select positions1;
+                IEnumerable<XElement> newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
+                foreach (XElement position in newPosIn1)
                 {
-                    XElement matchTagParent = findMatchingTag(x.position2, position1Tag, out nbMatchTagNote, swExcpt);
-                    
-                    if ((nbMatchTagNote == string.Empty) && (matchTagParent == null))
-                    {
-                        swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
-                        + x.position1.Name.ToString() + c + position1Tag.Name + c + "missing Tag");
-                    }
-                    nbMatchNote = nbMatchNote + nbMatchTagNote + ":";
+                    sw.WriteLine("diffin1" + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString() + c + c);
                 }
 
-                sw.WriteLine("MatchedPositions"
-                    + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
-                    + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
+                IEnumerable<XElement> diffin2 = from positions2 in x2Doc.Descendants("positions").Elements()
+                                                select positions2;
+                IEnumerable<XElement> newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
+                foreach (XElement position in newPosIn2)
+                {
+                    sw.WriteLine("diffin2" + c + c + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString());
+                }
+
+                IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
+                                                    select positions1;
+                IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
+                                                    select positions2;
+                var fullIdPosMatch =
+                        from positions1 in matchedPos1
+                        join positions2 in matchedPos2
+                        on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
+                        new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
+                        select new { position1 = positions1, position2 = positions2 };
+
+                foreach (var x in fullIdPosMatch)
+                {
+                    string nbMatchNote = string.Empty;
+                    string nbMatchTagNote = string.Empty;
+                    //Each Position Subelement
+                    foreach (XElement position1Tag in x.position1.Elements())
+                    {
+                        XElement matchTagParent = findMatchingTag(x.position2, position1Tag, out nbMatchTagNote, swExcpt);
+                    
+                        if ((nbMatchTagNote == string.Empty) && (matchTagParent == null))
+                        {
+                            swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
+                            + x.position1.Name.ToString() + c + position1Tag.Name + c + "missing Tag");
+                        }
+                        nbMatchNote = nbMatchNote + nbMatchTagNote + ":";
+                    }
+
+                    sw.WriteLine("MatchedPositions"
+                        + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
+                        + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
+                }
             }
-            sw.Close();
-            swExcpt.Close();
         }
 
         static XElement findMatchingTag(XElement parent, XElement inputTag, out string matchNotes, TextWriter swExcpt)
