@@ -578,27 +578,27 @@ namespace MidaDor
         {
             XDocument doc = XDocument.Load(fileIn);
 
-            TextWriter sw = new StreamWriter(fileOut, true);
-            string delim2 = "|";
-
-            IEnumerable<XElement> tests = from stress in doc.Descendants("stressTests").Elements()
-                                          select stress;
-            foreach (XElement test in tests)
+            using (TextWriter sw = new StreamWriter(fileOut, true))
             {
-                sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value);
-                if (test.Elements("stressList").Any())
+                string delim2 = "|";
+
+                IEnumerable<XElement> tests = from stress in doc.Descendants("stressTests").Elements()
+                                              select stress;
+                foreach (XElement test in tests)
                 {
-                    foreach (XElement stress in test.Element("stressList").Elements())
+                    sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value);
+                    if (test.Elements("stressList").Any())
                     {
-                        sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value + delim2
-                            + stress.Name + delim2
-                            + stress.Element("timeSeriesName").Value);
+                        foreach (XElement stress in test.Element("stressList").Elements())
+                        {
+                            sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value + delim2
+                                + stress.Name + delim2
+                                + stress.Element("timeSeriesName").Value);
+                        }
                     }
                 }
-            }
 
-            sw.Close();
-            sw.Dispose();
+            }
         }
 
         public void compareRMLPositionsTake1(string file1, string file2, string fileDiff)
