@@ -117,19 +117,20 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter sw = new StreamWriter(csvDestination);
-            sw.WriteLine("pricedSecurityName|status|model|RiskServerNoticeType|RiskServerNoticeType");
-
-            IEnumerable<XElement> secs = from s in doc.Descendants("securitySummary").Elements()
-                                         select s;
-            foreach (XElement sec in secs)
+            using (TextWriter sw = new StreamWriter(csvDestination))
             {
-                foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Elements())
+                sw.WriteLine("pricedSecurityName|status|model|RiskServerNoticeType|RiskServerNoticeType");
+
+                IEnumerable<XElement> secs = from s in doc.Descendants("securitySummary").Elements()
+                                             select s;
+                foreach (XElement sec in secs)
                 {
-                    sw.WriteLine(sec.Element("pricedSecurityName").Value+"|"+sec.Element("status").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
+                    foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Elements())
+                    {
+                        sw.WriteLine(sec.Element("pricedSecurityName").Value+"|"+sec.Element("status").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
+                    }
                 }
             }
-                sw.Close();
 
         }
 
