@@ -1166,7 +1166,6 @@ namespace MidaDor
                     catch (NullReferenceException b)
                     {
                         Console.WriteLine(b.Message);
-                        sw.Close();
                     }
                     count++;
                 }
