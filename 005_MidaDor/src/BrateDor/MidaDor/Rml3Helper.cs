@@ -1104,7 +1104,7 @@ namespace MidaDor
                                                 }
                                                 else
                                                 {
-                                                    sw.WriteLine("" + "\t" + position.Element("").Value + "\t" + position.Element("positionName").Value + "\t" + position.Element("positionId").Value);
+                                                    sw.WriteLine("" + "\t" + "" + "\t" + position.Element("positionName").Value + "\t" + position.Element("positionId").Value);
                                                 }
 
                                             }
