@@ -83,6 +83,16 @@ namespace MidaDorTests.Rml3
         }
 
         [Fact]
+        public void CompareRmlPositions_LogsOnlyTheDifferingAttributesOfATag()
+        {
+            // P2's currency differs in its first attribute (type), its second one (source) is the same.
+            helper.compareRMLPositions(Data("positions1.rml"), Data("positions2.rml"), Temp("diff.csv"), Temp("excpt.csv"));
+
+            Assert.Equal(new[] { "P2,\"Bond 5%\",genericBond,currency,type mismatched|ISO|ISO4217" },
+                File.ReadAllLines(Temp("excpt.csv")).Where(l => l.Contains(",currency,")));
+        }
+
+        [Fact]
         public void CompareRmlPositionsTake1_NotesEachTagOutsideTheBucketLists()
         {
             // Take1 writes its exception file to a fixed Windows path, which Mono takes as a file name in the current folder.
@@ -101,7 +111,7 @@ namespace MidaDorTests.Rml3
                 Assert.Equal(4, excptLines.Length);
                 Assert.Equal("File1.PositionId,\"File1.PositionName\",File1.PositionType,Tag,TagValue1,TagValue2", excptLines[0]);
                 Assert.StartsWith("P2,\"Bond 5%\",genericBond,quantity,10,", excptLines[1]);
-                Assert.Equal("P2,\"Bond 5%\",genericBond,isin,XS0000000001,XS0000000001", excptLines[2]);
+                Assert.Equal("P2,\"Bond 5%\",genericBond,isin,XS0000000001,", excptLines[2]);
                 Assert.StartsWith("P2,\"Bond 5%\",genericBond,currency,USD,", excptLines[3]);
             }
             finally

@@ -52,16 +52,20 @@ namespace MidaDor
 
             ProcessingType = processingType;
             this.RmlSource = pathSourceRml;
+            this.RmlDestination = pathDestRml;
  
             initModels();
+            initRiskSettingsPath();
         }
         public Rml3Helper(CSVProcessingType processingType, string pathSourceRml, string pathDestRml, string outputType)
         {
 
             ProcessingType = processingType;
             this.RmlSource = pathSourceRml;
+            this.RmlDestination = pathDestRml;
 
             initModels();
+            initRiskSettingsPath();
         }
 
         private void initModels()
@@ -113,19 +117,20 @@ namespace MidaDor
 
             XDocument doc = XDocument.Load(rmlSource);
 
-            TextWriter sw = new StreamWriter(csvDestination);
-            sw.WriteLine("pricedSecurityName|status|model|RiskServerNoticeType|RiskServerNoticeType");
-
-            IEnumerable<XElement> secs = from s in doc.Descendants("securitySummary").Elements()
-                                         select s;
-            foreach (XElement sec in secs)
+            using (TextWriter sw = new StreamWriter(csvDestination))
             {
-                foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Descendants())
+                sw.WriteLine("pricedSecurityName|status|model|RiskServerNoticeType|RiskServerNoticeType");
+
+                IEnumerable<XElement> secs = from s in doc.Descendants("securitySummary").Elements()
+                                             select s;
+                foreach (XElement sec in secs)
                 {
-                    sw.WriteLine(sec.Element("status").Value+"|"+sec.Element("pricedSecurityName").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
+                    foreach (XElement model in sec.Element("securityModelInfo").Element("input").Element("modelList").Elements())
+                    {
+                        sw.WriteLine(sec.Element("pricedSecurityName").Value+"|"+sec.Element("status").Value+ "|" + model.Element("calibratedModel").Element("Name").Value);
+                    }
                 }
             }
-                sw.Close();
 
         }
 
@@ -139,87 +144,88 @@ namespace MidaDor
             XDocument positionDoc = XDocument.Load(rmlSource);
 
             ///create output file and define headers.
-            TextWriter outfile = new StreamWriter(csvDest);
-            outfile.WriteLine(
-            "positionID"+delim
-            +"positionName"+delim
-            +"positionType"+delim
-            + "clientPositionID" + delim
-            + "clientPortfolioID" + delim
-            +"clientMarketValue"+delim
-            + "clientMarketValueCurrency" + delim
-            + "clientSecurityType"+delim
-            +"RSMappingRule");
-
-            IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
-                                              select pos;
-            ///Parse paths of rml file to csv file
-            foreach (XElement position in positions)
+            using (TextWriter outfile = new StreamWriter(csvDest))
             {
-                positionID = string.Empty;
-                positionName = string.Empty;
-                positionType = string.Empty;
-                clientPositionID = string.Empty;
-                clientPortfolioID = string.Empty;
-                clientMarketValue = string.Empty;
-                clientMarketValueCurrency = string.Empty;
-                clientSecurityType = string.Empty;
-                RSMappingRule = string.Empty;
-
-                if (position.Elements("positionId").Any())
-                {
-                    positionID = position.Element("positionId").Value;
-                }
-                if (position.Elements("positionName").Any())
-                {
-                    positionName = position.Element("positionName").Value;
-                }
-                positionType = position.Name.ToString();
-
-                foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
-                {
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
-                    {
-                        clientPositionID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
-                    {
-                        clientPortfolioID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
-                    {
-                        clientMarketValue = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
-                    {
-                        clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
-                    {
-                        clientSecurityType = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
-                    {
-                        RSMappingRule = customBucket.Element("customBucketValue").Value;
-                    }
-                }
-
-                count++;
-
-               ///output processed pos paths to csv.
                 outfile.WriteLine(
-                         qualifier + positionID + qualifier + delim
-                        + qualifier + positionName + qualifier + delim
-                        + qualifier + positionType + qualifier + delim
-                        + qualifier + clientPositionID + qualifier + delim
-                        + qualifier + clientPortfolioID + qualifier + delim
-                        + qualifier + clientMarketValue + qualifier + delim
-                        + qualifier + clientMarketValueCurrency + qualifier + delim
-                        + qualifier + clientSecurityType + qualifier + delim 
-                        + qualifier + RSMappingRule + qualifier);
-            }
+                "positionID"+delim
+                +"positionName"+delim
+                +"positionType"+delim
+                + "clientPositionID" + delim
+                + "clientPortfolioID" + delim
+                +"clientMarketValue"+delim
+                + "clientMarketValueCurrency" + delim
+                + "clientSecurityType"+delim
+                +"RSMappingRule");
 
-            outfile.Close();
+                IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
+                                                  select pos;
+                ///Parse paths of rml file to csv file
+                foreach (XElement position in positions)
+                {
+                    positionID = string.Empty;
+                    positionName = string.Empty;
+                    positionType = string.Empty;
+                    clientPositionID = string.Empty;
+                    clientPortfolioID = string.Empty;
+                    clientMarketValue = string.Empty;
+                    clientMarketValueCurrency = string.Empty;
+                    clientSecurityType = string.Empty;
+                    RSMappingRule = string.Empty;
+
+                    if (position.Elements("positionId").Any())
+                    {
+                        positionID = position.Element("positionId").Value;
+                    }
+                    if (position.Elements("positionName").Any())
+                    {
+                        positionName = position.Element("positionName").Value;
+                    }
+                    positionType = position.Name.ToString();
+
+                    foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
+                    {
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
+                        {
+                            clientPositionID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
+                        {
+                            clientPortfolioID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
+                        {
+                            clientMarketValue = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
+                        {
+                            clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
+                        {
+                            clientSecurityType = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
+                        {
+                            RSMappingRule = customBucket.Element("customBucketValue").Value;
+                        }
+                    }
+
+                    count++;
+
+                   ///output processed pos paths to csv.
+                    outfile.WriteLine(
+                             qualifier + positionID + qualifier + delim
+                            + qualifier + positionName + qualifier + delim
+                            + qualifier + positionType + qualifier + delim
+                            + qualifier + clientPositionID + qualifier + delim
+                            + qualifier + clientPortfolioID + qualifier + delim
+                            + qualifier + clientMarketValue + qualifier + delim
+                            + qualifier + clientMarketValueCurrency + qualifier + delim
+                            + qualifier + clientSecurityType + qualifier + delim 
+                            + qualifier + RSMappingRule + qualifier);
+                }
+
+            }
 
         } ///End:RMLtoCSV()
 
@@ -232,101 +238,102 @@ namespace MidaDor
            
             XDocument positionDoc = XDocument.Load(rmlSource);
 
-            TextWriter outfile = new StreamWriter(csvDest);
-            outfile.WriteLine(
-            "positionID" + delim
-            + "positionName" + delim
-            + "positionType" + delim
-            + "clientPositionID" + delim
-            + "clientPortfolioID" + delim
-            + "clientMarketValue" + delim
-            + "clientMarketValueCurrency" + delim
-            + "clientSecurityType" + delim
-            + "Fund" + delim
-            + "Strategy" + delim
-            + "RSMappingRule");
-
-            IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
-                                              select pos;
-            foreach (XElement position in positions)
+            using (TextWriter outfile = new StreamWriter(csvDest))
             {
-                positionID = string.Empty;
-                positionName = string.Empty;
-                positionType = string.Empty;
-                clientPositionID = string.Empty;
-                clientPortfolioID = string.Empty;
-                clientMarketValue = string.Empty;
-                clientMarketValueCurrency = string.Empty;
-                clientSecurityType = string.Empty;
-                fund = string.Empty;
-                strategy = string.Empty;
-                RSMappingRule = string.Empty;
-
-                if (position.Elements("positionId").Any())
-                {
-                    positionID = position.Element("positionId").Value;
-                }
-                if (position.Elements("positionName").Any())
-                {
-                    positionName = position.Element("positionName").Value;
-                }
-                positionType = position.Name.ToString();
-
-                foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
-                {
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
-                    {
-                        clientPositionID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
-                    {
-                        clientPortfolioID = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
-                    {
-                        clientMarketValue = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
-                    {
-                        clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
-                    {
-                        clientSecurityType = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Fund"))
-                    {
-                        fund = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Strategy"))
-                    {
-                        strategy = customBucket.Element("customBucketValue").Value;
-                    }
-                    if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
-                    {
-                        RSMappingRule = customBucket.Element("customBucketValue").Value;
-                    }
-                }
-
-                count++;
-
-                ///output processed pos paths to csv.
                 outfile.WriteLine(
-                            qualifier + positionID + qualifier + delim
-                            + qualifier + positionName + qualifier + delim
-                            + qualifier + positionType + qualifier + delim
-                            + qualifier + clientPositionID + qualifier + delim
-                            + qualifier + clientPortfolioID + qualifier + delim
-                            + qualifier + clientMarketValue + qualifier + delim
-                            + qualifier + clientMarketValueCurrency + qualifier + delim
-                            + qualifier + clientSecurityType + qualifier + delim
-                            + qualifier + fund + qualifier + delim
-                            + qualifier + strategy + qualifier + delim
-                            + qualifier + RSMappingRule + qualifier);
-                            
-            };
+                "positionID" + delim
+                + "positionName" + delim
+                + "positionType" + delim
+                + "clientPositionID" + delim
+                + "clientPortfolioID" + delim
+                + "clientMarketValue" + delim
+                + "clientMarketValueCurrency" + delim
+                + "clientSecurityType" + delim
+                + "Fund" + delim
+                + "Strategy" + delim
+                + "RSMappingRule");
 
-            outfile.Close();
+                IEnumerable<XElement> positions = from pos in positionDoc.Descendants("positions").Elements()
+                                                  select pos;
+                foreach (XElement position in positions)
+                {
+                    positionID = string.Empty;
+                    positionName = string.Empty;
+                    positionType = string.Empty;
+                    clientPositionID = string.Empty;
+                    clientPortfolioID = string.Empty;
+                    clientMarketValue = string.Empty;
+                    clientMarketValueCurrency = string.Empty;
+                    clientSecurityType = string.Empty;
+                    fund = string.Empty;
+                    strategy = string.Empty;
+                    RSMappingRule = string.Empty;
+
+                    if (position.Elements("positionId").Any())
+                    {
+                        positionID = position.Element("positionId").Value;
+                    }
+                    if (position.Elements("positionName").Any())
+                    {
+                        positionName = position.Element("positionName").Value;
+                    }
+                    positionType = position.Name.ToString();
+
+                    foreach (XElement customBucket in position.Element("customBucketList").Elements("customBucket"))
+                    {
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPositionID"))
+                        {
+                            clientPositionID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientPortfolioID"))
+                        {
+                            clientPortfolioID = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValue"))
+                        {
+                            clientMarketValue = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientMarketValueCurrency"))
+                        {
+                            clientMarketValueCurrency = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("clientSecurityType"))
+                        {
+                            clientSecurityType = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Fund"))
+                        {
+                            fund = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Strategy"))
+                        {
+                            strategy = customBucket.Element("customBucketValue").Value;
+                        }
+                        if (customBucket.Element("customDimensionName").Value.Equals("Mapping Rule"))
+                        {
+                            RSMappingRule = customBucket.Element("customBucketValue").Value;
+                        }
+                    }
+
+                    count++;
+
+                    ///output processed pos paths to csv.
+                    outfile.WriteLine(
+                                qualifier + positionID + qualifier + delim
+                                + qualifier + positionName + qualifier + delim
+                                + qualifier + positionType + qualifier + delim
+                                + qualifier + clientPositionID + qualifier + delim
+                                + qualifier + clientPortfolioID + qualifier + delim
+                                + qualifier + clientMarketValue + qualifier + delim
+                                + qualifier + clientMarketValueCurrency + qualifier + delim
+                                + qualifier + clientSecurityType + qualifier + delim
+                                + qualifier + fund + qualifier + delim
+                                + qualifier + strategy + qualifier + delim
+                                + qualifier + RSMappingRule + qualifier);
+                            
+                };
+
+            }
 
         } ///End: transformRMLtoCSVinput()
 
@@ -572,27 +579,27 @@ namespace MidaDor
         {
             XDocument doc = XDocument.Load(fileIn);
 
-            TextWriter sw = new StreamWriter(fileOut, true);
-            string delim2 = "|";
-
-            IEnumerable<XElement> tests = from stress in doc.Descendants("stressTests").Elements()
-                                          select stress;
-            foreach (XElement test in tests)
+            using (TextWriter sw = new StreamWriter(fileOut, true))
             {
-                sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value);
-                if (test.Elements("stressList").Any())
+                string delim2 = "|";
+
+                IEnumerable<XElement> tests = from stress in doc.Descendants("stressTests").Elements()
+                                              select stress;
+                foreach (XElement test in tests)
                 {
-                    foreach (XElement stress in test.Element("stressList").Elements())
+                    sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value);
+                    if (test.Elements("stressList").Any())
                     {
-                        sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value + delim2
-                            + stress.Name + delim2
-                            + stress.Element("timeSeriesName").Value);
+                        foreach (XElement stress in test.Element("stressList").Elements())
+                        {
+                            sw.WriteLine(fileIn + delim2 + test.Name + delim2 + test.Element("stressTestName").Value + delim2
+                                + stress.Name + delim2
+                                + stress.Element("timeSeriesName").Value);
+                        }
                     }
                 }
-            }
 
-            sw.Close();
-            sw.Dispose();
+            }
         }
 
         public void compareRMLPositionsTake1(string file1, string file2, string fileDiff)
@@ -601,169 +608,177 @@ namespace MidaDor
             XDocument x1Doc = XDocument.Load(file1);
             XDocument x2Doc = XDocument.Load(file2);
 
-            TextWriter sw = new StreamWriter(fileDiff);
-            TextWriter swExcpt = new StreamWriter(fileExcpt);
-
-            string c = ",";
-            string q = "\"";
-            sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
-                + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
-            swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagValue1" + c + "TagValue2");
-
-            var diffin1 = from pos1elms in x1Doc.Descendants("positions").Elements()
-                          select pos1elms;
-            IEnumerable<XElement>
-            newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
-            foreach (XElement pstn in newPosIn1)
+            using (TextWriter sw = new StreamWriter(fileDiff))
+            using (TextWriter swExcpt = new StreamWriter(fileExcpt))
             {
-                sw.WriteLine("diffin1" + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString() + c + c);
-            }
 
-            IEnumerable<XElement> diffin2 = from pos2elms in x2Doc.Descendants("positions").Elements()
-                                                               select pos2elms;
-            IEnumerable<XElement>
-            newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
-            foreach (XElement pstn in newPosIn2)
-            {
-                sw.WriteLine("diffin2" + c + c + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString());
-            }
+                string c = ",";
+                string q = "\"";
+                sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
+                    + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
+                swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagValue1" + c + "TagValue2");
 
-            IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
-                                                select positions1;
-            IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
-                                                select positions2;
-            var fullIdPosMatch =
-                    from positions1 in matchedPos1
-                    join positions2 in matchedPos2
-                    on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
-                    new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
-                    select new { position1 = positions1, position2 = positions2 };
-
-            bool nbMatched;
-            string nbMatchNote;
-            string nbNotes;
-            XElement cbl1;
-            XElement cbl2;
-            bool nbMatched2;
-            XElement rfl1;
-            XElement rfl2;
-            foreach (var x in fullIdPosMatch)
-            {
-                nbMatched = false;
-                nbMatchNote = string.Empty;
-                nbNotes = string.Empty;
-
-                XElement[] subelements = { x.position1.Element("customBucketList"), x.position1.Element("rmlFieldList") };
-                //Each Position Subelement
-                foreach (XElement node in (x.position1.Elements().Except(subelements)))
+                var diffin1 = from pos1elms in x1Doc.Descendants("positions").Elements()
+                              select pos1elms;
+                IEnumerable<XElement>
+                newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
+                foreach (XElement pstn in newPosIn1)
                 {
+                    sw.WriteLine("diffin1" + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString() + c + c);
+                }
+
+                IEnumerable<XElement> diffin2 = from pos2elms in x2Doc.Descendants("positions").Elements()
+                                                                   select pos2elms;
+                IEnumerable<XElement>
+                newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
+                foreach (XElement pstn in newPosIn2)
+                {
+                    sw.WriteLine("diffin2" + c + c + c + pstn.Element("positionId").Value + c + q + pstn.Element("positionName").Value + q + c + pstn.Name.ToString());
+                }
+
+                IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
+                                                    select positions1;
+                IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
+                                                    select positions2;
+                var fullIdPosMatch =
+                        from positions1 in matchedPos1
+                        join positions2 in matchedPos2
+                        on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
+                        new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
+                        select new { position1 = positions1, position2 = positions2 };
+
+                bool nbMatched;
+                string nbMatchNote;
+                string nbNotes;
+                XElement cbl1;
+                XElement cbl2;
+                bool nbMatched2;
+                XElement rfl1;
+                XElement rfl2;
+                foreach (var x in fullIdPosMatch)
+                {
+                    nbMatched = false;
+                    nbMatchNote = string.Empty;
                     nbNotes = string.Empty;
-                    foreach (XElement node2 in x.position2.Elements())
+
+                    XElement[] subelements = { x.position1.Element("customBucketList"), x.position1.Element("rmlFieldList") };
+                    //Each Position Subelement
+                    foreach (XElement node in (x.position1.Elements().Except(subelements)))
                     {
-                        if (XNode.DeepEquals(node, node2))
+                        nbNotes = string.Empty;
+                        foreach (XElement node2 in x.position2.Elements())
                         {
-                            nbMatched = true;
-                            nbNotes = node.Name + " matched:";
-                            break;
-                        }
-                        else
-                        {
-                            nbMatched = false;
-                            nbNotes = node.Name + " unmatched:";
-                        }
-                    }
-                    nbMatchNote = nbMatchNote + nbNotes;
-
-                    if (!nbMatched)
-                    {
-                        //Record the positionId, positionName, positionTag
-                        swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
-                            + x.position1.Name.ToString() + c + node.Name + c + node.Value + c + node.Value);
-                    }
-                }
-
-                cbl1 = x.position1.Element("customBucketList");
-                cbl2 = x.position2.Element("customBucketList");
-                nbMatched = false;
-                foreach (XElement customBucket1 in cbl1.Elements("customBucket"))
-                {
-                    foreach (XElement customBucket2 in cbl2.Elements("customBucket"))
-                    {
-                        if (XNode.DeepEquals(customBucket1, customBucket2))
-                        {
-
-                            nbMatched = true;
-                            break;
-                        }
-                        else
-                        {
-                            nbMatched = false;
-                        }
-                    }
-                }
-                if (nbMatched)
-                {
-                    nbNotes = "customBucketList matched:";
-                }
-                else
-                {
-                    nbNotes = "customBucketList unmatched:";
-                }
-                nbMatchNote = nbMatchNote + nbNotes;
-
-
-                if (x.position1.Elements("rmlFieldList").Any() || x.position2.Elements("rmlFieldList").Any())
-                {
-                    rfl1 = x.position1.Element("rmlFieldList");
-                    rfl2 = x.position2.Element("rmlFieldList");
-
-                    nbMatched2 = false;
-                    if (rfl1 == null)
-                    {
-                        nbMatched2 = false;
-                    }
-                    else
-                    {
-                        foreach (XElement rmlField1 in rfl1.Elements("rmlField"))
-                        {
-                            if (rfl2 != null)
+                            if (XNode.DeepEquals(node, node2))
                             {
-                                foreach (XElement rmlField2 in rfl2.Elements("rmlField"))
-                                {
-                                    if (XNode.DeepEquals(rmlField1, rmlField2))
-                                    {
-
-                                        nbMatched2 = true;
-                                        break;
-                                    }
-                                    else
-                                    {
-                                        nbMatched2 = false;
-                                    }
-                                }
+                                nbMatched = true;
+                                nbNotes = node.Name + " matched:";
+                                break;
                             }
                             else
                             {
-                                nbMatched2 = false;
+                                nbMatched = false;
+                                nbNotes = node.Name + " unmatched:";
                             }
                         }
+                        nbMatchNote = nbMatchNote + nbNotes;
+
+                        if (!nbMatched)
+                        {
+                            //Record the positionId, positionName, positionTag
+                            swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
+                                + x.position1.Name.ToString() + c + node.Name + c + node.Value + c + (string)x.position2.Element(node.Name));
+                        }
                     }
-                    if (nbMatched2)
+
+                    cbl1 = x.position1.Element("customBucketList");
+                    cbl2 = x.position2.Element("customBucketList");
+                    nbMatched = false;
+                    foreach (XElement customBucket1 in cbl1.Elements("customBucket"))
                     {
-                        nbNotes = "rmlFieldList matched:";
+                        foreach (XElement customBucket2 in cbl2.Elements("customBucket"))
+                        {
+                            if (XNode.DeepEquals(customBucket1, customBucket2))
+                            {
+
+                                nbMatched = true;
+                                break;
+                            }
+                            else
+                            {
+                                nbMatched = false;
+                            }
+                        }
+                        if (!nbMatched)
+                        {
+                            break;
+                        }
+                    }
+                    if (nbMatched)
+                    {
+                        nbNotes = "customBucketList matched:";
                     }
                     else
                     {
-                        nbNotes = "rmlFieldList unmatched:";
+                        nbNotes = "customBucketList unmatched:";
                     }
                     nbMatchNote = nbMatchNote + nbNotes;
+
+
+                    if (x.position1.Elements("rmlFieldList").Any() || x.position2.Elements("rmlFieldList").Any())
+                    {
+                        rfl1 = x.position1.Element("rmlFieldList");
+                        rfl2 = x.position2.Element("rmlFieldList");
+
+                        nbMatched2 = false;
+                        if (rfl1 == null)
+                        {
+                            nbMatched2 = false;
+                        }
+                        else
+                        {
+                            foreach (XElement rmlField1 in rfl1.Elements("rmlField"))
+                            {
+                                if (rfl2 != null)
+                                {
+                                    foreach (XElement rmlField2 in rfl2.Elements("rmlField"))
+                                    {
+                                        if (XNode.DeepEquals(rmlField1, rmlField2))
+                                        {
+
+                                            nbMatched2 = true;
+                                            break;
+                                        }
+                                        else
+                                        {
+                                            nbMatched2 = false;
+                                        }
+                                    }
+                                }
+                                else
+                                {
+                                    nbMatched2 = false;
+                                }
+                                if (!nbMatched2)
+                                {
+                                    break;
+                                }
+                            }
+                        }
+                        if (nbMatched2)
+                        {
+                            nbNotes = "rmlFieldList matched:";
+                        }
+                        else
+                        {
+                            nbNotes = "rmlFieldList unmatched:";
+                        }
+                        nbMatchNote = nbMatchNote + nbNotes;
+                    }
+                    sw.WriteLine("MatchedPositions"
+                    + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
+                    + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
                 }
-                sw.WriteLine("MatchedPositions"
-                + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
-                + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
             }
-            sw.Close();
-            swExcpt.Close();
         }
 
         public void combineRMLPositions(string dir, string pattern, string xmlDest)
@@ -807,65 +822,65 @@ namespace MidaDor
             XDocument x1Doc = XDocument.Load(file1);
             XDocument x2Doc = XDocument.Load(file2);
 
-            TextWriter sw = new StreamWriter(fileDiff);
-            TextWriter swExcpt = new StreamWriter(fileExcpt);
-
-            string c = ",";
-            string q = "\"";
-            sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
-                + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
-            swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagComment");
-
-            var diffin1 = from positions1 in x1Doc.Descendants("positions").Elements()
-                          select positions1;
-            IEnumerable<XElement> newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
-            foreach (XElement position in newPosIn1)
+            using (TextWriter sw = new StreamWriter(fileDiff))
+            using (TextWriter swExcpt = new StreamWriter(fileExcpt))
             {
-                sw.WriteLine("diffin1" + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString() + c + c);
-            }
 
-            IEnumerable<XElement> diffin2 = from positions2 in x2Doc.Descendants("positions").Elements()
-                                            select positions2;
-            IEnumerable<XElement> newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
-            foreach (XElement position in newPosIn2)
-            {
-                sw.WriteLine("diffin2" + c + c + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString());
-            }
+                string c = ",";
+                string q = "\"";
+                sw.WriteLine("DiffDescription" + c + "File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c
+                    + "File2.PositionId" + c + q + "File2.PositionName" + q + c + "File2.PositionType" + c + "Comment");
+                swExcpt.WriteLine("File1.PositionId" + c + q + "File1.PositionName" + q + c + "File1.PositionType" + c + "Tag" + c + "TagComment");
 
-            IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
-                                                select positions1;
-            IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
-                                                select positions2;
-            var fullIdPosMatch =
-                    from positions1 in matchedPos1
-                    join positions2 in matchedPos2
-                    on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
-                    new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
-                    select new { position1 = positions1, position2 = positions2 };
-
-            foreach (var x in fullIdPosMatch)
-            {
-                string nbMatchNote = string.Empty;
-                string nbMatchTagNote = string.Empty;
-                //Each Position Subelement
-                foreach (XElement position1Tag in x.position1.Elements())
+                var diffin1 = from positions1 in x1Doc.Descendants("positions").Elements()
+                              select positions1;
+                IEnumerable<XElement> newPosIn1 = diffin1.Where(p1 => !x2Doc.Descendants("positions").Elements().Any(p2 => p2.Name == p1.Name && p2.Element("positionId").Value == p1.Element("positionId").Value));
+                foreach (XElement position in newPosIn1)
                 {
-                    XElement matchTagParent = findMatchingTag(x.position2, position1Tag, out nbMatchTagNote, swExcpt);
-                    
-                    if ((nbMatchTagNote == string.Empty) && (matchTagParent == null))
-                    {
-                        swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
-                        + x.position1.Name.ToString() + c + position1Tag.Name + c + "missing Tag");
-                    }
-                    nbMatchNote = nbMatchNote + nbMatchTagNote + ":";
+                    sw.WriteLine("diffin1" + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString() + c + c);
                 }
 
-                sw.WriteLine("MatchedPositions"
-                    + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
-                    + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
+                IEnumerable<XElement> diffin2 = from positions2 in x2Doc.Descendants("positions").Elements()
+                                                select positions2;
+                IEnumerable<XElement> newPosIn2 = diffin2.Where(p2 => !x1Doc.Descendants("positions").Elements().Any(p1 => p1.Name == p2.Name && p1.Element("positionId").Value == p2.Element("positionId").Value));
+                foreach (XElement position in newPosIn2)
+                {
+                    sw.WriteLine("diffin2" + c + c + c + position.Element("positionId").Value + c + q + position.Element("positionName").Value + q + c + position.Name.ToString());
+                }
+
+                IEnumerable<XElement> matchedPos1 = from positions1 in x1Doc.Descendants("positions").Elements()
+                                                    select positions1;
+                IEnumerable<XElement> matchedPos2 = from positions2 in x2Doc.Descendants("positions").Elements()
+                                                    select positions2;
+                var fullIdPosMatch =
+                        from positions1 in matchedPos1
+                        join positions2 in matchedPos2
+                        on new { Id = positions1.Element("positionId").Value, Name = positions1.Name } equals
+                        new { Id = positions2.Element("positionId").Value, Name = positions2.Name }
+                        select new { position1 = positions1, position2 = positions2 };
+
+                foreach (var x in fullIdPosMatch)
+                {
+                    string nbMatchNote = string.Empty;
+                    string nbMatchTagNote = string.Empty;
+                    //Each Position Subelement
+                    foreach (XElement position1Tag in x.position1.Elements())
+                    {
+                        XElement matchTagParent = findMatchingTag(x.position2, position1Tag, out nbMatchTagNote, swExcpt);
+                    
+                        if ((nbMatchTagNote == string.Empty) && (matchTagParent == null))
+                        {
+                            swExcpt.WriteLine(x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c
+                            + x.position1.Name.ToString() + c + position1Tag.Name + c + "missing Tag");
+                        }
+                        nbMatchNote = nbMatchNote + nbMatchTagNote + ":";
+                    }
+
+                    sw.WriteLine("MatchedPositions"
+                        + c + x.position1.Element("positionId").Value + c + q + x.position1.Element("positionName").Value + q + c + x.position1.Name.ToString()
+                        + c + x.position2.Element("positionId").Value + c + q + x.position2.Element("positionName").Value + q + c + x.position2.Name.ToString() + c + nbMatchNote);
+                }
             }
-            sw.Close();
-            swExcpt.Close();
         }
 
         static XElement findMatchingTag(XElement parent, XElement inputTag, out string matchNotes, TextWriter swExcpt)
@@ -973,12 +988,12 @@ namespace MidaDor
                                                 nbMatchedTag = false;
                                                 nbNodeTagAttribNotes = attrb1.Name + " unmatched";
                                             }
+                                        }
 
-                                            if (!nbMatchedTag)
-                                            {
-                                                swExcpt.WriteLine(parent.Element("positionId").Value + delim + qualifier + parent.Element("positionName").Value + qualifier + delim
-                                                    + parent.Name.ToString() + delim + inputTag.Name + delim + nbNodeTagAttribNotes);
-                                            }
+                                        if (!nbMatchedTag)
+                                        {
+                                            swExcpt.WriteLine(parent.Element("positionId").Value + delim + qualifier + parent.Element("positionName").Value + qualifier + delim
+                                                + parent.Name.ToString() + delim + inputTag.Name + delim + nbNodeTagAttribNotes);
                                         }
 
                                         nbMatched = (nbMatched) ? nbMatchedTag : false;
@@ -1089,7 +1104,7 @@ namespace MidaDor
                                                 }
                                                 else
                                                 {
-                                                    sw.WriteLine("" + "\t" + position.Element("").Value + "\t" + position.Element("positionName").Value + "\t" + position.Element("positionId").Value);
+                                                    sw.WriteLine("" + "\t" + "" + "\t" + position.Element("positionName").Value + "\t" + position.Element("positionId").Value);
                                                 }
 
                                             }
@@ -1151,7 +1166,6 @@ namespace MidaDor
                     catch (NullReferenceException b)
                     {
                         Console.WriteLine(b.Message);
-                        sw.Close();
                     }
                     count++;
                 }
