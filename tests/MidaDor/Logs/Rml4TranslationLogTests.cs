@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -144,6 +146,15 @@ namespace MidaDorTests.Logs
             Assert.Equal("0", h4["PresentValue"]);
             Assert.Equal("NA", h4["YieldCurveFamily"]);
             Assert.False(h4.ContainsKey("SecurityCustBucketList"));
+        }
+
+        [Fact]
+        public void CopyToDataTable_NullableProperty_GivesAColumnOfItsValueType()
+        {
+            DataTable table = new[] { new { Holding = "H1", Quantity = (int?)null }, new { Holding = "H2", Quantity = (int?)5 } }.CopyToDataTable();
+
+            Assert.Equal(typeof(int), table.Columns["Quantity"].DataType);
+            Assert.Equal(new object[] { DBNull.Value, 5 }, table.AsEnumerable().Select(r => r["Quantity"]));
         }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Reflection;
@@ -8,7 +9,7 @@ namespace MidaDor
     {
         /// <summary>
         /// Copies a sequence of any type (e.g. the anonymous results of a join) into a DataTable:
-        /// one column per public property of T, of its type, and one row per item
+        /// one column per public property of T, of its type (int for int?), and one row per item
         /// </summary>
         public static DataTable CopyToDataTable<T>(this IEnumerable<T> source)
         {
@@ -16,7 +17,7 @@ namespace MidaDor
             DataTable table = new DataTable();
 
             foreach (PropertyInfo property in properties)
-                table.Columns.Add(property.Name, property.PropertyType);
+                table.Columns.Add(property.Name, Nullable.GetUnderlyingType(property.PropertyType) ?? property.PropertyType);
 
             foreach (T item in source)
             {
