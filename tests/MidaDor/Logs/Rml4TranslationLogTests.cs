@@ -156,5 +156,21 @@ namespace MidaDorTests.Logs
             Assert.Equal(typeof(int), table.Columns["Quantity"].DataType);
             Assert.Equal(new object[] { DBNull.Value, 5 }, table.AsEnumerable().Select(r => r["Quantity"]));
         }
+
+        [Fact]
+        public void EnrichPositionLogDataTable_QuotedDescriptionWithAComma_KeepsItsFields()
+        {
+            DataTable log = new DataTable();
+            log.Columns.Add("Status1");
+            log.Columns.Add("ErrorWarning");
+            log.Rows.Add("Warning", "R1-Price missing");
+            using (Stream issueMap = new MemoryStream(Encoding.UTF8.GetBytes("IssueMap,Issue,Description,ConfLevel\nPrice missing,ISS01,\"Missing price, no quote\",High\n")))
+            {
+                new RMMonitor().enrichPositionLogDataTable(log, "RML4", issueMap);
+            }
+
+            Assert.Equal("Missing price, no quote", log.Rows[0]["SOLRETOR_Issue"]);
+            Assert.Equal("High", log.Rows[0]["SOLRETOR_ConfLevel_RMTranslate"]);
+        }
     }
 }

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Text;
+using CSV = CsvHelper;
 
 namespace MidaDor
 {
@@ -59,12 +60,13 @@ namespace MidaDor
                 return issueMap;
 
             using (var rdr = new StreamReader(issueMapStream, Encoding.UTF8, true, 1024, true))
+            using (var parser = new CSV.CsvParser(rdr))
             {
-                string line = null;
-                rdr.ReadLine();
-                while ((line = rdr.ReadLine()) != null)
+                string[] fields = null;
+                parser.Configuration.BadDataFound = null;
+                parser.Read();
+                while ((fields = parser.Read()) != null)
                 {
-                    string[] fields = line.Split(',');
                     if (fields.Length > 3 && fields[0].Length > 0)
                         issueMap.Add(fields);
                 }
