@@ -58,5 +58,22 @@ namespace MidaDorTests.Csv
             Assert.NotNull(Named(root, "complexType", "Leg").Element(Xs + "sequence"));
             Assert.Single(root.Elements(Xs + "complexType").Where(e => (string)e.Attribute("name") == "Pos"));
         }
+
+        [Fact]
+        public void ApplyXsdOverrides_SkipsElementsAndTypesWithoutName()
+        {
+            var xsd = Write("ref.xsd", "<xsd:schema xmlns:xsd='http://www.w3.org/2001/XMLSchema'><xsd:element name='e'><xsd:complexType mixed='true' /></xsd:element>"
+                + "<xsd:complexType name='Pos'><xsd:sequence><xsd:element ref='e' /><xsd:any /><xsd:element name='qty' /></xsd:sequence></xsd:complexType></xsd:schema>");
+            var output = Temp("out.xsd");
+            new XsdHelper().applyXsdOverrides(xsd, output, new[]
+            {
+                new XsdOverride { ParentElement = "Pos", TargetElement = "qty", ElementAttr = "minOccurs", Operation = "updateAttr", NewValue = "0" },
+                new XsdOverride { ParentElement = "Pos", TargetElement = "price", Operation = "addElement", NewValue = "element" }
+            });
+
+            var seq = Named(XDocument.Load(output).Root, "complexType", "Pos").Element(Xs + "sequence").Elements().ToList();
+            Assert.Equal(new[] { null, null, "qty", "price" }, seq.Select(e => (string)e.Attribute("name")));
+            Assert.Equal("0", (string)seq[2].Attribute("minOccurs"));
+        }
     }
 }

@@ -106,10 +106,10 @@ namespace MidaDor
             static void updateXSDElementAttribute(XDocument xmlDoc, XsdOverride xsdo)
             {
                 var parents = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.ParentElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.ParentElement);
 
                 var tElement = parents.Descendants().Where(cNode => (cNode.Name.LocalName.Equals("element")
-                                                                        && cNode.HasAttributes && cNode.Attribute("name").Value.Equals(xsdo.TargetElement)));
+                                                                        && cNode.HasAttributes && (string)cNode.Attribute("name") == xsdo.TargetElement));
 
                 foreach (XElement res in tElement)
                 {
@@ -126,7 +126,7 @@ namespace MidaDor
 
                 //<xs:complexType name="bimcdmBimT.3.1.0">
                 var parents = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.ParentElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.ParentElement);
                 var ssElement = parents.Descendants().Where(cNode => (cNode.Name.LocalName.Equals("sequence")));
 
                 foreach (XElement res in ssElement)
@@ -135,7 +135,7 @@ namespace MidaDor
                     //
                     // Make sure element is new
                     //
-                    IEnumerable<XElement> newOne = res.Elements().Where(eNode => eNode.Attribute("name").Value.Equals(xsdo.TargetElement));
+                    IEnumerable<XElement> newOne = res.Elements().Where(eNode => (string)eNode.Attribute("name") == xsdo.TargetElement);
                     if (newOne.Count() == 0)
                     {
                         XElement myElement = new XElement(ns + xsdo.NewValue);
@@ -162,7 +162,7 @@ namespace MidaDor
                 // Add complexType if not there
                 //
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 if (getType.Count() == 0)
                 {
                     //<xs:complexType name="cdmlunaryAggregate">
@@ -180,7 +180,7 @@ namespace MidaDor
 
 
                 var newtypes = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
 
                 IEnumerable<XElement> xeNew = newtypes.Elements();
                 foreach (XElement enumNode in xeNew)
@@ -212,7 +212,7 @@ namespace MidaDor
                 // Add simpleType if it isn't there
                 //
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("simpleType")
-                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 if (getType.Count() == 0)
                 {
                     XElement newRest = new XElement(ns + "restriction");
@@ -226,7 +226,7 @@ namespace MidaDor
 
 
                 var simpTypes = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("simpleType")
-                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 IEnumerable<XElement> xeSimpTypes = simpTypes.Elements();
                 foreach (XElement enumNode in xeSimpTypes)
                 {
@@ -246,7 +246,7 @@ namespace MidaDor
 
 
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 if (getType.Count() == 0)
                 {
                     XElement newType = new XElement(ns + xsdo.NewValue);
