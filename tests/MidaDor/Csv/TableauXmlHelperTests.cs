@@ -40,5 +40,16 @@ namespace MidaDorTests.Csv
 
             Assert.Equal(before, XDocument.Load(twb).ToString());
         }
+
+        [Fact]
+        public void CreateMissingNode_ReturnsTheFoundOrAddedNodeOfTheDocument()
+        {
+            var root = XDocument.Load(Data("params.twb")).Root;
+            var helper = new TableauXMLHelper();
+
+            Assert.Same(root.Element("datasources").Element("datasource"), helper.createMissingNode(root, "datasources/datasource"));
+            var added = helper.createMissingNode(root, "datasources/datasource/column/note");
+            Assert.Same(root.Descendants("column").First().Element("note"), added);
+        }
     }
 }

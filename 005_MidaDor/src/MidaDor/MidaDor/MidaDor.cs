@@ -740,7 +740,7 @@ namespace MidaDor
 
             }
 
-            return  new XElement(Xpath);
+            return node.XPathSelectElement(Xpath);
 
 
         }
