@@ -100,6 +100,7 @@ namespace MidaDor
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
+                    throw;
                 }
             }
 
@@ -121,7 +122,7 @@ namespace MidaDor
             static void addXSDElement(XDocument xmlDoc, XsdOverride xsdo)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
 
                 //<xs:complexType name="bimcdmBimT.3.1.0">
@@ -156,7 +157,7 @@ namespace MidaDor
             static void addXSDenum(XDocument xmlDoc, XsdOverride xsdo, string unaryType)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
                 //
                 // Add complexType if not there
@@ -201,7 +202,7 @@ namespace MidaDor
             static void addXSDRestriction(XDocument xmlDoc, XsdOverride xsdo)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
                 //<xs:simpleType name="HhClassId">
                 //   <xs:restriction base="xs:string" />
@@ -216,7 +217,7 @@ namespace MidaDor
                 if (getType.Count() == 0)
                 {
                     XElement newRest = new XElement(ns + "restriction");
-                    newRest.SetAttributeValue("base", "xsd:string");
+                    newRest.SetAttributeValue("base", (root.GetPrefixOfNamespace(ns) + ":string").TrimStart(':'));
                     XElement newSimpType = new XElement(ns + "simpleType");
                     newSimpType.SetAttributeValue("name", xsdo.TargetElement);
                     newSimpType.Add(newRest);
@@ -242,7 +243,7 @@ namespace MidaDor
             static void addType(XDocument xmlDoc, XsdOverride xsdo)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
 
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
