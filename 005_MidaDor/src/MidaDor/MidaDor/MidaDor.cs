@@ -215,6 +215,11 @@ namespace MidaDor
                         {
                             o.TagGroup = @"putProvisions/optionSchedule";
                         }
+                        if (o.TagGroup == null)
+                        {
+                            Console.WriteLine("Warning: getRMLOverridesFromCSV_PutCallSchedule - neither Put nor Call in Override record: " + line);
+                            continue;
+                        }
                         o.InstrumentKey = pieces[0].ToString();
                         o.ListItem = "strike";
                         o.overridePairs = new overridePair[2];
@@ -511,10 +516,10 @@ namespace MidaDor
         public void addRmlCashFlowsNotional(XElement pos, RMLOverride r, string tagGroup)
         {
             string originalValue = r.overridePairs[2].tagValue;
-            double notional = Double.Parse(pos.Element("rs_notional").Value);
-            notional *= Double.Parse(r.overridePairs[2].tagValue);
+            double notional = Double.Parse(pos.Element("rs_notional").Value, CultureInfo.InvariantCulture);
+            notional *= Double.Parse(r.overridePairs[2].tagValue, CultureInfo.InvariantCulture);
 
-            r.overridePairs[2].tagValue = notional.ToString();
+            r.overridePairs[2].tagValue = notional.ToString(CultureInfo.InvariantCulture);
             addRmlCashflows(pos, r, tagGroup);
             r.overridePairs[2].tagValue = originalValue;
 
