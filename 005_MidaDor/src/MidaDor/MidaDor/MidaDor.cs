@@ -399,27 +399,28 @@ namespace MidaDor
         {
 
             RMLOverride[] outRo = null;
-            SqlConnection sqlConnectionResult = new SqlConnection(connectionString);
-
-            SqlCommand sqlCommandResult;
-            sqlCommandResult = new SqlCommand("selectRMLOverrides", sqlConnectionResult);
-            sqlConnectionResult.Open();
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
-            SqlDataReader rdr = sqlCommandResult.ExecuteReader();
-            while (rdr.Read())
+            using (SqlConnection sqlConnectionResult = new SqlConnection(connectionString))
             {
-                RMLOverride o = new RMLOverride();
-                o.InstrumentKey = rdr.GetValue(0).ToString();
-                o.TagGroup = rdr.GetValue(1).ToString();
-                o.Operation = rdr.GetValue(2).ToString();
-                o.overridePairs = new overridePair[1];
-                o.overridePairs[0].tagKey = rdr.GetValue(3).ToString();
-                o.overridePairs[0].tagValue = rdr.GetValue(4).ToString();
-                roArray.Add(o);
-            }
+                SqlCommand sqlCommandResult;
+                sqlCommandResult = new SqlCommand("selectRMLOverrides", sqlConnectionResult);
+                sqlConnectionResult.Open();
+                SqlDataReader rdr = sqlCommandResult.ExecuteReader();
+                while (rdr.Read())
+                {
+                    RMLOverride o = new RMLOverride();
+                    o.InstrumentKey = rdr.GetValue(0).ToString();
+                    o.TagGroup = rdr.GetValue(1).ToString();
+                    o.Operation = rdr.GetValue(2).ToString();
+                    o.overridePairs = new overridePair[1];
+                    o.overridePairs[0].tagKey = rdr.GetValue(3).ToString();
+                    o.overridePairs[0].tagValue = rdr.GetValue(4).ToString();
+                    roArray.Add(o);
+                }
 
-            rdr.Close();
-            sqlConnectionResult.Close();
+                rdr.Close();
+                sqlConnectionResult.Close();
+            }
 
             outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
             return outRo;
@@ -715,6 +716,8 @@ namespace MidaDor
             catch (Exception oEx)
             {
                 Console.WriteLine("Error overwriting tag " + paramPath + ": " + oEx.Message);
+                if (workbookXml == null)
+                    throw;
             }
             xmlWriter = XmlWriter.Create(workbookName, xmlWriterSettings);
             workbookXml.Save(xmlWriter);
