@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.Data;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -144,6 +146,31 @@ namespace MidaDorTests.Logs
             Assert.Equal("0", h4["PresentValue"]);
             Assert.Equal("NA", h4["YieldCurveFamily"]);
             Assert.False(h4.ContainsKey("SecurityCustBucketList"));
+        }
+
+        [Fact]
+        public void CopyToDataTable_NullableProperty_GivesAColumnOfItsValueType()
+        {
+            DataTable table = new[] { new { Holding = "H1", Quantity = (int?)null }, new { Holding = "H2", Quantity = (int?)5 } }.CopyToDataTable();
+
+            Assert.Equal(typeof(int), table.Columns["Quantity"].DataType);
+            Assert.Equal(new object[] { DBNull.Value, 5 }, table.AsEnumerable().Select(r => r["Quantity"]));
+        }
+
+        [Fact]
+        public void EnrichPositionLogDataTable_QuotedDescriptionWithAComma_KeepsItsFields()
+        {
+            DataTable log = new DataTable();
+            log.Columns.Add("Status1");
+            log.Columns.Add("ErrorWarning");
+            log.Rows.Add("Warning", "R1-Price missing");
+            using (Stream issueMap = new MemoryStream(Encoding.UTF8.GetBytes("IssueMap,Issue,Description,ConfLevel\nPrice missing,ISS01,\"Missing price, no quote\",High\n")))
+            {
+                new RMMonitor().enrichPositionLogDataTable(log, "RML4", issueMap);
+            }
+
+            Assert.Equal("Missing price, no quote", log.Rows[0]["SOLRETOR_Issue"]);
+            Assert.Equal("High", log.Rows[0]["SOLRETOR_ConfLevel_RMTranslate"]);
         }
     }
 }

@@ -100,16 +100,17 @@ namespace MidaDor
                 catch (Exception e)
                 {
                     Console.WriteLine(e.Message);
+                    throw;
                 }
             }
 
             static void updateXSDElementAttribute(XDocument xmlDoc, XsdOverride xsdo)
             {
                 var parents = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.ParentElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.ParentElement);
 
                 var tElement = parents.Descendants().Where(cNode => (cNode.Name.LocalName.Equals("element")
-                                                                        && cNode.HasAttributes && cNode.Attribute("name").Value.Equals(xsdo.TargetElement)));
+                                                                        && cNode.HasAttributes && (string)cNode.Attribute("name") == xsdo.TargetElement));
 
                 foreach (XElement res in tElement)
                 {
@@ -121,12 +122,12 @@ namespace MidaDor
             static void addXSDElement(XDocument xmlDoc, XsdOverride xsdo)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
 
                 //<xs:complexType name="bimcdmBimT.3.1.0">
                 var parents = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.ParentElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.ParentElement);
                 var ssElement = parents.Descendants().Where(cNode => (cNode.Name.LocalName.Equals("sequence")));
 
                 foreach (XElement res in ssElement)
@@ -135,7 +136,7 @@ namespace MidaDor
                     //
                     // Make sure element is new
                     //
-                    IEnumerable<XElement> newOne = res.Elements().Where(eNode => eNode.Attribute("name").Value.Equals(xsdo.TargetElement));
+                    IEnumerable<XElement> newOne = res.Elements().Where(eNode => (string)eNode.Attribute("name") == xsdo.TargetElement);
                     if (newOne.Count() == 0)
                     {
                         XElement myElement = new XElement(ns + xsdo.NewValue);
@@ -156,13 +157,13 @@ namespace MidaDor
             static void addXSDenum(XDocument xmlDoc, XsdOverride xsdo, string unaryType)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
                 //
                 // Add complexType if not there
                 //
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 if (getType.Count() == 0)
                 {
                     //<xs:complexType name="cdmlunaryAggregate">
@@ -180,7 +181,7 @@ namespace MidaDor
 
 
                 var newtypes = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
 
                 IEnumerable<XElement> xeNew = newtypes.Elements();
                 foreach (XElement enumNode in xeNew)
@@ -201,7 +202,7 @@ namespace MidaDor
             static void addXSDRestriction(XDocument xmlDoc, XsdOverride xsdo)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
                 //<xs:simpleType name="HhClassId">
                 //   <xs:restriction base="xs:string" />
@@ -212,11 +213,11 @@ namespace MidaDor
                 // Add simpleType if it isn't there
                 //
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("simpleType")
-                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 if (getType.Count() == 0)
                 {
                     XElement newRest = new XElement(ns + "restriction");
-                    newRest.SetAttributeValue("base", "xsd:string");
+                    newRest.SetAttributeValue("base", (root.GetPrefixOfNamespace(ns) + ":string").TrimStart(':'));
                     XElement newSimpType = new XElement(ns + "simpleType");
                     newSimpType.SetAttributeValue("name", xsdo.TargetElement);
                     newSimpType.Add(newRest);
@@ -226,7 +227,7 @@ namespace MidaDor
 
 
                 var simpTypes = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("simpleType")
-                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 IEnumerable<XElement> xeSimpTypes = simpTypes.Elements();
                 foreach (XElement enumNode in xeSimpTypes)
                 {
@@ -242,11 +243,11 @@ namespace MidaDor
             static void addType(XDocument xmlDoc, XsdOverride xsdo)
             {
                 XElement root = xmlDoc.Root;
-                XNamespace ns = root.GetNamespaceOfPrefix("xsd");
+                XNamespace ns = root.Name.Namespace;
 
 
                 var getType = xmlDoc.Elements().Descendants().Where(node => node.Name.LocalName.Equals("complexType")
-                                                                    && node.HasAttributes && node.Attribute("name").Value.Equals(xsdo.TargetElement));
+                                                                    && node.HasAttributes && (string)node.Attribute("name") == xsdo.TargetElement);
                 if (getType.Count() == 0)
                 {
                     XElement newType = new XElement(ns + xsdo.NewValue);
