@@ -831,6 +831,7 @@ namespace MidaDor
             {
                 try
                 {
+                    series = String.Empty;
                     // Some Investment codes have an extra space as the second char. Remove the only space
                     if (r["InvestmentCode"].ToString().Substring(1, 1).Equals(" "))
                     {

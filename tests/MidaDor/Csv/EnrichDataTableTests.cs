@@ -56,5 +56,11 @@ namespace MidaDorTests.Csv
             Assert.Equal(new[] { "Crude Oil", "Y", "NYMCLZ4", "TICKER", "NYMEX", "call", "80", "CL" }, rows[2]);
             Assert.Equal(new[] { "", "Y", "EUR1250C", "TICKER", "", "call", "1250", "EUR1250C" }, rows[3]);
         }
+
+        [Fact]
+        public void EnrichDataTable_OtherClassAfterAFuture_TakesNoSeries()
+        {
+            Assert.Equal(new[] { "", "Y", "XS1", "TICKER", "", "", "", "" }, Enrich("CLZ4|F|FUT", "XS1 BOND|B|BOND")[1]);
+        }
     }
 }
