@@ -445,7 +445,7 @@ namespace MidaDor
                 }
                 else
                 {
-                    csvDest = csvSource.Replace(fn, fn + s);
+                    csvDest = Path.Combine(Path.GetDirectoryName(csvSource), fn + s + ext);
                 }
                 File.Copy(csvSource, csvDest);
             }

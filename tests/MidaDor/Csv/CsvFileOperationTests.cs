@@ -26,6 +26,8 @@ namespace MidaDorTests.Csv
             Assert.Equal(other, Path.GetDirectoryName(inFolder));
             Assert.Matches(@"^people_\d{8}_\d{6}_\d{3}\.csv$", Path.GetFileName(inFolder));
             Assert.Equal(People, File.ReadAllText(inFolder));
+            Directory.CreateDirectory(Temp("people"));
+            Assert.Equal(Temp("people"), Path.GetDirectoryName(helper.copyFile(Write(Path.Combine("people", "people.csv"), People))));
             var ex = Assert.Throws<Exception>(() => helper.copyFile(Path.Combine(TempDir, "none.csv"), other));
             Assert.StartsWith("Error trying to back up file", ex.Message);
         }
