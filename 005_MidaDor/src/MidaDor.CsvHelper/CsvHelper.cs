@@ -686,6 +686,11 @@ namespace MidaDor
                 where src.Field<string>(filterCol) == filterCriteria
                 select src;
 
+            if (csvDest.Length == 0)
+            {
+                csvDest = csvSource;
+            }
+
             using (TextWriter txtWriter = new StreamWriter(csvDest))
             {
                 txtWriter.WriteLine(string.Join(delim, allCols));
@@ -771,6 +776,11 @@ namespace MidaDor
             IEnumerable<System.Data.DataRow> AllRows2 =
                 from src in dt2.AsEnumerable()
                 select src;
+
+            if (csvDest.Length == 0)
+            {
+                csvDest = csvSource1;
+            }
 
             using (TextWriter txtWriter = new StreamWriter(csvDest))
             {

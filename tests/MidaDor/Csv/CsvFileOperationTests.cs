@@ -66,6 +66,10 @@ namespace MidaDorTests.Csv
             Assert.Equal(new[] { "Team,Count", "\"A\",2", "\"B\",1" }, File.ReadAllLines(grouped));
             Assert.Equal(new[] { "Id,First,Last,Team", "\"1\",\"Ann\",\"Lee\",\"A\"", "\"2\",\"Bob\",\"Ray\",\"B\"",
                 "\"3\",\"Cy\",\"Fox\",\"A\"", "\"4\",\"Di\",\"Orr\",\"C\"" }, File.ReadAllLines(union));
+            var own = Write("own.csv", People);
+            helper.filterDataByCol(own, "Team", "A");
+            helper.unionFiles(own, filtered);
+            Assert.Equal(File.ReadAllLines(filtered).Concat(File.ReadAllLines(filtered).Skip(1)), File.ReadAllLines(own));
         }
 
         [Fact]
