@@ -1133,7 +1133,7 @@ namespace MidaDor
             IEnumerable<System.Data.DataRow[]> RowLookupDatatable =
                 from src in dt1.AsEnumerable()
                 join lkp in dt2.AsEnumerable()
-                on src[2].ToString() equals lkp[2].ToString()
+                on src[linkBy].ToString() equals lkp[linkBy].ToString()
                 where src[0].ToString() == "0"
                 select new[] { src, lkp };
 
