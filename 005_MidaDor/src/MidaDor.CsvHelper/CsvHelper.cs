@@ -1162,7 +1162,7 @@ namespace MidaDor
                     var outp = string.Empty;
                     for (int i = 0; i < t1.Length; i++) { outp = outp + "\"" + row[0][i].ToString() + "\"," ; }
                     for (int i = 0; i < t2.Length; i++) { outp = outp + "\"" + row[1][i].ToString() + "\"," ; }
-                    txtWriter.WriteLine(outp);
+                    txtWriter.WriteLine(outp.Remove(outp.Length - 1));
                 }
                 txtWriter.Close();
             }

@@ -120,7 +120,7 @@ namespace MidaDorTests.Csv
             Assert.Equal(new object[] { "Fund B", "200", "7" }, dt.Rows[1].ItemArray);
             Assert.Equal("Level,Name,SecurityID,USD", File.ReadAllLines(rm4a)[0]);
             Assert.Equal(new[] { "source1.Level,source1.Name,source1.SecurityID,source1.USD,source2.Level,source2.Name,source2.SecurityID,source2.Price",
-                "\"0\",\"Bond A\",\"S1\",\"100\",\"0\",\"Bond A\",\"S1\",\"99.5\"," }, File.ReadAllLines(merged));
+                "\"0\",\"Bond A\",\"S1\",\"100\",\"0\",\"Bond A\",\"S1\",\"99.5\"" }, File.ReadAllLines(merged));
         }
 
         [Fact]
