@@ -1072,7 +1072,7 @@ namespace MidaDor
                     {
                         if (row[i].ToString().Contains(","))
                         {
-                            sb.Append(qualifier + row[i].ToString() + qualifier + delim);
+                            sb.Append(qualifier + row[i].ToString().Replace(qualifier, qualifier + qualifier) + qualifier + delim);
                         }
                         else
                         {
@@ -1111,7 +1111,7 @@ namespace MidaDor
                     {
                         if (row[i].ToString().Contains(","))
                         {
-                            sb.Append(qualifier + row[i].ToString() + qualifier + delim);
+                            sb.Append(qualifier + row[i].ToString().Replace(qualifier, qualifier + qualifier) + qualifier + delim);
                         }
                         else
                         {
