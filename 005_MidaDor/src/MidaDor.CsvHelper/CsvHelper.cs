@@ -1032,14 +1032,17 @@ namespace MidaDor
                                         @"Data Source=" + csvDirectory + ";"	 +
                                         "Extended Properties=\"text;HDR=Yes;FMT=Delimited\"";
 
-            var AdapterConnection = new System.Data.OleDb.OleDbConnection(strConnectionString);
-            AdapterConnection.Open();
+            using (var AdapterConnection = new System.Data.OleDb.OleDbConnection(strConnectionString))
+            {
+                AdapterConnection.Open();
 
-            var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sConnectionString, AdapterConnection);
-            sqlAdapter.Fill(dt);
-            sqlAdapter.Dispose();
+                using (var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sConnectionString, AdapterConnection))
+                {
+                    sqlAdapter.Fill(dt);
+                }
 
-            AdapterConnection.Close();
+                AdapterConnection.Close();
+            }
             
             return dt;
         }
