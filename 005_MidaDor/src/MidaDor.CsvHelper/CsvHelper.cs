@@ -445,7 +445,7 @@ namespace MidaDor
                 }
                 else
                 {
-                    csvDest = csvSource.Replace(fn, fn + s);
+                    csvDest = Path.Combine(Path.GetDirectoryName(csvSource), fn + s + ext);
                 }
                 File.Copy(csvSource, csvDest);
             }
@@ -686,6 +686,11 @@ namespace MidaDor
                 where src.Field<string>(filterCol) == filterCriteria
                 select src;
 
+            if (csvDest.Length == 0)
+            {
+                csvDest = csvSource;
+            }
+
             using (TextWriter txtWriter = new StreamWriter(csvDest))
             {
                 txtWriter.WriteLine(string.Join(delim, allCols));
@@ -772,6 +777,11 @@ namespace MidaDor
                 from src in dt2.AsEnumerable()
                 select src;
 
+            if (csvDest.Length == 0)
+            {
+                csvDest = csvSource1;
+            }
+
             using (TextWriter txtWriter = new StreamWriter(csvDest))
             {
                 txtWriter.WriteLine(string.Join(delim, allCols));
@@ -831,6 +841,7 @@ namespace MidaDor
             {
                 try
                 {
+                    series = String.Empty;
                     // Some Investment codes have an extra space as the second char. Remove the only space
                     if (r["InvestmentCode"].ToString().Substring(1, 1).Equals(" "))
                     {
@@ -1021,14 +1032,17 @@ namespace MidaDor
                                         @"Data Source=" + csvDirectory + ";"	 +
                                         "Extended Properties=\"text;HDR=Yes;FMT=Delimited\"";
 
-            var AdapterConnection = new System.Data.OleDb.OleDbConnection(strConnectionString);
-            AdapterConnection.Open();
+            using (var AdapterConnection = new System.Data.OleDb.OleDbConnection(strConnectionString))
+            {
+                AdapterConnection.Open();
 
-            var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sConnectionString, AdapterConnection);
-            sqlAdapter.Fill(dt);
-            sqlAdapter.Dispose();
+                using (var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sConnectionString, AdapterConnection))
+                {
+                    sqlAdapter.Fill(dt);
+                }
 
-            AdapterConnection.Close();
+                AdapterConnection.Close();
+            }
             
             return dt;
         }
@@ -1061,7 +1075,7 @@ namespace MidaDor
                     {
                         if (row[i].ToString().Contains(","))
                         {
-                            sb.Append(qualifier + row[i].ToString() + qualifier + delim);
+                            sb.Append(qualifier + row[i].ToString().Replace(qualifier, qualifier + qualifier) + qualifier + delim);
                         }
                         else
                         {
@@ -1100,7 +1114,7 @@ namespace MidaDor
                     {
                         if (row[i].ToString().Contains(","))
                         {
-                            sb.Append(qualifier + row[i].ToString() + qualifier + delim);
+                            sb.Append(qualifier + row[i].ToString().Replace(qualifier, qualifier + qualifier) + qualifier + delim);
                         }
                         else
                         {
@@ -1122,7 +1136,7 @@ namespace MidaDor
             IEnumerable<System.Data.DataRow[]> RowLookupDatatable =
                 from src in dt1.AsEnumerable()
                 join lkp in dt2.AsEnumerable()
-                on src[2].ToString() equals lkp[2].ToString()
+                on src[linkBy].ToString() equals lkp[linkBy].ToString()
                 where src[0].ToString() == "0"
                 select new[] { src, lkp };
 
@@ -1151,7 +1165,7 @@ namespace MidaDor
                     var outp = string.Empty;
                     for (int i = 0; i < t1.Length; i++) { outp = outp + "\"" + row[0][i].ToString() + "\"," ; }
                     for (int i = 0; i < t2.Length; i++) { outp = outp + "\"" + row[1][i].ToString() + "\"," ; }
-                    txtWriter.WriteLine(outp);
+                    txtWriter.WriteLine(outp.Remove(outp.Length - 1));
                 }
                 txtWriter.Close();
             }

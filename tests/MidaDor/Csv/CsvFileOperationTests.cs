@@ -26,6 +26,8 @@ namespace MidaDorTests.Csv
             Assert.Equal(other, Path.GetDirectoryName(inFolder));
             Assert.Matches(@"^people_\d{8}_\d{6}_\d{3}\.csv$", Path.GetFileName(inFolder));
             Assert.Equal(People, File.ReadAllText(inFolder));
+            Directory.CreateDirectory(Temp("people"));
+            Assert.Equal(Temp("people"), Path.GetDirectoryName(helper.copyFile(Write(Path.Combine("people", "people.csv"), People))));
             var ex = Assert.Throws<Exception>(() => helper.copyFile(Path.Combine(TempDir, "none.csv"), other));
             Assert.StartsWith("Error trying to back up file", ex.Message);
         }
@@ -64,6 +66,10 @@ namespace MidaDorTests.Csv
             Assert.Equal(new[] { "Team,Count", "\"A\",2", "\"B\",1" }, File.ReadAllLines(grouped));
             Assert.Equal(new[] { "Id,First,Last,Team", "\"1\",\"Ann\",\"Lee\",\"A\"", "\"2\",\"Bob\",\"Ray\",\"B\"",
                 "\"3\",\"Cy\",\"Fox\",\"A\"", "\"4\",\"Di\",\"Orr\",\"C\"" }, File.ReadAllLines(union));
+            var own = Write("own.csv", People);
+            helper.filterDataByCol(own, "Team", "A");
+            helper.unionFiles(own, filtered);
+            Assert.Equal(File.ReadAllLines(filtered).Concat(File.ReadAllLines(filtered).Skip(1)), File.ReadAllLines(own));
         }
 
         [Fact]
@@ -114,7 +120,7 @@ namespace MidaDorTests.Csv
             Assert.Equal(new object[] { "Fund B", "200", "7" }, dt.Rows[1].ItemArray);
             Assert.Equal("Level,Name,SecurityID,USD", File.ReadAllLines(rm4a)[0]);
             Assert.Equal(new[] { "source1.Level,source1.Name,source1.SecurityID,source1.USD,source2.Level,source2.Name,source2.SecurityID,source2.Price",
-                "\"0\",\"Bond A\",\"S1\",\"100\",\"0\",\"Bond A\",\"S1\",\"99.5\"," }, File.ReadAllLines(merged));
+                "\"0\",\"Bond A\",\"S1\",\"100\",\"0\",\"Bond A\",\"S1\",\"99.5\"" }, File.ReadAllLines(merged));
         }
 
         [Fact]
