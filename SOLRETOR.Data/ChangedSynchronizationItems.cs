@@ -40,11 +40,11 @@ namespace SOLRETOR.Data
             DeletedItemsList.Clear();
         }
 
-        private void Clone(List<string> input, List<string> output)
+        private void Clone(List<string> target, List<string> source)
         {
-            foreach (var item in output)
+            foreach (var item in source)
             {
-                input.Add(item);
+                target.Add(item);
             }
         }
     }
