@@ -145,11 +145,11 @@ namespace SOLRETOR.Data
                 while (pid != null)
                 {
                     RMLPositionTreeNode parent = null;
-                    foreach (RMLPositionTreeNode item2 in configItemsByPositionName)
+                    foreach (RMLPositionTreeNode candidate in configItemsByPositionName)
                     {
-                        if (item2.ID == pid && pid != null)
+                        if (candidate.ID == pid && pid != null)
                         {
-                            parent = item2;
+                            parent = candidate;
                             break;
                         }
                     }
@@ -176,11 +176,11 @@ namespace SOLRETOR.Data
                 while (pid != null)
                 {
                     RMLPositionTreeNode parent = null;
-                    foreach (RMLPositionTreeNode item2 in configItemsByPositionName)
+                    foreach (RMLPositionTreeNode candidate in configItemsByPositionName)
                     {
-                        if (item2.ID == pid && pid != null)
+                        if (candidate.ID == pid && pid != null)
                         {
-                            parent = item2;
+                            parent = candidate;
                             break;
                         }
                     }
