@@ -221,10 +221,9 @@ namespace SOLRETOR.Data
             {
                 return new List<RMLPositionNameMappingItem>();
             }
-            var itemList = from RMLPositionNameMappingItem position in NameMappingItemList
-                           where position.PositionTypeName == positionType.TypeName && position.PositionTypeID == positionType.TypeID
-                           select position;
-            return itemList;
+            return from position in NameMappingItemList
+                   where position.PositionTypeName == positionType.TypeName && position.PositionTypeID == positionType.TypeID
+                   select position;
         }
 
     }

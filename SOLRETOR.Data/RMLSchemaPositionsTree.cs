@@ -51,8 +51,7 @@ namespace SOLRETOR.Data
             {
                 return null;
             }
-            RMLPositionTreeNode node = Positions[nodeRoot].Where(o => o.NodeType == nodeName).FirstOrDefault();
-            return node;
+            return Positions[nodeRoot].Where(o => o.NodeType == nodeName).FirstOrDefault();
         }
     }
 }
