@@ -89,16 +89,16 @@ namespace SOLRETOR.Common.Helpers
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
 
-            // 2.0 Reset counter
+            // Reset counter
             inputDatasetColumns.ForEach(item => { item.CustomBucketsCounter = 0; });
 
-            // 3.0 Calculate usage 
+            // Calculate usage 
             valueChangedRows.UnionWith(UpdateDataSetCustomBucketsColumnMapping(inputDatasetColumns, globalCustomBuckets, customBucketsReferenceDictionary));
             valueChangedRows.UnionWith(UpdateDataSetCustomBucketsExpressionMapping(inputDatasetColumns, globalCustomBuckets, customBucketsReferenceDictionary));
             valueChangedRows.UnionWith(UpdateDataSetCustomBucketsCalculatedFieldMapping(inputDatasetColumns, globalCustomBuckets, calculatedFields, customBucketsReferenceDictionary));
             valueChangedRows.UnionWith(UpdateDataSetCustomBucketsLookUpRuleMapping(inputDatasetColumns, globalCustomBuckets, lookUpRules, customBucketsReferenceDictionary));
 
-            // 4.0 return hash set of value changed rows
+            // return hash set of value changed rows
             return valueChangedRows;
         }
 
@@ -506,8 +506,8 @@ namespace SOLRETOR.Common.Helpers
         private static List<string> GetNamesFromExpression(string expression)
         {
             var parser = new RegexExpressionParser();
-            var regexExpression = parser.Parse(expression);
-            return regexExpression.Where(item=>item.Type == TokenData.TokenType.ColumnName).Select(item=>item.Value).ToList();
+            var tokens = parser.Parse(expression);
+            return tokens.Where(item=>item.Type == TokenData.TokenType.ColumnName).Select(item=>item.Value).ToList();
         }
 
         /// <summary>
@@ -567,9 +567,9 @@ namespace SOLRETOR.Common.Helpers
             return calculatedFields.Where(field => field.ID == calculatedFieldID).FirstOrDefault();
         }
 
-        private static LookUpRulesRow GetLookUpRuleByID(int ruleID, List<LookUpRulesRow> lokoUpRules)
+        private static LookUpRulesRow GetLookUpRuleByID(int ruleID, List<LookUpRulesRow> lookUpRules)
         {
-            return lokoUpRules.Where(field => field.ID == ruleID).FirstOrDefault();
+            return lookUpRules.Where(field => field.ID == ruleID).FirstOrDefault();
         }
     }
 }
