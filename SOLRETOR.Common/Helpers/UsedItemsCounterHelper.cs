@@ -1,3 +1,4 @@
+using SOLRETOR.Data.Enums;
 using SOLRETOR.Data.RSTranslatorControllerStateDO;
 using System;
 using System.Collections.Generic;
@@ -115,7 +116,7 @@ namespace SOLRETOR.Common.Helpers
                                                                                             Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var columnTypeInt = 0;
+            var columnTypeInt = (int)PositionDataTreeItemMappingType.Column;
 
             var datasetColumnsInSource = mappingTreeItems
                 .Where(mappingTreeItem => mappingTreeItem.TreeItemMappingType == columnTypeInt && !mappingTreeItem.IsInputDatasetColumnIDNull());
@@ -146,7 +147,7 @@ namespace SOLRETOR.Common.Helpers
                                                                                                 Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var expressionTypeInt = 2;
+            var expressionTypeInt = (int)PositionDataTreeItemMappingType.Expression;
 
             // Retrieve a list of only expressions for item mapping to inpuy dataset columns
             var expressions = mappingTreeItems.Where(mappingTreeItem => mappingTreeItem.TreeItemMappingType == expressionTypeInt && !mappingTreeItem.IsTreeItemValueNull()).ToList();
@@ -180,7 +181,7 @@ namespace SOLRETOR.Common.Helpers
                                                                                                     Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var calculatedFieldTypeInt = 4;
+            var calculatedFieldTypeInt = (int)PositionDataTreeItemMappingType.CalculatedField;
 
             var calculatedFieldsInSource = mappingTreeItems.Where(mappingTreeItem => mappingTreeItem.TreeItemMappingType == calculatedFieldTypeInt && !mappingTreeItem.IsCalculatedFieldIDNull()).ToList();
             var calculatedFieldLogicExpressions = new Dictionary<CalculatedFieldsRow, List<MappingTreeItemsRow>>();
@@ -224,7 +225,7 @@ namespace SOLRETOR.Common.Helpers
                                                                                                 Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var lookUpRuleTypeInt = 5;
+            var lookUpRuleTypeInt = (int)PositionDataTreeItemMappingType.LookUpRule;
 
             var lookUpRuleInSource = mappingTreeItems.Where(mappingTreeItem => mappingTreeItem.TreeItemMappingType == lookUpRuleTypeInt && !mappingTreeItem.IsLookUpRuleIDNull()).ToList();
             var rulesToMappingTreeItems = new Dictionary<LookUpRulesRow, List<MappingTreeItemsRow>>();
@@ -269,9 +270,9 @@ namespace SOLRETOR.Common.Helpers
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
 
             var datasetColumnsInSource = filterExpressionItems.Where(row => row.RowState != DataRowState.Deleted &&
-                                                                            (row.FilterTypeID == 0 ||
-                                                                            row.FilterTypeID == 1 ||
-                                                                            row.FilterTypeID == 2));
+                                                                            (row.FilterTypeID == (int)PositionDataFilterMappingType.Column ||
+                                                                            row.FilterTypeID == (int)PositionDataFilterMappingType.Constant ||
+                                                                            row.FilterTypeID == (int)PositionDataFilterMappingType.Expression));
 
             foreach (var inputColumn in inputDatasetColumns)
             {
@@ -317,7 +318,7 @@ namespace SOLRETOR.Common.Helpers
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
 
             // Retrieve a list of only expressions for item mapping to inpuy dataset columns
-            var expressions = filterExpressionItems.Where(filterItem => filterItem.RowState != DataRowState.Deleted && filterItem.FilterTypeID == 2 && !filterItem.IsFilterValueNull()).ToList();
+            var expressions = filterExpressionItems.Where(filterItem => filterItem.RowState != DataRowState.Deleted && filterItem.FilterTypeID == (int)PositionDataFilterMappingType.Expression && !filterItem.IsFilterValueNull()).ToList();
 
             // Iterate through all of the input dataset columns, getting how many tree mapping items use any of their names
             foreach (var inputColumn in inputDatasetColumns)
@@ -396,8 +397,8 @@ namespace SOLRETOR.Common.Helpers
                                                                                                     Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var customBucketsValueExpressions = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomBucketValueMappingType == 2 && !item.IsCustomBucketValueNull()).ToList();
-            var customBucketsDimensionExpressions = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == 2 && !item.IsCustomDimensionValueNull()).ToList();
+            var customBucketsValueExpressions = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomBucketValueMappingType == (int)PositionDataTreeItemMappingType.Expression && !item.IsCustomBucketValueNull()).ToList();
+            var customBucketsDimensionExpressions = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == (int)PositionDataTreeItemMappingType.Expression && !item.IsCustomDimensionValueNull()).ToList();
 
             foreach (InputDatasetColumnsRow inputColumn in inputDatasetColumns)
             {
@@ -432,9 +433,9 @@ namespace SOLRETOR.Common.Helpers
                                                                                                             Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var customBucketsValueCalcFieldLogics = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomBucketValueMappingType == 4 && !item.IsCustomBucketValueCalculatedFieldIDNull())
+            var customBucketsValueCalcFieldLogics = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomBucketValueMappingType == (int)PositionDataTreeItemMappingType.CalculatedField && !item.IsCustomBucketValueCalculatedFieldIDNull())
                                                                        .ToList();
-            var customBucketsDimensionCalcFieldLogics = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == 4 && !item.IsCustomDimensionCalculatedFieldIDNull())
+            var customBucketsDimensionCalcFieldLogics = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == (int)PositionDataTreeItemMappingType.CalculatedField && !item.IsCustomDimensionCalculatedFieldIDNull())
                                                                            .ToList();
 
             var dicCalcFieldToCustomBucketValues = customBucketsValueCalcFieldLogics.ToLookup(item => GetCalculatedFieldByID(item.CustomBucketValueCalculatedFieldID, calculatedFields));
@@ -472,9 +473,9 @@ namespace SOLRETOR.Common.Helpers
                                                                                                             Dictionary<InputDatasetColumnsRow, List<DataRow>> referenceDictionary)
         {
             var valueChangedRows = new HashSet<InputDatasetColumnsRow>();
-            var customBucketsValueLookUpRules = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomBucketValueMappingType == 5 && !item.IsCustomBucketValueLookUpRuleIDNull())
+            var customBucketsValueLookUpRules = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomBucketValueMappingType == (int)PositionDataTreeItemMappingType.LookUpRule && !item.IsCustomBucketValueLookUpRuleIDNull())
                                                                  .ToList();
-            var customBucketsDimensionLookUpRules = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == 5 && !item.IsCustomDimensionLookUpRuleIDNull())
+            var customBucketsDimensionLookUpRules = globalCustomBuckets.Where(item => item.RowState != DataRowState.Deleted && item.CustomDimensionMappingType == (int)PositionDataTreeItemMappingType.LookUpRule && !item.IsCustomDimensionLookUpRuleIDNull())
                                                                      .ToList();
 
             var dicLookUpRuleToCustomBucketValues = customBucketsValueLookUpRules.ToLookup(item => GetLookUpRuleByID(item.CustomBucketValueLookUpRuleID, lookUpRules));
