@@ -21,8 +21,8 @@ public class RegexExpressionParser : IExpressionParser
             }
         }
 
-        var other = @"[$-\x27\x2A-_0-9A-Za-z]+";
-        matches = Regex.Matches(expression, other);
+        var namePattern = @"[$-\x27\x2A-_0-9A-Za-z]+";
+        matches = Regex.Matches(expression, namePattern);
         foreach (Match match in matches)
         {
             result.Add(new TokenData(TokenData.TokenType.ColumnName, match.Value));
