@@ -54,7 +54,7 @@ namespace MidaDor
 
         public static System.Collections.ArrayList readSOLRETORIssues(string csvSource)
         {
-            var retHT = new System.Collections.ArrayList();
+            var retList = new System.Collections.ArrayList();
 
             var data =
                 from line in File.ReadAllLines(csvSource)
@@ -67,10 +67,10 @@ namespace MidaDor
                 };
 
 
-            retHT.AddRange(data.ToArray());
+            retList.AddRange(data.ToArray());
             
 
-            return retHT;
+            return retList;
         }
 
         public static void modifyFirstRow(string csv)
@@ -1024,7 +1024,7 @@ namespace MidaDor
                 csvFile = csvSource.Substring(csvSource.LastIndexOf("\\") + 1);
             }
 
-            string sConnectionString = @"SELECT * " +
+            string sSelectCommand = @"SELECT * " +
                                        @"FROM [" + csvFile + "]";
 
             System.Data.DataTable dt = new System.Data.DataTable();
@@ -1036,7 +1036,7 @@ namespace MidaDor
             {
                 AdapterConnection.Open();
 
-                using (var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sConnectionString, AdapterConnection))
+                using (var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sSelectCommand, AdapterConnection))
                 {
                     sqlAdapter.Fill(dt);
                 }
