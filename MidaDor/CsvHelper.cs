@@ -431,21 +431,21 @@ namespace MidaDor
         public string copyFile(string csvSource, string copyDir = "")
         {
             var csvDest = string.Empty;
-            var s = string.Empty;
+            var timeStamp = string.Empty;
             var fn = string.Empty;
             var ext = string.Empty;
             try
             {
-                s = (DateTime.Now.ToString("_yyyyMMdd_HHmmss_fff"));
+                timeStamp = (DateTime.Now.ToString("_yyyyMMdd_HHmmss_fff"));
                 fn = Path.GetFileNameWithoutExtension(csvSource);
                 ext = Path.GetExtension(csvSource);
                 if (copyDir.Length > 0 && Directory.Exists(copyDir))
                 {
-                    csvDest = Path.Combine(copyDir, fn + s + ext); 
+                    csvDest = Path.Combine(copyDir, fn + timeStamp + ext); 
                 }
                 else
                 {
-                    csvDest = Path.Combine(Path.GetDirectoryName(csvSource), fn + s + ext);
+                    csvDest = Path.Combine(Path.GetDirectoryName(csvSource), fn + timeStamp + ext);
                 }
                 File.Copy(csvSource, csvDest);
             }
@@ -460,10 +460,10 @@ namespace MidaDor
         {
             var dt = CSVtoDataTable(csvSource);
             var BackupFile = string.Empty;
-            string[] a = null;
-            System.Text.StringBuilder aDelim = null;
+            string[] concatCols = null;
+            System.Text.StringBuilder concatValues = null;
 
-            a = cols.Split(',');
+            concatCols = cols.Split(',');
             BackupFile = copyFile(csvSource, BackupDir);
 
             String[] allCols = dt.Columns.Cast<System.Data.DataColumn>().Select(dc => dc.ColumnName).ToArray();
@@ -482,18 +482,18 @@ namespace MidaDor
                 foreach (System.Data.DataRow src in AllRows)
                 {
                     row = string.Empty;
-                    aDelim = new System.Text.StringBuilder();
+                    concatValues = new System.Text.StringBuilder();
                     for (int i = 0; i < allCols.Length - 1; i++)
                     {
                         row = row + "\"" + src[i].ToString() + "\"" + delim;
                     }
 
-                    foreach (string colName in a)
+                    foreach (string colName in concatCols)
                     {
-                        aDelim.Append(src.Field<string>(colName) + colDelim);
+                        concatValues.Append(src.Field<string>(colName) + colDelim);
                     }
-                    aDelim = aDelim.Remove(aDelim.Length - 1, 1);
-                    row = row + "\"" + aDelim.ToString() + "\"";
+                    concatValues = concatValues.Remove(concatValues.Length - 1, 1);
+                    row = row + "\"" + concatValues.ToString() + "\"";
                     txtWriter.WriteLine(row);
 
                 }
@@ -507,13 +507,13 @@ namespace MidaDor
         {
             var dtDest = CSVtoDataTable(csvSource);
             var dt = dtDest.Copy();
-            string[] a = null;
+            string[] keepCols = null;
             
-            a = cols.Split(Convert.ToChar(delim));
+            keepCols = cols.Split(Convert.ToChar(delim));
 
             for (int i = dt.Columns.Count - 1; i >= 0; i--)
             {
-                if (a.Contains(dt.Columns[i].ColumnName) == false)
+                if (keepCols.Contains(dt.Columns[i].ColumnName) == false)
                     dt.Columns.RemoveAt(i);
             }
             this.DataTableToCSV(dt, csvDest);
