@@ -832,8 +832,7 @@ namespace MidaDor
 
             for (int i = 0; i < cols.Length; i++)
             {
-                var addTempCol = cols[i];
-                d.Columns.Add(addTempCol);
+                d.Columns.Add(cols[i]);
             }
             ed.PrimaryKey = new System.Data.DataColumn[] { ed.Columns["ComdtyCode"] };
             
@@ -981,7 +980,7 @@ namespace MidaDor
                     else
                     {
                         r["RSN_EXCHANGETRADED"] = "Y";
-                        r["RSN_SECID"] = splitCode[0].ToString();
+                        r["RSN_SECID"] = splitCode[0];
                     }
                     r["RSN_SECIDTYPE"] = "TICKER";
                 }
