@@ -54,7 +54,7 @@ namespace MidaDor
 
         public static System.Collections.ArrayList readSOLRETORIssues(string csvSource)
         {
-            var retHT = new System.Collections.ArrayList();
+            var retList = new System.Collections.ArrayList();
 
             var data =
                 from line in File.ReadAllLines(csvSource)
@@ -67,10 +67,10 @@ namespace MidaDor
                 };
 
 
-            retHT.AddRange(data.ToArray());
+            retList.AddRange(data.ToArray());
             
 
-            return retHT;
+            return retList;
         }
 
         public static void modifyFirstRow(string csv)
@@ -431,21 +431,21 @@ namespace MidaDor
         public string copyFile(string csvSource, string copyDir = "")
         {
             var csvDest = string.Empty;
-            var s = string.Empty;
+            var timeStamp = string.Empty;
             var fn = string.Empty;
             var ext = string.Empty;
             try
             {
-                s = (DateTime.Now.ToString("_yyyyMMdd_HHmmss_fff"));
+                timeStamp = (DateTime.Now.ToString("_yyyyMMdd_HHmmss_fff"));
                 fn = Path.GetFileNameWithoutExtension(csvSource);
                 ext = Path.GetExtension(csvSource);
                 if (copyDir.Length > 0 && Directory.Exists(copyDir))
                 {
-                    csvDest = Path.Combine(copyDir, fn + s + ext); 
+                    csvDest = Path.Combine(copyDir, fn + timeStamp + ext); 
                 }
                 else
                 {
-                    csvDest = Path.Combine(Path.GetDirectoryName(csvSource), fn + s + ext);
+                    csvDest = Path.Combine(Path.GetDirectoryName(csvSource), fn + timeStamp + ext);
                 }
                 File.Copy(csvSource, csvDest);
             }
@@ -460,10 +460,10 @@ namespace MidaDor
         {
             var dt = CSVtoDataTable(csvSource);
             var BackupFile = string.Empty;
-            string[] a = null;
-            System.Text.StringBuilder aDelim = null;
+            string[] concatCols = null;
+            System.Text.StringBuilder concatValues = null;
 
-            a = cols.Split(',');
+            concatCols = cols.Split(',');
             BackupFile = copyFile(csvSource, BackupDir);
 
             String[] allCols = dt.Columns.Cast<System.Data.DataColumn>().Select(dc => dc.ColumnName).ToArray();
@@ -482,18 +482,18 @@ namespace MidaDor
                 foreach (System.Data.DataRow src in AllRows)
                 {
                     row = string.Empty;
-                    aDelim = new System.Text.StringBuilder();
+                    concatValues = new System.Text.StringBuilder();
                     for (int i = 0; i < allCols.Length - 1; i++)
                     {
                         row = row + "\"" + src[i].ToString() + "\"" + delim;
                     }
 
-                    foreach (string colName in a)
+                    foreach (string colName in concatCols)
                     {
-                        aDelim.Append(src.Field<string>(colName) + colDelim);
+                        concatValues.Append(src.Field<string>(colName) + colDelim);
                     }
-                    aDelim = aDelim.Remove(aDelim.Length - 1, 1);
-                    row = row + "\"" + aDelim.ToString() + "\"";
+                    concatValues = concatValues.Remove(concatValues.Length - 1, 1);
+                    row = row + "\"" + concatValues.ToString() + "\"";
                     txtWriter.WriteLine(row);
 
                 }
@@ -507,13 +507,13 @@ namespace MidaDor
         {
             var dtDest = CSVtoDataTable(csvSource);
             var dt = dtDest.Copy();
-            string[] a = null;
+            string[] keepCols = null;
             
-            a = cols.Split(Convert.ToChar(delim));
+            keepCols = cols.Split(Convert.ToChar(delim));
 
             for (int i = dt.Columns.Count - 1; i >= 0; i--)
             {
-                if (a.Contains(dt.Columns[i].ColumnName) == false)
+                if (keepCols.Contains(dt.Columns[i].ColumnName) == false)
                     dt.Columns.RemoveAt(i);
             }
             this.DataTableToCSV(dt, csvDest);
@@ -832,8 +832,7 @@ namespace MidaDor
 
             for (int i = 0; i < cols.Length; i++)
             {
-                var addTempCol = cols[i];
-                d.Columns.Add(addTempCol);
+                d.Columns.Add(cols[i]);
             }
             ed.PrimaryKey = new System.Data.DataColumn[] { ed.Columns["ComdtyCode"] };
             
@@ -981,7 +980,7 @@ namespace MidaDor
                     else
                     {
                         r["RSN_EXCHANGETRADED"] = "Y";
-                        r["RSN_SECID"] = splitCode[0].ToString();
+                        r["RSN_SECID"] = splitCode[0];
                     }
                     r["RSN_SECIDTYPE"] = "TICKER";
                 }
@@ -1024,7 +1023,7 @@ namespace MidaDor
                 csvFile = csvSource.Substring(csvSource.LastIndexOf("\\") + 1);
             }
 
-            string sConnectionString = @"SELECT * " +
+            string sSelectCommand = @"SELECT * " +
                                        @"FROM [" + csvFile + "]";
 
             System.Data.DataTable dt = new System.Data.DataTable();
@@ -1036,7 +1035,7 @@ namespace MidaDor
             {
                 AdapterConnection.Open();
 
-                using (var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sConnectionString, AdapterConnection))
+                using (var sqlAdapter = new System.Data.OleDb.OleDbDataAdapter(sSelectCommand, AdapterConnection))
                 {
                     sqlAdapter.Fill(dt);
                 }
