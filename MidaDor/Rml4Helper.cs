@@ -51,10 +51,10 @@ namespace MidaDor
             rmModels[7] = new RMModel("genericBondModel", 3);
             rmModels[8] = new RMModel("bondFutureModel", 3);
             rmModels[9] = new RMModel("bondFutureOptionModel", 3);
-            rmModels[10] = new RMModel("ConvertibleBondModel", 3);
+            rmModels[10] = new RMModel("convertibleBondModel", 3);
             rmModels[11] = new RMModel("creditDefaultSwapModel", 3);
 
-            rmModels[12] = new RMModel("mohsgageBackedSecurityModel", 3);
+            rmModels[12] = new RMModel("mortgageBackedSecurityModel", 3);
             rmModels[13] = new RMModel("interestRateFutureModel", 3);
             rmModels[14] = new RMModel("commodityFutureModel", 3);
         }
@@ -322,7 +322,7 @@ namespace MidaDor
                         {
                             foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
                             {
-                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potential key value pairs and might happen that have different values at different levels
                                 {
                                     if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
                                     {
@@ -1077,7 +1077,7 @@ namespace MidaDor
                         {
                             foreach (XElement hb in h.Element(ns1 + "CustomBucketList").Elements(ns1 + "CustomBucket"))
                             {
-                                if (!hb.Attribute("Name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("Name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                                if (!hb.Attribute("Name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("Name").Value.Equals("clientMarketValue")) // ignore these as they are potential key value pairs and might happen that have different values at different levels
                                 {
                                     if (hb.Attribute("Name").Value.Equals("clientMarketValueCCY"))
                                     {
@@ -1733,7 +1733,7 @@ namespace MidaDor
                         {
                             foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
                             {
-                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potential key value pairs and might happen that have different values at different levels
                                 {
                                     if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
                                     {
@@ -2189,7 +2189,7 @@ namespace MidaDor
                         StrategyGroup,
                         StrategyType,
                         PositionStrategy,
-                        RepohsingFundGroup,
+                        ReportingFundGroup,
                         SecurityCode,
                         SecurityId,
                         clientMarketValue,
@@ -2206,7 +2206,7 @@ namespace MidaDor
                     StrategyGroup = string.Empty;
                     StrategyType = string.Empty;
                     PositionStrategy = string.Empty;
-                    RepohsingFundGroup = string.Empty;
+                    ReportingFundGroup = string.Empty;
                     SecurityCode = string.Empty;
                     SecurityId = string.Empty;
                     clientMarketValue = string.Empty;
@@ -2226,8 +2226,8 @@ namespace MidaDor
                         if (hb.Element("customDimensionName").Value.Equals("custom.PositionStrategy"))
                         { PositionStrategy = hb.Element("customBucketValue").Value; }
 
-                        if (hb.Element("customDimensionName").Value.Equals("custom.RepohsingFundGroup"))
-                        { RepohsingFundGroup = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.ReportingFundGroup"))
+                        { ReportingFundGroup = hb.Element("customBucketValue").Value; }
 
                         if (hb.Element("customDimensionName").Value.Equals("custom.SecurityCode"))
                         { SecurityCode = hb.Element("customBucketValue").Value; }
@@ -2242,7 +2242,7 @@ namespace MidaDor
                         { clientMarketValueCCY = hb.Element("customBucketValue").Value; }
                     }
 
-                    customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + RepohsingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
+                    customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + ReportingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
 
                     writer.WriteLine(h.Element("holdingId").Value + delimeter + h.Element("holdingName").Value + delimeter + h.Element("pricedSecurityName").Value + delimeter + h.Element("amount").Value + delimeter + customBucket);
 
@@ -2541,7 +2541,7 @@ namespace MidaDor
                     new XElement("holdingGroupName", "Example Fund"),
                     new XElement("customBucketList",
                         new XElement("customBucket",
-                            new XElement("customDimensionName", "RMG_ImpohsMode"),
+                            new XElement("customDimensionName", "RMG_ImportMode"),
                             new XElement("customBucketValue", "Batch")
                             ),
                         new XElement("customBucket",
@@ -2549,7 +2549,7 @@ namespace MidaDor
                             new XElement("customBucketValue", "risk.owner@fund.example")
                         ),
                         new XElement("customBucket",
-                            new XElement("customDimensionName", "clientPohsfolioID"),
+                            new XElement("customDimensionName", "clientPortfolioID"),
                             new XElement("customBucketValue", "Example Fund")
                         ),
                         new XElement("customBucket",
