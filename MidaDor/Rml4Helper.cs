@@ -151,8 +151,8 @@ namespace MidaDor
                 securityMessageType, proxyMessage, statusLevel, hldCustomBucketList, customBucket, inputModel, outputModel,
                 securityDesc, positionIsProxied, positionStatus, positionType, currency, yieldCurveFamily, longShortIndicator,
                 maturityDate, securityType, region, gicsSector, gicsIndustryGrp, gicsIndustry, gicsSubIndustry,
-                dateKey, holdingName, holdingGroupName, clientMarketValueCSCY, clientMarketValue2, amount, amountType,
-                solretorMappingRule, solretorMapVersion, securityMessage, inputPrice, inputPriceDate;
+                dateKey, holdingName, holdingGroupName, clientMarketValueCCY, clientMarketValue, amount, amountType,
+                solretorMappingRule, solretorMapVersion, pricedSecurityName, inputPrice, inputPriceDate;
 
             string headerDelimiter = ",";
 
@@ -295,16 +295,16 @@ namespace MidaDor
                         issueMessage = string.Empty;
                         holdingName = h.Element("holdingName").Value.Replace('\r', '0').Replace('\n', '\0');
                         statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
-                        clientMarketValueCSCY = string.Empty;
+                        clientMarketValueCCY = string.Empty;
                         hldCustomBucketList = string.Empty;
                         proxyMessage = statusLevel.Contains("Proxy") ? statusLevel : string.Empty;
                         positionIsProxied = string.Empty;
                         positionStatus = string.Empty;
                         securityDesc = string.Empty;
-                        securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                        pricedSecurityName = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                         amount = string.Empty;
                         amountType = string.Empty;
-                        clientMarketValue2 = string.Empty;
+                        clientMarketValue = string.Empty;
 
                         hHldCstm = new Hashtable(); //initialize
 
@@ -315,7 +315,7 @@ namespace MidaDor
                         }
                         if (h.Elements("clientMarketValue").Any())
                         {
-                            clientMarketValue2 = h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
+                            clientMarketValue = h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
                         }
 
                         if (h.Element("customBucketList").Elements("customBucket").Any())
@@ -326,7 +326,7 @@ namespace MidaDor
                                 {
                                     if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
                                     {
-                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                        clientMarketValueCCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
                                     }
                                     else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
                                     {
@@ -376,7 +376,7 @@ namespace MidaDor
                         // DataRow Insert
                         DataRow drHoldings = DTHoldings.NewRow();
                         drHoldings["DateKey"] = dateKey;
-                        drHoldings["PricedSecurityName"] = securityMessage;
+                        drHoldings["PricedSecurityName"] = pricedSecurityName;
                         drHoldings["StatusLevel"] = statusLevel;
                         drHoldings["HldStatus"] = statusLevel;
                         drHoldings["IssueMessage"] = issueMessage;
@@ -384,8 +384,8 @@ namespace MidaDor
                         drHoldings["SecResolutionMessage"] = issueMessage;
                         drHoldings["HoldingName"] = holdingName;
                         drHoldings["HoldingGroupName"] = holdingGroupName;
-                        drHoldings["clientMarketValue"] = clientMarketValue2;
-                        drHoldings["clientMarketValueCCY"] = clientMarketValueCSCY;
+                        drHoldings["clientMarketValue"] = clientMarketValue;
+                        drHoldings["clientMarketValueCCY"] = clientMarketValueCCY;
                         drHoldings["Quantity"] = amount;
                         drHoldings["QuantityType"] = amountType;
                         drHoldings["RMG_SecurityDescription"] = securityDesc;
@@ -425,7 +425,7 @@ namespace MidaDor
                     securityMessageType =
                     "";
 
-                    securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    pricedSecurityName = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                     solretorMappingRule = string.Empty;
                     solretorMapVersion = string.Empty;
                     customBucket = string.Empty;
@@ -673,7 +673,7 @@ namespace MidaDor
                     // DataRow Insert
                     DataRow drSecurities = DTSecurities.NewRow();
                     drSecurities["PriceDate"] = inputPriceDate.Replace('\r', '0').Replace('\n', '\0');
-                    drSecurities["PricedSecurityName"] = securityMessage.Replace('\r', '0').Replace('\n', '\0');
+                    drSecurities["PricedSecurityName"] = pricedSecurityName.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["SecStatus"] = statusLevel.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["ValidationMessage"] = securityMessages;
                     drSecurities["EnrichmentMessage"] = enrichmentMessage;
@@ -896,8 +896,8 @@ namespace MidaDor
                 securityMessageType, proxyMessage, statusLevel, hldCustomBucketList, customBucket, inputModel, outputModel,
                 securityDesc, positionIsProxied, positionStatus, positionType, currency, presentValue, presentValueLocal,
                 yieldCurveFamily, longShortIndicator, maturityDate, securityType, region, gicsSector, gicsIndustryGrp,
-                gicsIndustry, gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCSCY,
-                clientMarketValue2, amount, amountType, solretorMappingRule, solretorMapVersion, securityMessage,
+                gicsIndustry, gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCCY,
+                clientMarketValue, amount, amountType, solretorMappingRule, solretorMapVersion, pricedSecurityName,
                 inputPrice, inputPriceDate;
 
             string headerDelimiter = ",";
@@ -1050,16 +1050,16 @@ namespace MidaDor
                         issueMessage = string.Empty;
                         holdingName = h.Element(ns1 + "HoldingName").Value.Replace('\r', '0').Replace('\n', '\0');
                         statusLevel = h.Element(ns1 + "status").Value.Replace('\r', '0').Replace('\n', '\0');
-                        clientMarketValueCSCY = string.Empty;
+                        clientMarketValueCCY = string.Empty;
                         hldCustomBucketList = string.Empty;
                         proxyMessage = statusLevel.Contains("Proxy") ? statusLevel : string.Empty;
                         positionIsProxied = string.Empty;
                         positionStatus = string.Empty;
                         securityDesc = string.Empty;
-                        securityMessage = h.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                        pricedSecurityName = h.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                         amount = string.Empty;
                         amountType = string.Empty;
-                        clientMarketValue2 = string.Empty;
+                        clientMarketValue = string.Empty;
 
                         hHldCstm = new Hashtable(); //initialize
 
@@ -1070,7 +1070,7 @@ namespace MidaDor
                         }
                         if (h.Elements(ns1 + "ClientMarketValue").Any())
                         {
-                            clientMarketValue2 = h.Element(ns1 + "ClientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
+                            clientMarketValue = h.Element(ns1 + "ClientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
                         }
 
                         if (h.Element(ns1 + "CustomBucketList").Elements(ns1 + "CustomBucket").Any())
@@ -1081,7 +1081,7 @@ namespace MidaDor
                                 {
                                     if (hb.Attribute("Name").Value.Equals("clientMarketValueCCY"))
                                     {
-                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                        clientMarketValueCCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
                                     }
                                     else if (hb.Attribute("Name").Value.Equals("RMG_SecurityDescription"))
                                     {
@@ -1132,7 +1132,7 @@ namespace MidaDor
                         // DataRow Insert
                         DataRow drHoldings = DTHoldings.NewRow();
                         drHoldings["DateKey"] = dateKey;
-                        drHoldings["PricedSecurityName"] = securityMessage;
+                        drHoldings["PricedSecurityName"] = pricedSecurityName;
                         drHoldings["StatusLevel"] = statusLevel;
                         drHoldings["HldStatus"] = statusLevel;
                         drHoldings["IssueMessage"] = issueMessage;
@@ -1140,8 +1140,8 @@ namespace MidaDor
                         drHoldings["SecResolutionMessage"] = issueMessage;
                         drHoldings["HoldingName"] = holdingName;
                         drHoldings["HoldingGroupName"] = holdingGroupName;
-                        drHoldings["clientMarketValue"] = clientMarketValue2;
-                        drHoldings["clientMarketValueCCY"] = clientMarketValueCSCY;
+                        drHoldings["clientMarketValue"] = clientMarketValue;
+                        drHoldings["clientMarketValueCCY"] = clientMarketValueCCY;
                         drHoldings["Quantity"] = amount;
                         drHoldings["QuantityType"] = amountType;
                         drHoldings["RMG_SecurityDescription"] = securityDesc;
@@ -1180,7 +1180,7 @@ namespace MidaDor
                     securityMessageType =
                     "";
 
-                    securityMessage = s.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    pricedSecurityName = s.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
 
                     solretorMappingRule = string.Empty;
                     solretorMapVersion = string.Empty;
@@ -1447,7 +1447,7 @@ namespace MidaDor
                     DataRow drSecurities = DTSecurities.NewRow();
 
                     drSecurities["PriceDate"] = inputPriceDate.Replace('\r', '0').Replace('\n', '\0');
-                    drSecurities["PricedSecurityName"] = securityMessage.Replace('\r', '0').Replace('\n', '\0');
+                    drSecurities["PricedSecurityName"] = pricedSecurityName.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["SecStatus"] = statusLevel.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["ValidationMessage"] = securityMessages;
                     drSecurities["EnrichmentMessage"] = enrichmentMessage;
@@ -1680,8 +1680,8 @@ namespace MidaDor
             string statusLevel, warningMessage, hldCustomBucketList, secCustomBucketList, customBucket, inputModel,
                 outputModel, securityDesc, positionIsProxied, positionStatus, positionType, currency, yieldCurveFamily,
                 longShortIndicator, maturityDate, securityType, region, gicsSector, gicsIndustryGrp, gicsIndustry,
-                gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCSCY, solretorMappingRule,
-                solretorMapVersion, securityMessage, inputPrice, inputPriceDate;
+                gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCCY, solretorMappingRule,
+                solretorMapVersion, pricedSecurityName, inputPrice, inputPriceDate;
 
             XDocument doc = XDocument.Load(rmlSource);
 
@@ -1721,13 +1721,13 @@ namespace MidaDor
                         issueMessage = string.Empty;
                         holdingName = h.Element("holdingName").Value;
                         statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
-                        clientMarketValueCSCY = string.Empty;
+                        clientMarketValueCCY = string.Empty;
                         hldCustomBucketList = string.Empty;
                         positionIsProxied = string.Empty;
                         positionStatus = string.Empty;
                         securityDesc = string.Empty;
 
-                        securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                        pricedSecurityName = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
 
                         if (h.Element("customBucketList").Elements("customBucket").Any())
                         {
@@ -1737,7 +1737,7 @@ namespace MidaDor
                                 {
                                     if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
                                     {
-                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                        clientMarketValueCCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
                                     }
                                     else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
                                     {
@@ -1776,12 +1776,12 @@ namespace MidaDor
                             issueMessage = issueMessage.Replace('\r', '0').Replace('\n', '\0');
                         }
 
-                        writer.WriteLine(dateKey + delimeter + securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                        writer.WriteLine(dateKey + delimeter + pricedSecurityName.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter + qualifier + issueMessage + qualifier +
                             delimeter + qualifier + holdingName.Replace('\r', '0').Replace('\n', '\0') + qualifier + delimeter +
                             holdingGroupName + delimeter +
                             h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                            clientMarketValueCSCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            clientMarketValueCCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             h.Element("amountInfo").Element("amount").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             h.Element("amountInfo").Element("amountType").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             qualifier + securityDesc + qualifier + delimeter + positionIsProxied + delimeter +
@@ -1801,7 +1801,7 @@ namespace MidaDor
                     warningMessage = string.Empty;
                     mappingMessage = string.Empty;
 
-                    securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    pricedSecurityName = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                     solretorMappingRule = string.Empty;
                     solretorMapVersion = string.Empty;
                     secCustomBucketList = string.Empty;
@@ -1988,7 +1988,7 @@ namespace MidaDor
                     }
 
                     sec_writer.WriteLine(inputPriceDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                         securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         pricedSecurityName.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                          statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                          qualifier + securityMessages + qualifier + delimeter +
                          qualifier + warningMessage + qualifier + delimeter +
@@ -2110,8 +2110,8 @@ namespace MidaDor
                 msg_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "MessageType" + delimeter + "Message");
 
                 string outputModel,
-                        securityMessage,
-                        securityDesc,
+                        pricedSecurityName,
+                        processDate,
                         investmentType,
                         assetType,
                         rmSecurityModel ;
@@ -2127,17 +2127,17 @@ namespace MidaDor
                     assetType = string.Empty;
                     rmSecurityModel = string.Empty;
 
-                    securityMessage = s.Element("pricingDataList")
+                    pricedSecurityName = s.Element("pricingDataList")
                         .Element("pricingData")
                         .Element("pricedSecurityName").Value;
 
-                    if (securityMessage.Contains(":"))
+                    if (pricedSecurityName.Contains(":"))
                     {
-                        securityDesc = securityMessage.Split(':')[1];
+                        processDate = pricedSecurityName.Split(':')[1];
                     }
                     else
                     {
-                        securityDesc = "";
+                        processDate = "";
                     }
 
                     if (s.Elements("calibratedModel").Any())
@@ -2168,7 +2168,7 @@ namespace MidaDor
                         }
                     }
 
-                    sec_writer.WriteLine(securityDesc + delimeter + securityMessage + delimeter + outputModel + delimeter
+                    sec_writer.WriteLine(processDate + delimeter + pricedSecurityName + delimeter + outputModel + delimeter
                                             + investmentType + delimeter + assetType + delimeter + rmSecurityModel);
                 }
                 sec_writer.Close();
