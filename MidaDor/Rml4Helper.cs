@@ -280,17 +280,17 @@ namespace MidaDor
             try
             {
                 Console.WriteLine("Processing Holdings");
-                IEnumerable<XElement> holdingElements =
+                IEnumerable<XElement> holdingGroupElements =
                 from hg in doc.Descendants("holdingGroup")
                 select hg;
-                foreach (XElement hg in holdingElements)
+                foreach (XElement hg in holdingGroupElements)
                 {
                     holdingGroupName = hg.Attribute("name").Value.Replace("\r\n", String.Empty);
 
-                    IEnumerable<XElement> _holdingElements =
+                    IEnumerable<XElement> holdingElements =
                     from h in hg.Elements("holdingSummary")
                     select h;
-                    foreach (XElement h in _holdingElements)
+                    foreach (XElement h in holdingElements)
                     {
                         issueMessage = string.Empty;
                         holdingName = h.Element("holdingName").Value.Replace('\r', '0').Replace('\n', '\0');
@@ -811,14 +811,14 @@ namespace MidaDor
                                          SecCstmBck30 = qualifier + CsvHelper.NullToString(s.Field<string>("SecCustomBucket30")) + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -867,14 +867,14 @@ namespace MidaDor
                                          HldCstmBck10 = qualifier + h.Field<string>("HldCustomBucket10") + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -1033,19 +1033,19 @@ namespace MidaDor
             try
             {
                 Console.WriteLine("Processing Holdings");
-                IEnumerable<XElement> holdingElements =
+                IEnumerable<XElement> holdingGroupElements =
                     from hg in doc.Descendants(ns1 + "HoldingGroup")
                     select hg;
 
-                foreach (XElement hg in holdingElements)
+                foreach (XElement hg in holdingGroupElements)
                 {
                     holdingGroupName = hg.Attribute("Name").Value.Replace("\r\n", String.Empty);
 
-                    IEnumerable<XElement> _holdingElements =
+                    IEnumerable<XElement> holdingElements =
                         from h in hg.Element(ns1 + "HoldingInfoList").Elements(ns1 + "HoldingInfo").Elements(ns1 + "HoldingDetail")
                         select h;
 
-                    foreach (XElement h in _holdingElements)
+                    foreach (XElement h in holdingElements)
                     {
                         issueMessage = string.Empty;
                         holdingName = h.Element(ns1 + "HoldingName").Value.Replace('\r', '0').Replace('\n', '\0');
@@ -1587,14 +1587,14 @@ namespace MidaDor
                                          SecCstmBck30 = qualifier + CsvHelper.NullToString(s.Field<string>("SecCustomBucket30")) + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -1640,14 +1640,14 @@ namespace MidaDor
                                          HldCstmBck10 = qualifier + h.Field<string>("HldCustomBucket10") + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -1705,18 +1705,18 @@ namespace MidaDor
                     dateKey = string.Empty;
                 }
 
-                IEnumerable<XElement> holdingElements =
+                IEnumerable<XElement> holdingGroupElements =
                     from hg in doc.Descendants("holdingGroup")
                     select hg;
 
-                foreach (XElement hg in holdingElements)
+                foreach (XElement hg in holdingGroupElements)
                 {
                     holdingGroupName = hg.Attribute("name").Value;
-                    IEnumerable<XElement> _holdingElements =
+                    IEnumerable<XElement> holdingElements =
                     from h in hg.Elements("holdingSummary")
                     select h;
 
-                    foreach (XElement h in _holdingElements)
+                    foreach (XElement h in holdingElements)
                     {
                         issueMessage = string.Empty;
                         holdingName = h.Element("holdingName").Value;
@@ -2832,8 +2832,8 @@ namespace MidaDor
             }
             else if (RMLType == "RML4Sec")
             {
-                var a = node.XPathSelectElements("./calibratedModel");
-                foreach (XElement t in a)
+                var calibratedModels = node.XPathSelectElements("./calibratedModel");
+                foreach (XElement t in calibratedModels)
                 {
                     var firstN = (XElement)t.FirstNode;
                     tagPath = "calibratedModel/" + firstN.Name + "/" + tagPathIn;
