@@ -1677,7 +1677,7 @@ namespace MidaDor
             string mappingMessage = string.Empty;
             string securityMessages = string.Empty;
 
-            string statusLevel, warningMessage, hldCustomBucketList, secCustomBucketList, customBucket, inputModel,
+            string statusLevel, warningMessage, hldCustomBucketList, secCustomBucketList, inputModel,
                 outputModel, securityDesc, positionIsProxied, positionStatus, positionType, currency, yieldCurveFamily,
                 longShortIndicator, maturityDate, securityType, region, gicsSector, gicsIndustryGrp, gicsIndustry,
                 gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCCY, solretorMappingRule,
@@ -1698,7 +1698,7 @@ namespace MidaDor
 
                 if (doc.Elements("translationLogs").Any())
                 {
-                    dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value.ToString();
+                    dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value;
                 }
                 else
                 {
@@ -1753,8 +1753,7 @@ namespace MidaDor
                                     }
                                     else
                                     {
-                                        customBucket = hldCustomBucketList;
-                                        hldCustomBucketList = customBucket + qualifier + hb.Value + qualifier + delimeter;
+                                        hldCustomBucketList += qualifier + hb.Value + qualifier + delimeter;
                                     }
                                 }
                             }
@@ -1978,8 +1977,7 @@ namespace MidaDor
                             }
                             else
                             {
-                                customBucket = secCustomBucketList;
-                                secCustomBucketList = customBucket + sb.Attribute("name").Value + "~" + sb.Value + "|";
+                                secCustomBucketList += sb.Attribute("name").Value + "~" + sb.Value + "|";
                             }
                         }
 
@@ -2513,10 +2511,6 @@ namespace MidaDor
         public void CSVtoRML4PositionFile(string fileIn, string fileOut)
         {
 
-            //input and output files
-            string _fileIn = fileIn;
-            string _fileOut = fileOut;
-            
             //state positions to extract
             RMModel[] RMModels = new RMModel[1];
             RMModels[0] = new RMModel("exchangeTradedModel",3);
@@ -2524,7 +2518,7 @@ namespace MidaDor
             ArrayList rmlCusip09Ext = new ArrayList();
             
             //read rml file
-            XDocument rmlDoc = XDocument.Load(_fileIn);
+            XDocument rmlDoc = XDocument.Load(fileIn);
 
             //Create empty rml document
             XDocument doc = new XDocument();
@@ -2631,7 +2625,7 @@ namespace MidaDor
             doc.Add(positionInformation);
 
             //Save document
-            doc.Save(_fileOut);
+            doc.Save(fileOut);
 
         }
         
@@ -2978,9 +2972,9 @@ namespace MidaDor
                         arSimulatedReturnsNames = runAnalysis.
                             Element("simulatedReturnsNamesForStatistics").
                             Element("simulatedReturnsNamesForStatistic").
-                            Element("simulatedReturnsNames").Value.ToString().Split('\t');
+                            Element("simulatedReturnsNames").Value.Split('\t');
 
-                        arSimulatedReturnsValues = new string[arSimulatedReturnsNames.Count() + 2];
+                        arSimulatedReturnsValues = new string[arSimulatedReturnsNames.Length + 2];
 
                         foreach (string s in arSimulatedReturnsNames)
                         {
@@ -2995,7 +2989,7 @@ namespace MidaDor
 
                     foreach (XElement sr in statResultElements)
                     {
-                        if (sr.Element("simulatedReturnsValues").Value.ToString().Length > 0)
+                        if (sr.Element("simulatedReturnsValues").Value.Length > 0)
                         {
                             if (sr.Element("resultCell").Elements("position").Any())
                             {
@@ -3022,7 +3016,7 @@ namespace MidaDor
 
         private static void extractReturnValues(DataTable dtStatResults, string[] arSimulatedReturnsNames, XElement sr, string elemName, string posName, string posId)
         {
-            string[] arSimulatedReturnsValues = sr.Element("simulatedReturnsValues").Value.ToString().Split('\t');
+            string[] arSimulatedReturnsValues = sr.Element("simulatedReturnsValues").Value.Split('\t');
             int i = 0;
 
             DataRow DRStatResults;
@@ -3063,18 +3057,15 @@ namespace MidaDor
         }
         public List<string> ListHoldingGroups()
         {
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
         public List<string> ListSecurities()
         {
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
         public List<string> ListHoldings(string holdingGroup)
         {
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
         #endregion
     }
