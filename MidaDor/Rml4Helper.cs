@@ -1672,7 +1672,7 @@ namespace MidaDor
             string holdingsFile = csvDestination.Replace(".csv", "Holdings.csv");
             string securitiesFile = csvDestination.Replace(".csv", "Securities.csv");
 
-            // Initializing stings
+            // Initializing strings
             string issueMessage = string.Empty;
             string mappingMessage = string.Empty;
             string securityMessages = string.Empty;
@@ -2563,22 +2563,22 @@ namespace MidaDor
             var secList = from sec in rmlDoc.Descendants("securityList").Elements() select sec;
 
 
-            int rmlFieldListCount = 0;
+            int secCount = 0;
             foreach (XElement sec in secList)
             {
-                if (sec.Descendants("securityType").Count() > 0 && rmlFieldListCount<3)
+                if (sec.Descendants("securityType").Count() > 0 && secCount<3)
                 {
                     securityList.Add(sec);
                     rmlCusip09Ext.Add(sec.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value);
 
-                    rmlFieldListCount ++;
+                    secCount ++;
                 }             
             }
 
 
             foreach (RMModel rmModel in RMModels)
             {
-                rmlFieldListCount = 0;
+                secCount = 0;
                 //set of all security in holding list
                 foreach (XElement sec in secList)
                 {
@@ -2586,7 +2586,7 @@ namespace MidaDor
                     if (sec.Element("calibratedModel").Descendants(rmModel.model).Count() > 0)
                     {
                         //check number of element
-                        if (rmlFieldListCount >= 3)
+                        if (secCount >= rmModel.secCount)
                         {
                             break;
                         }
@@ -2594,7 +2594,7 @@ namespace MidaDor
                         securityList.Add(sec);
                         rmlCusip09Ext.Add(sec.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value);
 
-                        rmlFieldListCount ++;
+                        secCount ++;
                     }
                 }
             }
@@ -2614,10 +2614,10 @@ namespace MidaDor
             //Add holding list referring to securities extracted
             holdingGroup.Add(holdingList);
 
-            //Add holding group to holdigns group list list
+            //Add holding group to holding group list
             holdingGroupList.Add(holdingGroup);
 
-            //Add sercuirties and holding group elements to positionInformation
+            //Add securities and holding group elements to positionInformation
             positionInformation.Add(securityList);
             positionInformation.Add(holdingGroupList);
 
