@@ -1694,7 +1694,7 @@ namespace MidaDor
                     delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
                     "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
 
-                sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
+                sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShort" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
 
                 if (doc.Elements("translationLogs").Any())
                 {
@@ -2180,7 +2180,7 @@ namespace MidaDor
             XDocument doc = XDocument.Load(sourceRML);
             using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "RepohsingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
+                writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "ReportingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
 
                 string customBucket,
                         Fund,

@@ -18,7 +18,7 @@ namespace MidaDorTests.Logs
             + "</securitySummary></translationLogs>";
 
         [Fact]
-        public void SecuritiesHeaderNamesGicsSubIndustryAndTheCustomBuckets_AndLongShohsIsReadFromLongShort()
+        public void SecuritiesHeaderNamesGicsSubIndustryAndTheCustomBuckets_AndLongShortIsReadFromLongShort()
         {
             File.WriteAllText(Temp("log.xml"), Log);
             new Rml4Helper().ProcessPositionLogHldSec(Temp("log.xml"), Temp("out.csv"));
@@ -28,7 +28,7 @@ namespace MidaDorTests.Logs
                 .CSVtoDataTable(Temp("outSecurities.csv"), out outputMsg);
             Assert.Equal("Banks", securities.Rows[0]["gicsSubIndustry"]);
             Assert.Equal("Rating~AA", securities.Rows[0]["customBuckets"]);
-            Assert.Equal("Long", securities.Rows[0]["LongShohs"]);
+            Assert.Equal("Long", securities.Rows[0]["LongShort"]);
         }
     }
 }

@@ -84,7 +84,7 @@ namespace MidaDorTests.Logs
             }, File.ReadAllLines(Temp("sec.csv")));
             Assert.Equal(new[]
             {
-                "holdingId,holdingName,pricedSecurityName,amount,Fund,StrategyGroup,StrategyType,PositionStrategy,RepohsingFundGroup,SecurityCode,SecurityId,clientMarketValue,clientMarketValueCCY",
+                "holdingId,holdingName,pricedSecurityName,amount,Fund,StrategyGroup,StrategyType,PositionStrategy,ReportingFundGroup,SecurityCode,SecurityId,clientMarketValue,clientMarketValueCCY",
                 "1,H1,BOND1:2020-01-31,100,F1,,,,,,,995,"
             }, File.ReadAllLines(Temp("hld1.csv")));
             Assert.Equal(new[]
