@@ -51,10 +51,10 @@ namespace MidaDor
             rmModels[7] = new RMModel("genericBondModel", 3);
             rmModels[8] = new RMModel("bondFutureModel", 3);
             rmModels[9] = new RMModel("bondFutureOptionModel", 3);
-            rmModels[10] = new RMModel("ConvertibleBondModel", 3);
+            rmModels[10] = new RMModel("convertibleBondModel", 3);
             rmModels[11] = new RMModel("creditDefaultSwapModel", 3);
 
-            rmModels[12] = new RMModel("mohsgageBackedSecurityModel", 3);
+            rmModels[12] = new RMModel("mortgageBackedSecurityModel", 3);
             rmModels[13] = new RMModel("interestRateFutureModel", 3);
             rmModels[14] = new RMModel("commodityFutureModel", 3);
         }
@@ -151,8 +151,8 @@ namespace MidaDor
                 securityMessageType, proxyMessage, statusLevel, hldCustomBucketList, customBucket, inputModel, outputModel,
                 securityDesc, positionIsProxied, positionStatus, positionType, currency, yieldCurveFamily, longShortIndicator,
                 maturityDate, securityType, region, gicsSector, gicsIndustryGrp, gicsIndustry, gicsSubIndustry,
-                dateKey, holdingName, holdingGroupName, clientMarketValueCSCY, clientMarketValue2, amount, amountType,
-                solretorMappingRule, solretorMapVersion, securityMessage, inputPrice, inputPriceDate;
+                dateKey, holdingName, holdingGroupName, clientMarketValueCCY, clientMarketValue, amount, amountType,
+                solretorMappingRule, solretorMapVersion, pricedSecurityName, inputPrice, inputPriceDate;
 
             string headerDelimiter = ",";
 
@@ -280,31 +280,31 @@ namespace MidaDor
             try
             {
                 Console.WriteLine("Processing Holdings");
-                IEnumerable<XElement> holdingElements =
+                IEnumerable<XElement> holdingGroupElements =
                 from hg in doc.Descendants("holdingGroup")
                 select hg;
-                foreach (XElement hg in holdingElements)
+                foreach (XElement hg in holdingGroupElements)
                 {
                     holdingGroupName = hg.Attribute("name").Value.Replace("\r\n", String.Empty);
 
-                    IEnumerable<XElement> _holdingElements =
+                    IEnumerable<XElement> holdingElements =
                     from h in hg.Elements("holdingSummary")
                     select h;
-                    foreach (XElement h in _holdingElements)
+                    foreach (XElement h in holdingElements)
                     {
                         issueMessage = string.Empty;
                         holdingName = h.Element("holdingName").Value.Replace('\r', '0').Replace('\n', '\0');
                         statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
-                        clientMarketValueCSCY = string.Empty;
+                        clientMarketValueCCY = string.Empty;
                         hldCustomBucketList = string.Empty;
                         proxyMessage = statusLevel.Contains("Proxy") ? statusLevel : string.Empty;
                         positionIsProxied = string.Empty;
                         positionStatus = string.Empty;
                         securityDesc = string.Empty;
-                        securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                        pricedSecurityName = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                         amount = string.Empty;
                         amountType = string.Empty;
-                        clientMarketValue2 = string.Empty;
+                        clientMarketValue = string.Empty;
 
                         hHldCstm = new Hashtable(); //initialize
 
@@ -315,18 +315,18 @@ namespace MidaDor
                         }
                         if (h.Elements("clientMarketValue").Any())
                         {
-                            clientMarketValue2 = h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
+                            clientMarketValue = h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
                         }
 
                         if (h.Element("customBucketList").Elements("customBucket").Any())
                         {
                             foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
                             {
-                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potential key value pairs and might happen that have different values at different levels
                                 {
                                     if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
                                     {
-                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                        clientMarketValueCCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
                                     }
                                     else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
                                     {
@@ -376,7 +376,7 @@ namespace MidaDor
                         // DataRow Insert
                         DataRow drHoldings = DTHoldings.NewRow();
                         drHoldings["DateKey"] = dateKey;
-                        drHoldings["PricedSecurityName"] = securityMessage;
+                        drHoldings["PricedSecurityName"] = pricedSecurityName;
                         drHoldings["StatusLevel"] = statusLevel;
                         drHoldings["HldStatus"] = statusLevel;
                         drHoldings["IssueMessage"] = issueMessage;
@@ -384,8 +384,8 @@ namespace MidaDor
                         drHoldings["SecResolutionMessage"] = issueMessage;
                         drHoldings["HoldingName"] = holdingName;
                         drHoldings["HoldingGroupName"] = holdingGroupName;
-                        drHoldings["clientMarketValue"] = clientMarketValue2;
-                        drHoldings["clientMarketValueCCY"] = clientMarketValueCSCY;
+                        drHoldings["clientMarketValue"] = clientMarketValue;
+                        drHoldings["clientMarketValueCCY"] = clientMarketValueCCY;
                         drHoldings["Quantity"] = amount;
                         drHoldings["QuantityType"] = amountType;
                         drHoldings["RMG_SecurityDescription"] = securityDesc;
@@ -425,7 +425,7 @@ namespace MidaDor
                     securityMessageType =
                     "";
 
-                    securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    pricedSecurityName = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                     solretorMappingRule = string.Empty;
                     solretorMapVersion = string.Empty;
                     customBucket = string.Empty;
@@ -673,7 +673,7 @@ namespace MidaDor
                     // DataRow Insert
                     DataRow drSecurities = DTSecurities.NewRow();
                     drSecurities["PriceDate"] = inputPriceDate.Replace('\r', '0').Replace('\n', '\0');
-                    drSecurities["PricedSecurityName"] = securityMessage.Replace('\r', '0').Replace('\n', '\0');
+                    drSecurities["PricedSecurityName"] = pricedSecurityName.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["SecStatus"] = statusLevel.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["ValidationMessage"] = securityMessages;
                     drSecurities["EnrichmentMessage"] = enrichmentMessage;
@@ -811,14 +811,14 @@ namespace MidaDor
                                          SecCstmBck30 = qualifier + CsvHelper.NullToString(s.Field<string>("SecCustomBucket30")) + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -867,14 +867,14 @@ namespace MidaDor
                                          HldCstmBck10 = qualifier + h.Field<string>("HldCustomBucket10") + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -896,8 +896,8 @@ namespace MidaDor
                 securityMessageType, proxyMessage, statusLevel, hldCustomBucketList, customBucket, inputModel, outputModel,
                 securityDesc, positionIsProxied, positionStatus, positionType, currency, presentValue, presentValueLocal,
                 yieldCurveFamily, longShortIndicator, maturityDate, securityType, region, gicsSector, gicsIndustryGrp,
-                gicsIndustry, gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCSCY,
-                clientMarketValue2, amount, amountType, solretorMappingRule, solretorMapVersion, securityMessage,
+                gicsIndustry, gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCCY,
+                clientMarketValue, amount, amountType, solretorMappingRule, solretorMapVersion, pricedSecurityName,
                 inputPrice, inputPriceDate;
 
             string headerDelimiter = ",";
@@ -1033,33 +1033,33 @@ namespace MidaDor
             try
             {
                 Console.WriteLine("Processing Holdings");
-                IEnumerable<XElement> holdingElements =
+                IEnumerable<XElement> holdingGroupElements =
                     from hg in doc.Descendants(ns1 + "HoldingGroup")
                     select hg;
 
-                foreach (XElement hg in holdingElements)
+                foreach (XElement hg in holdingGroupElements)
                 {
                     holdingGroupName = hg.Attribute("Name").Value.Replace("\r\n", String.Empty);
 
-                    IEnumerable<XElement> _holdingElements =
+                    IEnumerable<XElement> holdingElements =
                         from h in hg.Element(ns1 + "HoldingInfoList").Elements(ns1 + "HoldingInfo").Elements(ns1 + "HoldingDetail")
                         select h;
 
-                    foreach (XElement h in _holdingElements)
+                    foreach (XElement h in holdingElements)
                     {
                         issueMessage = string.Empty;
                         holdingName = h.Element(ns1 + "HoldingName").Value.Replace('\r', '0').Replace('\n', '\0');
                         statusLevel = h.Element(ns1 + "status").Value.Replace('\r', '0').Replace('\n', '\0');
-                        clientMarketValueCSCY = string.Empty;
+                        clientMarketValueCCY = string.Empty;
                         hldCustomBucketList = string.Empty;
                         proxyMessage = statusLevel.Contains("Proxy") ? statusLevel : string.Empty;
                         positionIsProxied = string.Empty;
                         positionStatus = string.Empty;
                         securityDesc = string.Empty;
-                        securityMessage = h.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                        pricedSecurityName = h.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                         amount = string.Empty;
                         amountType = string.Empty;
-                        clientMarketValue2 = string.Empty;
+                        clientMarketValue = string.Empty;
 
                         hHldCstm = new Hashtable(); //initialize
 
@@ -1070,18 +1070,18 @@ namespace MidaDor
                         }
                         if (h.Elements(ns1 + "ClientMarketValue").Any())
                         {
-                            clientMarketValue2 = h.Element(ns1 + "ClientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
+                            clientMarketValue = h.Element(ns1 + "ClientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0');
                         }
 
                         if (h.Element(ns1 + "CustomBucketList").Elements(ns1 + "CustomBucket").Any())
                         {
                             foreach (XElement hb in h.Element(ns1 + "CustomBucketList").Elements(ns1 + "CustomBucket"))
                             {
-                                if (!hb.Attribute("Name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("Name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                                if (!hb.Attribute("Name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("Name").Value.Equals("clientMarketValue")) // ignore these as they are potential key value pairs and might happen that have different values at different levels
                                 {
                                     if (hb.Attribute("Name").Value.Equals("clientMarketValueCCY"))
                                     {
-                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                        clientMarketValueCCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
                                     }
                                     else if (hb.Attribute("Name").Value.Equals("RMG_SecurityDescription"))
                                     {
@@ -1132,7 +1132,7 @@ namespace MidaDor
                         // DataRow Insert
                         DataRow drHoldings = DTHoldings.NewRow();
                         drHoldings["DateKey"] = dateKey;
-                        drHoldings["PricedSecurityName"] = securityMessage;
+                        drHoldings["PricedSecurityName"] = pricedSecurityName;
                         drHoldings["StatusLevel"] = statusLevel;
                         drHoldings["HldStatus"] = statusLevel;
                         drHoldings["IssueMessage"] = issueMessage;
@@ -1140,8 +1140,8 @@ namespace MidaDor
                         drHoldings["SecResolutionMessage"] = issueMessage;
                         drHoldings["HoldingName"] = holdingName;
                         drHoldings["HoldingGroupName"] = holdingGroupName;
-                        drHoldings["clientMarketValue"] = clientMarketValue2;
-                        drHoldings["clientMarketValueCCY"] = clientMarketValueCSCY;
+                        drHoldings["clientMarketValue"] = clientMarketValue;
+                        drHoldings["clientMarketValueCCY"] = clientMarketValueCCY;
                         drHoldings["Quantity"] = amount;
                         drHoldings["QuantityType"] = amountType;
                         drHoldings["RMG_SecurityDescription"] = securityDesc;
@@ -1180,7 +1180,7 @@ namespace MidaDor
                     securityMessageType =
                     "";
 
-                    securityMessage = s.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    pricedSecurityName = s.Element(ns1 + "PricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
 
                     solretorMappingRule = string.Empty;
                     solretorMapVersion = string.Empty;
@@ -1447,7 +1447,7 @@ namespace MidaDor
                     DataRow drSecurities = DTSecurities.NewRow();
 
                     drSecurities["PriceDate"] = inputPriceDate.Replace('\r', '0').Replace('\n', '\0');
-                    drSecurities["PricedSecurityName"] = securityMessage.Replace('\r', '0').Replace('\n', '\0');
+                    drSecurities["PricedSecurityName"] = pricedSecurityName.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["SecStatus"] = statusLevel.Replace('\r', '0').Replace('\n', '\0');
                     drSecurities["ValidationMessage"] = securityMessages;
                     drSecurities["EnrichmentMessage"] = enrichmentMessage;
@@ -1587,14 +1587,14 @@ namespace MidaDor
                                          SecCstmBck30 = qualifier + CsvHelper.NullToString(s.Field<string>("SecCustomBucket30")) + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -1640,14 +1640,14 @@ namespace MidaDor
                                          HldCstmBck10 = qualifier + h.Field<string>("HldCustomBucket10") + qualifier,
                                      };
 
-                    DataTable drMerged = joinresult.CopyToDataTable();
+                    DataTable dtMerged = joinresult.CopyToDataTable();
 
                     if (issueMapStream == null)
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4");
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4");
                     else
-                        rmMonitorTask.enrichPositionLogDataTable(drMerged, "RML4", issueMapStream);
+                        rmMonitorTask.enrichPositionLogDataTable(dtMerged, "RML4", issueMapStream);
 
-                    var query = from ddef in drMerged.AsEnumerable()
+                    var query = from ddef in dtMerged.AsEnumerable()
                                 select ddef;
                     CsvHelper.LINQResultsToString(query.AsQueryable(), ref body, ref header, String.Empty, true);
 
@@ -1672,16 +1672,16 @@ namespace MidaDor
             string holdingsFile = csvDestination.Replace(".csv", "Holdings.csv");
             string securitiesFile = csvDestination.Replace(".csv", "Securities.csv");
 
-            // Initializing stings
+            // Initializing strings
             string issueMessage = string.Empty;
             string mappingMessage = string.Empty;
             string securityMessages = string.Empty;
 
-            string statusLevel, warningMessage, hldCustomBucketList, secCustomBucketList, customBucket, inputModel,
+            string statusLevel, warningMessage, hldCustomBucketList, secCustomBucketList, inputModel,
                 outputModel, securityDesc, positionIsProxied, positionStatus, positionType, currency, yieldCurveFamily,
                 longShortIndicator, maturityDate, securityType, region, gicsSector, gicsIndustryGrp, gicsIndustry,
-                gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCSCY, solretorMappingRule,
-                solretorMapVersion, securityMessage, inputPrice, inputPriceDate;
+                gicsSubIndustry, dateKey, holdingName, holdingGroupName, clientMarketValueCCY, solretorMappingRule,
+                solretorMapVersion, pricedSecurityName, inputPrice, inputPriceDate;
 
             XDocument doc = XDocument.Load(rmlSource);
 
@@ -1694,50 +1694,50 @@ namespace MidaDor
                     delimeter + "clientMarketValueCCY" + delimeter + "Quantity" + delimeter + "QuantityType" + delimeter +
                     "RMG_SecurityDescription" + delimeter + "RMG_PositionIsProxied" + delimeter + "RMG_PositionStatus" + delimeter + "customBucket1" + delimeter + "customBucket2" + delimeter + "customBucket3" + delimeter + "customBucket4" + delimeter + "customBucket5" + delimeter + "customBucket6" + delimeter + "customBucket7" + delimeter + "customBucket8" + delimeter + "customBucket9" + delimeter + "customBucket10");
 
-                sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShohs" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
+                sec_writer.WriteLine("DateKey" + delimeter + "PricedSecurityName" + delimeter + "SecStatus" + delimeter + "ValidationMessage" + delimeter + "WarningMessage" + delimeter + "MappingMessage" + delimeter + "InputModel" + delimeter + "OutputModel" + delimeter + "SOLRETOR_MappingRule" + delimeter + "SOLRETOR_Map_Version" + delimeter + "Currency" + delimeter + "InputPrice" + delimeter + "YieldCurveFamily" + delimeter + "LongShort" + delimeter + "MaturityDate" + delimeter + "SecurityType" + delimeter + "Region" + delimeter + "gicsSector" + delimeter + "gicsIndustryGroup" + delimeter + "gicsIndustry" + delimeter + "gicsSubIndustry" + delimeter + "customBuckets");
 
                 if (doc.Elements("translationLogs").Any())
                 {
-                    dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value.ToString();
+                    dateKey = doc.Element("translationLogs").Element("summaryInfo").Element("processDate").Value;
                 }
                 else
                 {
                     dateKey = string.Empty;
                 }
 
-                IEnumerable<XElement> holdingElements =
+                IEnumerable<XElement> holdingGroupElements =
                     from hg in doc.Descendants("holdingGroup")
                     select hg;
 
-                foreach (XElement hg in holdingElements)
+                foreach (XElement hg in holdingGroupElements)
                 {
                     holdingGroupName = hg.Attribute("name").Value;
-                    IEnumerable<XElement> _holdingElements =
+                    IEnumerable<XElement> holdingElements =
                     from h in hg.Elements("holdingSummary")
                     select h;
 
-                    foreach (XElement h in _holdingElements)
+                    foreach (XElement h in holdingElements)
                     {
                         issueMessage = string.Empty;
                         holdingName = h.Element("holdingName").Value;
                         statusLevel = h.Element("status").Value.Replace('\r', '0').Replace('\n', '\0');
-                        clientMarketValueCSCY = string.Empty;
+                        clientMarketValueCCY = string.Empty;
                         hldCustomBucketList = string.Empty;
                         positionIsProxied = string.Empty;
                         positionStatus = string.Empty;
                         securityDesc = string.Empty;
 
-                        securityMessage = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                        pricedSecurityName = h.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
 
                         if (h.Element("customBucketList").Elements("customBucket").Any())
                         {
                             foreach (XElement hb in h.Element("customBucketList").Elements("customBucket"))
                             {
-                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potepohsi key value pairs and might happen that have different values at different levels
+                                if (!hb.Attribute("name").Value.Equals("SOLRETOR_HldMappingRule") && !hb.Attribute("name").Value.Equals("clientMarketValue")) // ignore these as they are potential key value pairs and might happen that have different values at different levels
                                 {
                                     if (hb.Attribute("name").Value.Equals("clientMarketValueCCY"))
                                     {
-                                        clientMarketValueCSCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
+                                        clientMarketValueCCY = hb.Value.Replace('\r', '0').Replace('\n', '\0');
                                     }
                                     else if (hb.Attribute("name").Value.Equals("RMG_SecurityDescription"))
                                     {
@@ -1753,8 +1753,7 @@ namespace MidaDor
                                     }
                                     else
                                     {
-                                        customBucket = hldCustomBucketList;
-                                        hldCustomBucketList = customBucket + qualifier + hb.Value + qualifier + delimeter;
+                                        hldCustomBucketList += qualifier + hb.Value + qualifier + delimeter;
                                     }
                                 }
                             }
@@ -1776,12 +1775,12 @@ namespace MidaDor
                             issueMessage = issueMessage.Replace('\r', '0').Replace('\n', '\0');
                         }
 
-                        writer.WriteLine(dateKey + delimeter + securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                        writer.WriteLine(dateKey + delimeter + pricedSecurityName.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter + qualifier + issueMessage + qualifier +
                             delimeter + qualifier + holdingName.Replace('\r', '0').Replace('\n', '\0') + qualifier + delimeter +
                             holdingGroupName + delimeter +
                             h.Element("clientMarketValue").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                            clientMarketValueCSCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                            clientMarketValueCCY.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             h.Element("amountInfo").Element("amount").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             h.Element("amountInfo").Element("amountType").Value.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                             qualifier + securityDesc + qualifier + delimeter + positionIsProxied + delimeter +
@@ -1801,7 +1800,7 @@ namespace MidaDor
                     warningMessage = string.Empty;
                     mappingMessage = string.Empty;
 
-                    securityMessage = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
+                    pricedSecurityName = s.Element("pricedSecurityName").Value.Replace('\r', '0').Replace('\n', '\0');
                     solretorMappingRule = string.Empty;
                     solretorMapVersion = string.Empty;
                     secCustomBucketList = string.Empty;
@@ -1978,8 +1977,7 @@ namespace MidaDor
                             }
                             else
                             {
-                                customBucket = secCustomBucketList;
-                                secCustomBucketList = customBucket + sb.Attribute("name").Value + "~" + sb.Value + "|";
+                                secCustomBucketList += sb.Attribute("name").Value + "~" + sb.Value + "|";
                             }
                         }
 
@@ -1988,7 +1986,7 @@ namespace MidaDor
                     }
 
                     sec_writer.WriteLine(inputPriceDate.Replace('\r', '0').Replace('\n', '\0') + delimeter +
-                         securityMessage.Replace('\r', '0').Replace('\n', '\0') + delimeter +
+                         pricedSecurityName.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                          statusLevel.Replace('\r', '0').Replace('\n', '\0') + delimeter +
                          qualifier + securityMessages + qualifier + delimeter +
                          qualifier + warningMessage + qualifier + delimeter +
@@ -2110,8 +2108,8 @@ namespace MidaDor
                 msg_writer.WriteLine("processDate" + delimeter + "pricedSecurityName" + delimeter + "MessageType" + delimeter + "Message");
 
                 string outputModel,
-                        securityMessage,
-                        securityDesc,
+                        pricedSecurityName,
+                        processDate,
                         investmentType,
                         assetType,
                         rmSecurityModel ;
@@ -2127,17 +2125,17 @@ namespace MidaDor
                     assetType = string.Empty;
                     rmSecurityModel = string.Empty;
 
-                    securityMessage = s.Element("pricingDataList")
+                    pricedSecurityName = s.Element("pricingDataList")
                         .Element("pricingData")
                         .Element("pricedSecurityName").Value;
 
-                    if (securityMessage.Contains(":"))
+                    if (pricedSecurityName.Contains(":"))
                     {
-                        securityDesc = securityMessage.Split(':')[1];
+                        processDate = pricedSecurityName.Split(':')[1];
                     }
                     else
                     {
-                        securityDesc = "";
+                        processDate = "";
                     }
 
                     if (s.Elements("calibratedModel").Any())
@@ -2168,7 +2166,7 @@ namespace MidaDor
                         }
                     }
 
-                    sec_writer.WriteLine(securityDesc + delimeter + securityMessage + delimeter + outputModel + delimeter
+                    sec_writer.WriteLine(processDate + delimeter + pricedSecurityName + delimeter + outputModel + delimeter
                                             + investmentType + delimeter + assetType + delimeter + rmSecurityModel);
                 }
                 sec_writer.Close();
@@ -2182,14 +2180,14 @@ namespace MidaDor
             XDocument doc = XDocument.Load(sourceRML);
             using (TextWriter writer = new StreamWriter(outputCSV))
             {
-                writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "RepohsingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
+                writer.WriteLine("holdingId" + delimeter + "holdingName" + delimeter + "pricedSecurityName" + delimeter + "amount" + delimeter + "Fund" + delimeter + "StrategyGroup" + delimeter + "StrategyType" + delimeter + "PositionStrategy" + delimeter + "ReportingFundGroup" + delimeter + "SecurityCode" + delimeter + "SecurityId" + delimeter + "clientMarketValue" + delimeter + "clientMarketValueCCY");
 
                 string customBucket,
                         Fund,
                         StrategyGroup,
                         StrategyType,
                         PositionStrategy,
-                        RepohsingFundGroup,
+                        ReportingFundGroup,
                         SecurityCode,
                         SecurityId,
                         clientMarketValue,
@@ -2206,7 +2204,7 @@ namespace MidaDor
                     StrategyGroup = string.Empty;
                     StrategyType = string.Empty;
                     PositionStrategy = string.Empty;
-                    RepohsingFundGroup = string.Empty;
+                    ReportingFundGroup = string.Empty;
                     SecurityCode = string.Empty;
                     SecurityId = string.Empty;
                     clientMarketValue = string.Empty;
@@ -2226,8 +2224,8 @@ namespace MidaDor
                         if (hb.Element("customDimensionName").Value.Equals("custom.PositionStrategy"))
                         { PositionStrategy = hb.Element("customBucketValue").Value; }
 
-                        if (hb.Element("customDimensionName").Value.Equals("custom.RepohsingFundGroup"))
-                        { RepohsingFundGroup = hb.Element("customBucketValue").Value; }
+                        if (hb.Element("customDimensionName").Value.Equals("custom.ReportingFundGroup"))
+                        { ReportingFundGroup = hb.Element("customBucketValue").Value; }
 
                         if (hb.Element("customDimensionName").Value.Equals("custom.SecurityCode"))
                         { SecurityCode = hb.Element("customBucketValue").Value; }
@@ -2242,7 +2240,7 @@ namespace MidaDor
                         { clientMarketValueCCY = hb.Element("customBucketValue").Value; }
                     }
 
-                    customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + RepohsingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
+                    customBucket = Fund + delimeter + StrategyGroup + delimeter + StrategyType + delimeter + PositionStrategy + delimeter + ReportingFundGroup + delimeter + SecurityCode + delimeter + SecurityId + delimeter + clientMarketValue + delimeter + clientMarketValueCCY;
 
                     writer.WriteLine(h.Element("holdingId").Value + delimeter + h.Element("holdingName").Value + delimeter + h.Element("pricedSecurityName").Value + delimeter + h.Element("amount").Value + delimeter + customBucket);
 
@@ -2513,10 +2511,6 @@ namespace MidaDor
         public void CSVtoRML4PositionFile(string fileIn, string fileOut)
         {
 
-            //input and output files
-            string _fileIn = fileIn;
-            string _fileOut = fileOut;
-            
             //state positions to extract
             RMModel[] RMModels = new RMModel[1];
             RMModels[0] = new RMModel("exchangeTradedModel",3);
@@ -2524,7 +2518,7 @@ namespace MidaDor
             ArrayList rmlCusip09Ext = new ArrayList();
             
             //read rml file
-            XDocument rmlDoc = XDocument.Load(_fileIn);
+            XDocument rmlDoc = XDocument.Load(fileIn);
 
             //Create empty rml document
             XDocument doc = new XDocument();
@@ -2541,7 +2535,7 @@ namespace MidaDor
                     new XElement("holdingGroupName", "Example Fund"),
                     new XElement("customBucketList",
                         new XElement("customBucket",
-                            new XElement("customDimensionName", "RMG_ImpohsMode"),
+                            new XElement("customDimensionName", "RMG_ImportMode"),
                             new XElement("customBucketValue", "Batch")
                             ),
                         new XElement("customBucket",
@@ -2549,7 +2543,7 @@ namespace MidaDor
                             new XElement("customBucketValue", "risk.owner@fund.example")
                         ),
                         new XElement("customBucket",
-                            new XElement("customDimensionName", "clientPohsfolioID"),
+                            new XElement("customDimensionName", "clientPortfolioID"),
                             new XElement("customBucketValue", "Example Fund")
                         ),
                         new XElement("customBucket",
@@ -2569,22 +2563,22 @@ namespace MidaDor
             var secList = from sec in rmlDoc.Descendants("securityList").Elements() select sec;
 
 
-            int rmlFieldListCount = 0;
+            int secCount = 0;
             foreach (XElement sec in secList)
             {
-                if (sec.Descendants("securityType").Count() > 0 && rmlFieldListCount<3)
+                if (sec.Descendants("securityType").Count() > 0 && secCount<3)
                 {
                     securityList.Add(sec);
                     rmlCusip09Ext.Add(sec.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value);
 
-                    rmlFieldListCount ++;
+                    secCount ++;
                 }             
             }
 
 
             foreach (RMModel rmModel in RMModels)
             {
-                rmlFieldListCount = 0;
+                secCount = 0;
                 //set of all security in holding list
                 foreach (XElement sec in secList)
                 {
@@ -2592,7 +2586,7 @@ namespace MidaDor
                     if (sec.Element("calibratedModel").Descendants(rmModel.model).Count() > 0)
                     {
                         //check number of element
-                        if (rmlFieldListCount >= 3)
+                        if (secCount >= rmModel.secCount)
                         {
                             break;
                         }
@@ -2600,7 +2594,7 @@ namespace MidaDor
                         securityList.Add(sec);
                         rmlCusip09Ext.Add(sec.Element("pricingDataList").Element("pricingData").Element("pricedSecurityName").Value);
 
-                        rmlFieldListCount ++;
+                        secCount ++;
                     }
                 }
             }
@@ -2620,10 +2614,10 @@ namespace MidaDor
             //Add holding list referring to securities extracted
             holdingGroup.Add(holdingList);
 
-            //Add holding group to holdigns group list list
+            //Add holding group to holding group list
             holdingGroupList.Add(holdingGroup);
 
-            //Add sercuirties and holding group elements to positionInformation
+            //Add securities and holding group elements to positionInformation
             positionInformation.Add(securityList);
             positionInformation.Add(holdingGroupList);
 
@@ -2631,7 +2625,7 @@ namespace MidaDor
             doc.Add(positionInformation);
 
             //Save document
-            doc.Save(_fileOut);
+            doc.Save(fileOut);
 
         }
         
@@ -2832,8 +2826,8 @@ namespace MidaDor
             }
             else if (RMLType == "RML4Sec")
             {
-                var a = node.XPathSelectElements("./calibratedModel");
-                foreach (XElement t in a)
+                var calibratedModels = node.XPathSelectElements("./calibratedModel");
+                foreach (XElement t in calibratedModels)
                 {
                     var firstN = (XElement)t.FirstNode;
                     tagPath = "calibratedModel/" + firstN.Name + "/" + tagPathIn;
@@ -2978,9 +2972,9 @@ namespace MidaDor
                         arSimulatedReturnsNames = runAnalysis.
                             Element("simulatedReturnsNamesForStatistics").
                             Element("simulatedReturnsNamesForStatistic").
-                            Element("simulatedReturnsNames").Value.ToString().Split('\t');
+                            Element("simulatedReturnsNames").Value.Split('\t');
 
-                        arSimulatedReturnsValues = new string[arSimulatedReturnsNames.Count() + 2];
+                        arSimulatedReturnsValues = new string[arSimulatedReturnsNames.Length + 2];
 
                         foreach (string s in arSimulatedReturnsNames)
                         {
@@ -2995,7 +2989,7 @@ namespace MidaDor
 
                     foreach (XElement sr in statResultElements)
                     {
-                        if (sr.Element("simulatedReturnsValues").Value.ToString().Length > 0)
+                        if (sr.Element("simulatedReturnsValues").Value.Length > 0)
                         {
                             if (sr.Element("resultCell").Elements("position").Any())
                             {
@@ -3022,7 +3016,7 @@ namespace MidaDor
 
         private static void extractReturnValues(DataTable dtStatResults, string[] arSimulatedReturnsNames, XElement sr, string elemName, string posName, string posId)
         {
-            string[] arSimulatedReturnsValues = sr.Element("simulatedReturnsValues").Value.ToString().Split('\t');
+            string[] arSimulatedReturnsValues = sr.Element("simulatedReturnsValues").Value.Split('\t');
             int i = 0;
 
             DataRow DRStatResults;
@@ -3063,18 +3057,15 @@ namespace MidaDor
         }
         public List<string> ListHoldingGroups()
         {
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
         public List<string> ListSecurities()
         {
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
         public List<string> ListHoldings(string holdingGroup)
         {
-            List<string> result = new List<string>();
-            return result;
+            return new List<string>();
         }
         #endregion
     }
