@@ -104,7 +104,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromCSV_Default(string path)
         {
 
-            RMLOverride[] outRo = null;
             int ptCnt = 4;
             int fldCnt = 4 + ptCnt * 2;
             string line;
@@ -140,8 +139,7 @@ namespace MidaDor
                 }
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -149,7 +147,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromCSV_SinkSchedule(string path)
         {
 
-            RMLOverride[] outRo = null;
             string line;
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
 
@@ -182,8 +179,7 @@ namespace MidaDor
                 }
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -191,7 +187,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromCSV_PutCallSchedule(string path)
         {
 
-            RMLOverride[] outRo = null;
             string line;
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
 
@@ -238,8 +233,7 @@ namespace MidaDor
                 }
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -249,7 +243,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromCSV_CashFlow(string path, string tagGroup)
         {
 
-            RMLOverride[] outRo = null;
             string line;
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
 
@@ -287,8 +280,7 @@ namespace MidaDor
                 }
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -296,7 +288,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromCSV_SecTrancheCollat(string path)
         {
 
-            RMLOverride[] outRo = null;
             string line;
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
 
@@ -337,8 +328,7 @@ namespace MidaDor
                 }
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -346,7 +336,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromCSV_SyntheticCdoCollat(string path, bool doIssuer)
         {
 
-            RMLOverride[] outRo = null;
             string line;
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
 
@@ -389,8 +378,7 @@ namespace MidaDor
                 }
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -398,7 +386,6 @@ namespace MidaDor
         public RMLOverride[] getRMLOverridesFromDB(string connectionString)
         {
 
-            RMLOverride[] outRo = null;
             System.Collections.ArrayList roArray = new System.Collections.ArrayList();
             using (SqlConnection sqlConnectionResult = new SqlConnection(connectionString))
             {
@@ -422,8 +409,7 @@ namespace MidaDor
                 sqlConnectionResult.Close();
             }
 
-            outRo = (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
-            return outRo;
+            return (RMLOverride[])roArray.ToArray(typeof(RMLOverride));
 
 
         }
@@ -649,10 +635,8 @@ namespace MidaDor
 
         public RMLOverride[] filterRMLOverrides(string instrumentKey, RMLOverride[] ro)
         {
-            RMLOverride[] outRo = null;
             this.iKey = instrumentKey;
-            outRo = Array.FindAll(ro, new Predicate<RMLOverride>(this.matchInstrument));
-            return outRo;
+            return Array.FindAll(ro, new Predicate<RMLOverride>(this.matchInstrument));
         }
 
         private bool matchInstrument(RMLOverride o)
