@@ -12,7 +12,6 @@ namespace MidaDor
         {
             public XsdOverride[] getXsdOverridesFromCSV_Default(string path)
             {
-                XsdOverride[] xsdo = null;
                 int ncols = 5;
 
                 //
@@ -46,8 +45,7 @@ namespace MidaDor
                     }
                 }
 
-                xsdo = (XsdOverride[])XsdOverrideCollection.ToArray(typeof(XsdOverride));
-                return xsdo;
+                return (XsdOverride[])XsdOverrideCollection.ToArray(typeof(XsdOverride));
             }
 
 
