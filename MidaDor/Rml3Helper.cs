@@ -488,7 +488,6 @@ namespace MidaDor
 
         public PortfolioInfo[] getPortfolioInfoFromCSV(string path)
         {
-            PortfolioInfo[] aPortInfo = null;
             string strLine;
             int ciFieldCnt = 6;
             ArrayList arlP = new ArrayList();
@@ -523,12 +522,11 @@ namespace MidaDor
                     }
                 }
             }
-            return aPortInfo = (PortfolioInfo[])arlP.ToArray(typeof(PortfolioInfo));
+            return (PortfolioInfo[])arlP.ToArray(typeof(PortfolioInfo));
         }
 
         public PortfolioInfo[] getPortfolioInfoMELREVANFromCSV(string path)
         {
-            PortfolioInfo[] aPortInfo = null;
             string strLine;
             int ciFieldCnt = 5;
             ArrayList arlP = new ArrayList();
@@ -561,7 +559,7 @@ namespace MidaDor
                     }
                 }
             }
-            return aPortInfo = (PortfolioInfo[])arlP.ToArray(typeof(PortfolioInfo));
+            return (PortfolioInfo[])arlP.ToArray(typeof(PortfolioInfo));
         }
 
         public void GetStressTestNamesDir(string dirIn, string fileOut)
