@@ -914,30 +914,30 @@ namespace MidaDor
                             foreach (XElement tag in inputTag.Elements())
                             {
                                 nbNodeTagNotes = string.Empty;
-                                nbMatchedTagAttrib = false;
+                                nbMatchedTag = false;
 
                                 foreach (XNode tag1 in parentTag.Elements())
                                 {
                                     if (XNode.DeepEquals(tag, tag1))
                                     {
-                                        nbMatchedTagAttrib = true;
+                                        nbMatchedTag = true;
                                         nbNodeTagNotes = tag.Name + " matched";
                                         break;
                                     }
                                     else
                                     {
-                                        nbMatchedTagAttrib = false;
+                                        nbMatchedTag = false;
                                     }
                                 }
 
-                                if (!nbMatchedTagAttrib)
+                                if (!nbMatchedTag)
                                 {
                                     nbNodeTagNotes = tag.Name + " unmatched|" + tag.Value;
                                     swExcpt.WriteLine(parent.Element("positionId").Value + delim + qualifier + parent.Element("positionName").Value + qualifier + delim
                                         + parent.Name.ToString() + delim + inputTag.Name + delim + nbNodeTagNotes);
                                 }
 
-                                nbMatched = (nbMatched) ? nbMatchedTagAttrib : false;
+                                nbMatched = (nbMatched) ? nbMatchedTag : false;
                                 nbNotes = nbNotes + "|" + nbNodeTagNotes;
                             }
                             if (nbMatched)
@@ -959,42 +959,42 @@ namespace MidaDor
                                     foreach (XAttribute attrb1 in inputTag.Attributes())
                                     {
                                         nbNodeTagAttribNotes = string.Empty;
-                                        nbMatchedTag = false;
+                                        nbMatchedTagAttrib = false;
 
                                         foreach (XAttribute attrb2 in parentTag.Attributes())
                                         {
                                             if (attrb1.Name == attrb2.Name && attrb1.Value == attrb2.Value)
                                             {
-                                                nbMatchedTag = true;
+                                                nbMatchedTagAttrib = true;
                                                 nbNodeTagAttribNotes = attrb1.Name + " matched";
                                                 break;
                                             }
                                             else if ((attrb1.Name != attrb2.Name) && (attrb1.Value == attrb2.Value))
                                             {
-                                                nbMatchedTag = false;
+                                                nbMatchedTagAttrib = false;
                                                 nbNodeTagAttribNotes = attrb1.Name + " mismatched|"+attrb1.Name+"|"+attrb2.Name;
                                                 break;
                                             }
                                             else if ((attrb1.Name == attrb2.Name) && (attrb1.Value != attrb2.Value))
                                             {
-                                                nbMatchedTag = false;
+                                                nbMatchedTagAttrib = false;
                                                 nbNodeTagAttribNotes = attrb1.Name + " mismatched|" + attrb1.Value + "|" + attrb2.Value;
                                                 break;
                                             }
                                             else
                                             {
-                                                nbMatchedTag = false;
+                                                nbMatchedTagAttrib = false;
                                                 nbNodeTagAttribNotes = attrb1.Name + " unmatched";
                                             }
                                         }
 
-                                        if (!nbMatchedTag)
+                                        if (!nbMatchedTagAttrib)
                                         {
                                             swExcpt.WriteLine(parent.Element("positionId").Value + delim + qualifier + parent.Element("positionName").Value + qualifier + delim
                                                 + parent.Name.ToString() + delim + inputTag.Name + delim + nbNodeTagAttribNotes);
                                         }
 
-                                        nbMatched = (nbMatched) ? nbMatchedTag : false;
+                                        nbMatched = (nbMatched) ? nbMatchedTagAttrib : false;
                                         nbNotes = nbNotes + "|" + nbNodeTagAttribNotes;
                                     }
                                     if (nbMatched)
