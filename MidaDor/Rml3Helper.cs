@@ -1059,11 +1059,11 @@ namespace MidaDor
                         {
                             if (customBucket.Element("customBucketValue").Value.ToUpper() == fund)
                             {
-                                foreach (XElement customBucket3 in position.Element("customBucketList").Elements("customBucket"))
+                                foreach (XElement subTypeBucket in position.Element("customBucketList").Elements("customBucket"))
                                 {
-                                    if (customBucket3.Element("customDimensionName").Value.Equals("InstrumentSubType"))
+                                    if (subTypeBucket.Element("customDimensionName").Value.Equals("InstrumentSubType"))
                                     {
-                                        if (customBucket3.Element("customBucketValue").Value.Equals("Nat Gas"))
+                                        if (subTypeBucket.Element("customBucketValue").Value.Equals("Nat Gas"))
                                         {
                                             try
                                             {
