@@ -40,14 +40,14 @@ namespace LogReaderAddIn
                 switch (ext.ToLowerInvariant())
                 {
                     case ".csv":
-                        MidaDor.Rml3Helper helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.ExternalLibraryProcessing);
-                        EnrichedLogTable = helper.processPositionLogToDataTable(Configuration.RawLogFilePath, out errorMessage, issueStream);
+                        MidaDor.Rml3Helper rml3Helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.ExternalLibraryProcessing);
+                        EnrichedLogTable = rml3Helper.processPositionLogToDataTable(Configuration.RawLogFilePath, out errorMessage, issueStream);
                         break;
                     case ".xml":
-                        MidaDor.Rml4Helper helper2 = new MidaDor.Rml4Helper();
+                        MidaDor.Rml4Helper rml4Helper = new MidaDor.Rml4Helper();
                         using (Stream fileStream = new FileStream(Configuration.RawLogFilePath, FileMode.Open, FileAccess.Read))
                         {
-                            string csvString = helper2.ProcessPositionLog(fileStream, issueStream);
+                            string csvString = rml4Helper.ProcessPositionLog(fileStream, issueStream);
                             using (MemoryStream csvStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(csvString)))
                             {
                                 EnrichedLogTable = DataProcessingHelper.ConvertCSVStreamToDataTable(csvStream, System.IO.Path.GetFileName(Configuration.RawLogFilePath), out errorMessage);
