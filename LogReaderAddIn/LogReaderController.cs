@@ -201,18 +201,18 @@ namespace LogReaderAddIn
 
             foreach (DataRow row in resultTable.Rows)
             {
-                var stringValue = row[columnName];
-                if (!(stringValue is double))
+                var cellValue = row[columnName];
+                if (!(cellValue is double))
                 {
-                    string stringValueStr = stringValue.ToString();
-                    if (!string.IsNullOrEmpty(stringValueStr))
+                    string cellText = cellValue.ToString();
+                    if (!string.IsNullOrEmpty(cellText))
                     {
-                        double value = Convert<double>(stringValueStr);
+                        double value = Convert<double>(cellText);
                         row[tempName] = value;
                     }
                 }
                 else
-                    row[tempName] = stringValue;
+                    row[tempName] = cellValue;
             }
 
             resultTable.Columns.Remove(columnName);
