@@ -5,7 +5,6 @@ using System.Linq;
 using Office = Microsoft.Office.Core;
 using Microsoft.Office.Interop.Excel;
 using MidaDor;
-using System.Linq;
 using System.Xml.Linq;
 using System.Text;
 
@@ -109,8 +108,7 @@ namespace LogReaderAddIn
 
         public static DataTable ConvertCSVStreamToDataTable(Stream stream, string columnNameModificationPrefix, out string outputMsg)
         {
-            DataTable dataTable = new MidaDor.CsvHelper(CSVProcessingType.ExternalLibraryProcessing).CSVtoDataTableWithCSVLib(new StreamReader(stream), columnNameModificationPrefix, out outputMsg);            
-            return dataTable;
+            return new MidaDor.CsvHelper(CSVProcessingType.ExternalLibraryProcessing).CSVtoDataTableWithCSVLib(new StreamReader(stream), columnNameModificationPrefix, out outputMsg);
         }
 
         public static string ConvertDataTableToCSVString(DataTable dt)
@@ -186,8 +184,7 @@ namespace LogReaderAddIn
 
             // store the new stuff
             string serializedConfiguration = LogReaderConfiguration.SerializeToString(configuration);            
-            string temp = new XDocument(new XElement(XName.Get("custom-storage", id), serializedConfiguration)).ToString();
-            doc.CustomXMLParts.Add(temp);
+            doc.CustomXMLParts.Add(new XDocument(new XElement(XName.Get("custom-storage", id), serializedConfiguration)).ToString());
         }
 
         // Custom XML parts (we're using them as configuration storage)
@@ -206,7 +203,7 @@ namespace LogReaderAddIn
                     {
                         // return the stored info
                         var element = XDocument.Parse(parts[1].XML).Root;
-                        return (string)element.Value;
+                        return element.Value;
                     }
                 default:
                     throw new ApplicationException("Duplicate part in workbook.");
