@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -29,8 +28,7 @@ namespace LogReaderAddIn
 
         public static LogReaderConfiguration GetDefaultConfiguration()
         {
-            LogReaderConfiguration config = new LogReaderConfiguration();
-            return config;
+            return new LogReaderConfiguration();
         }
 
         public static string SerializeToString(LogReaderConfiguration configuration)
