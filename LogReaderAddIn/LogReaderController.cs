@@ -226,7 +226,7 @@ namespace LogReaderAddIn
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
             if (converter != null)
             {
-                //Cast ConvertFromString(string text) : object to (T)
+                //Cast ConvertFromInvariantString(string text) : object to (T)
                 return (T)converter.ConvertFromInvariantString(input.Replace("\"", ""));
             }
             return default(T);
