@@ -40,14 +40,14 @@ namespace LogReaderAddIn
                 switch (ext.ToLowerInvariant())
                 {
                     case ".csv":
-                        MidaDor.Rml3Helper helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.ExternalLibraryProcessing);
-                        EnrichedLogTable = helper.processPositionLogToDataTable(Configuration.RawLogFilePath, out errorMessage, issueStream);
+                        MidaDor.Rml3Helper rml3Helper = new MidaDor.Rml3Helper(MidaDor.CSVProcessingType.ExternalLibraryProcessing);
+                        EnrichedLogTable = rml3Helper.processPositionLogToDataTable(Configuration.RawLogFilePath, out errorMessage, issueStream);
                         break;
                     case ".xml":
-                        MidaDor.Rml4Helper helper2 = new MidaDor.Rml4Helper();
+                        MidaDor.Rml4Helper rml4Helper = new MidaDor.Rml4Helper();
                         using (Stream fileStream = new FileStream(Configuration.RawLogFilePath, FileMode.Open, FileAccess.Read))
                         {
-                            string csvString = helper2.ProcessPositionLog(fileStream, issueStream);
+                            string csvString = rml4Helper.ProcessPositionLog(fileStream, issueStream);
                             using (MemoryStream csvStream = new MemoryStream(System.Text.Encoding.UTF8.GetBytes(csvString)))
                             {
                                 EnrichedLogTable = DataProcessingHelper.ConvertCSVStreamToDataTable(csvStream, System.IO.Path.GetFileName(Configuration.RawLogFilePath), out errorMessage);
@@ -201,18 +201,18 @@ namespace LogReaderAddIn
 
             foreach (DataRow row in resultTable.Rows)
             {
-                var stringValue = row[columnName];
-                if (!(stringValue is double))
+                var cellValue = row[columnName];
+                if (!(cellValue is double))
                 {
-                    string stringValueStr = stringValue.ToString();
-                    if (!string.IsNullOrEmpty(stringValueStr))
+                    string cellText = cellValue.ToString();
+                    if (!string.IsNullOrEmpty(cellText))
                     {
-                        double value = Convert<double>(stringValueStr);
+                        double value = Convert<double>(cellText);
                         row[tempName] = value;
                     }
                 }
                 else
-                    row[tempName] = stringValue;
+                    row[tempName] = cellValue;
             }
 
             resultTable.Columns.Remove(columnName);
@@ -226,7 +226,7 @@ namespace LogReaderAddIn
             TypeConverter converter = TypeDescriptor.GetConverter(typeof(T));
             if (converter != null)
             {
-                //Cast ConvertFromString(string text) : object to (T)
+                //Cast ConvertFromInvariantString(string text) : object to (T)
                 return (T)converter.ConvertFromInvariantString(input.Replace("\"", ""));
             }
             return default(T);
