@@ -21,7 +21,7 @@ public class RegexExpressionParser : IExpressionParser
             }
         }
 
-        var namePattern = @"[$-\x27\x2A-_0-9A-Za-z]+";
+        var namePattern = @"[$-\x27\2A-_0-9A-Za-z]+";
         matches = Regex.Matches(expression, namePattern);
         foreach (Match match in matches)
         {

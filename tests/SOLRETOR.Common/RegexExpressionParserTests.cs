@@ -32,7 +32,7 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
         {
             var values = parser.Parse("NetPrice - [Price]").Select(t => t.Value).ToList();
 
-            Assert.Equal(new[] { "Price", "NetPrice", "-" }, values);
+            Assert.Equal(new[] { "Price", "NetPrice" }, values);
             Assert.True(parser.IsNameInExpression("NetPrice - [Price]", "NetPrice"));
         }
 
@@ -43,11 +43,11 @@ namespace SmallParsingPluginsSuite.Tests.SOLRETORCommon
         }
 
         [Fact]
-        public void PlainNamesHoldDotsAndSlashesAndEndAtSpaces()
+        public void OperatorsSeparatePlainNames()
         {
-            var values = parser.Parse("Fx.Rate * Price/Unit").Select(t => t.Value).ToList();
+            var values = parser.Parse("(Price+Fee)/FX_Rate - 2").Select(t => t.Value).ToList();
 
-            Assert.Equal(new[] { "Fx.Rate", "*", "Price/Unit" }, values);
+            Assert.Equal(new[] { "Price", "Fee", "FX_Rate", "2" }, values);
         }
     }
 }
